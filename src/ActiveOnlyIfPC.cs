@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ActiveOnlyIfPC : MonoBehaviour
+{
+	public bool mobile;
+	void Awake()
+	{
+		// The object stays active exactly when mobile is ticked.
+		gameObject.SetActive(mobile);
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public partial class Displacement_CustomAnimationEffect : MonoBehaviour, ICustomAnimationEffect
+{
+}

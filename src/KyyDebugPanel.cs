@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class KyyDebugPanel : KyyDebugUIElement
+{
+    public virtual void Activate()
+    {
+
+    }
+
+    protected virtual void UploadData(string type, string data)
+    {
+        if (!string.IsNullOrEmpty(data))
+        {
+            KyyDebugUploader.Upload(type, data, true, UploadCompleted);
+        }
+    }
+
+    protected virtual void UploadCompleted(string error)
+    {
+        if (string.IsNullOrEmpty(error))
+        {
+            Debug.Log("Upload successful");
+        }
+        else
+        {
+            Debug.LogError(string.Format("Error in upload: {0}", error));
+        }
+    }
+}
