@@ -34,6 +34,11 @@ public partial class BattleManager : MonoBehaviour
 
     public List<TerrainEffect> terrainEffects = new List<TerrainEffect>();
     public List<MonsterCharacter> MonsterDeathsDelayedForDialog = new List<MonsterCharacter>();
+    /// <summary>
+    /// Charms whose critical conditions every critical hit of this battle also applies, each at
+    /// its own critical level; emptied when a battle starts.
+    /// </summary>
+    public List<Item> UsedCharms = new List<Item>();
 
     public bool WonLastFight     { get; private set; }
     public bool IsTerrainEffectInUse
@@ -67,6 +72,139 @@ public partial class BattleManager : MonoBehaviour
     public void StartBattle()
     {
         StartCoroutine(BattleMode(false));
+    }
+
+    /// <summary>
+    ///     Runs one whole battle against the monsters already in the monster manager: turn order,
+    ///     terrain and HUD are set up, turns are played until one side is wiped out or the party
+    ///     runs, then a win pays experience, gold, quest progress and drops through the victory
+    ///     screen and a wipe shows the defeat screen. questBattle marks a quest's own fight.
+    /// </summary>
+    public IEnumerator BattleMode(bool questBattle)
+    {
+        var mm    = GameManager.Instance.monsterManager;
+        var quest = GameManager.Instance.CurrentQuest;
+        currentBattleIsQuestBattle = questBattle;
+        WonLastFight      = false;
+        _battleExpGained  = 0;
+        _battleGoldGained = 0;
+        _monsterLevelAvg  = 0;
+        _questItemDrops   = 0;
+        _questKills       = 0;
+        itemsDropped      = new List<Item>();
+        UsedCharms.Clear();
+        MonsterDeathsDelayedForDialog.Clear();
+        MasterManager.Instance.runFromBattle = false;
+        foreach (var p in GameManager.Instance.players.Values)
+        {
+            p.levelUpNotice = false;
+            p.HasDeathMark  = false;
+        }
+
+        var monsters     = mm.GetAllMonsters(false);
+        var monsterMaxHP = 0;
+        monsters.ForEach(c => monsterMaxHP += c.maxHP);
+
+        // The HP-threshold chats of the current quest play only in its own battle.
+        var inQuestBattle = questBattle && quest != null;
+        questHasBattleHalfDialog    = inQuestBattle && quest.chatBattleHalfHP != null && quest.chatBattleHalfHP.Count > 0;
+        questHasBattleQuarterDialog = inQuestBattle && quest.chatBattleQuarterHP != null && quest.chatBattleQuarterHP.Count > 0;
+
+        if (IsInDragonBattle(monsters))
+            MediaLibrary.Instance.PlayBattleMusic(BattleMusic.Dragon);
+        else if (IsInBossBattle(quest, monsters))
+            MediaLibrary.Instance.PlayBattleMusic(BattleMusic.Boss);
+        else
+            MediaLibrary.Instance.PlayBattleMusic(GameManager.Instance.GetBattleDifficulty() <= _playHardMusicWhenDifficultyOver ? BattleMusic.Easy : BattleMusic.Hard);
+
+        Initiative.Reset();
+        Initiative.AddCharacters(monsters);
+        Initiative.AddCharacters(GameManager.Instance.players.Values);
+        RollInitiative();
+        mm.UpdateDepths();
+        UpdateMonsterSlotDepths(true);
+        mm.UpdateAllPositions(true);
+
+        ScreenHelper.Instance.Trigger(PanelStates.BattleMode);
+        yield return StartCoroutine(InitTerrainEffects(false));
+        //wait for battle UI rebuild
+        yield return new WaitForEndOfFrame();
+        yield return StartCoroutine(ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD").InitHUDs());
+
+        while (mm.MonstersAlive > 0 && GameManager.Instance.PlayersAlive() > 0 &&
+               !MasterManager.Instance.runFromBattle && MasterManager.Instance.IsInBattleMode)
+        {
+            UICamera.selectedObject = null;
+            Initiative.NextTurn();
+            if (Initiative.roundOver)
+            {
+                yield return StartCoroutine(ApplyFearRecover());
+                yield return StartCoroutine(ApplyAllTerrainEffects());
+            }
+            yield return new WaitForSeconds(DelayManager.Instance.CharacterPreActionDelay);
+            yield return StartCoroutine(Initiative.CharWithTurn.PlayCharacterTurn());
+            mm.ResizeColliders();
+            yield return new WaitForSeconds(DelayManager.Instance.CharacterPostActionDelay);
+
+            if (questHasBattleHalfDialog && ShouldShowBattleChat(0.5f, monsterMaxHP))
+            {
+                questHasBattleHalfDialog = false;
+                yield return StartCoroutine(ShowBattleChat(quest.chatBattleHalfHP));
+            }
+            if (questHasBattleQuarterDialog && ShouldShowBattleChat(0.25f, monsterMaxHP))
+            {
+                questHasBattleQuarterDialog = false;
+                yield return StartCoroutine(ShowBattleChat(quest.chatBattleQuarterHP));
+            }
+        }
+
+        WonLastFight = mm.MonstersAlive == 0 && GameManager.Instance.PlayersAlive() > 0;
+        ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD").HideBattleHUD();
+        foreach (PlayerCharacter c in GameManager.Instance.players.Values)
+        {
+            c.ClearSummonedMinions();
+            // A mark still held at the end of the fight kills its bearer.
+            if (c.HasDeathMark)
+            {
+                c.isDead       = true;
+                c.hpTarget     = 0;
+                c.HasDeathMark = false;
+            }
+        }
+        ClearCharHudAndStates();
+        EndBattle();
+
+        if (WonLastFight)
+        {
+            if (quest != null && quest.questState == QuestState.Active)
+            {
+                if (quest.questType == QuestType.Slay && _questKills > 0) quest.CurrentHowMany += _questKills;
+                if (quest.questType == QuestType.Collect && _questItemDrops > 0) quest.CurrentHowMany += _questItemDrops;
+            }
+
+            var exp  = Mathf.RoundToInt(_battleExpGained);
+            var gold = Mathf.RoundToInt(_battleGoldGained * Helper.GoldPct);
+            int goldItemBonus;
+            Helper.CalculateCharacterGoldBonuses(gold, out goldItemBonus);
+            var goldBonuses = new List<VictoryScreen.Bonus> { new VictoryScreen.Bonus("Victory_GoldItemBonus", goldItemBonus) };
+            yield return StartCoroutine(VictoryScreen.ShowAsync(exp, null, gold, goldBonuses, itemsDropped, VictoryType.Battle,
+                IsInBossBattle(quest, monsters) ? VictoryJingle.Boss : VictoryJingle.None));
+            GameManager.Instance.DistributeExp(exp);
+            GameManager.Instance.GainGold(gold + goldItemBonus);
+            itemsDropped.ForEach(X => GameManager.Instance.AddItemToStash(X));
+        }
+        else if (!MasterManager.Instance.runFromBattle && GameManager.Instance.PlayersAlive() == 0)
+        {
+            if (quest != null) quest.numPartyDeaths++;
+            ScreenHelper.Instance.Trigger(PanelStates.Defeat);
+            while (ScreenHelper.Instance.CurrentPanelState == PanelStates.Defeat)
+                yield return null;
+        }
+        else
+        {
+            MediaLibrary.Instance.PlayMusicFromPlace();
+        }
+        MasterManager.Instance.runFromBattle = false;
     }
 
     private void EndBattle()
@@ -194,7 +332,7 @@ public partial class BattleManager : MonoBehaviour
 		}
 
 		// A difficulty at or below the threshold plays easy music. Above it plays hard music.
-		MediaLibrary.Instance.PlayBattleMusic(GameManager.Instance.GetBattleDifficulty() <= _playHardMusicWhenDifficultyOver ? BattleMusic.EasyBattle : BattleMusic.HardBattle);
+		MediaLibrary.Instance.PlayBattleMusic(GameManager.Instance.GetBattleDifficulty() <= _playHardMusicWhenDifficultyOver ? BattleMusic.Easy : BattleMusic.Hard);
 
         // Monster sprites stay hidden for one second before the fight begins.
         mm.GetAllMonsters(false).ForEach(X => X.EnableSprites(false));
@@ -240,7 +378,7 @@ public partial class BattleManager : MonoBehaviour
             yield break;
         }
 
-        MediaLibrary.Instance.PlayBattleMusic(GameManager.Instance.GetBattleDifficulty() <= _playHardMusicWhenDifficultyOver ? BattleMusic.EasyBattle : BattleMusic.HardBattle);
+        MediaLibrary.Instance.PlayBattleMusic(GameManager.Instance.GetBattleDifficulty() <= _playHardMusicWhenDifficultyOver ? BattleMusic.Easy : BattleMusic.Hard);
 
         mm.GetAllMonsters(false).ForEach(X => X.EnableSprites(false));
         yield return new WaitForSeconds(1f);
@@ -393,6 +531,95 @@ public partial class BattleManager : MonoBehaviour
         yield return StartCoroutine(ApplyTerrainEffect(effect, false));
     }
 
+    /// <summary>
+    /// Collects this battle's terrain effects: the place's (one picked at random when the place
+    /// says so) and those the monsters bring, shows them on the HUD and applies once, at the
+    /// start, the ones that neither repeat every round nor wait for a critical hit.
+    /// forceOn turns the terrain rules on even with no effect (as the inspector flag does).
+    /// </summary>
+    public IEnumerator InitTerrainEffects(bool forceOn)
+    {
+        terrainEffects.Clear();
+        var place = GameManager.Instance.placeGO;
+        if (place != null && place.TerrainEffects != null)
+        {
+            var placeEffects = place.TerrainEffects.FindAll(X => X != null);
+            if (place.RandomizeOneTerrainEffect && placeEffects.Count > 1)
+                placeEffects = new List<TerrainEffect> { placeEffects.GetRandomItem() };
+            terrainEffects.AddRange(placeEffects);
+        }
+        foreach (var m in GameManager.Instance.monsterManager.GetAllMonsters(false))
+        {
+            var mc = m as MonsterCharacter;
+            if (mc == null || mc.causesTerrainEffects == null) continue;
+            foreach (var te in mc.causesTerrainEffects)
+                if (te != null && !terrainEffects.Contains(te)) terrainEffects.Add(te);
+        }
+
+        _useTerrainEffects = terrainEffects.Count > 0 || forceOn || _forceTerrainEffectsOn;
+        if (terrainEffects.Count == 0) yield break;
+
+        var hud = ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD");
+        foreach (var te in terrainEffects) hud.terrainEffectHud.AddEffect(te);
+        foreach (var te in new List<TerrainEffect>(terrainEffects))
+            if (!te.everyRound && !te.activateOnCritical)
+                yield return StartCoroutine(ApplyTerrainEffect(te));
+    }
+
+    /// <summary>
+    /// Plays a terrain effect (its sound and its one or two visual effects, as ClashOfEditions
+    /// does) and, unless showOnly, first rolls its chance (change; 0 means always) and then
+    /// deals its damage and conditions to the sides it affects and hands its summon or
+    /// resurrection to whatever animation waits for one. showOnly replays the effect alone,
+    /// e.g. to show why a resurrection failed, even when terrain effects are off.
+    /// </summary>
+    public IEnumerator ApplyTerrainEffect(TerrainEffect effect, bool showOnly)
+    {
+        if (effect == null) yield break;
+        if (!showOnly && (!_useTerrainEffects || (effect.change > 0 && UnityEngine.Random.Range(0f, 1f) >= effect.change)))
+            yield break;
+
+        if (!string.IsNullOrEmpty(effect.audioEffect)) MediaLibrary.Instance.PlayAudio(effect.audioEffect);
+        if (effect.effect2 != null) StartCoroutine(PlayTerrainVisual(effect.effect2));
+        yield return StartCoroutine(PlayTerrainVisual(effect.effect));
+        if (showOnly) yield break;
+
+        var mm = GameManager.Instance.monsterManager;
+        var targets = new List<Character>();
+        if (!effect.DoNotAffectCharacters) targets.AddRange(GameManager.Instance.GetAlivePlayers());
+        if (!effect.DoNotAffectEnemies) targets.AddRange(mm.GetAllMonsters(false).FindAll(X => !X.isDead));
+        foreach (var c in targets)
+        {
+            if (effect.damageAll > 0) c.ApplyDamage(effect.damageAll, string.Empty, false, true);
+            if (effect.condition != null && !c.isDead) Condition.Create(c, effect.condition, Mathf.Max(1, effect.conditionLevel));
+        }
+
+        if (effect.summon != null)
+            SummonCharacter(mm.FirstFreeSlot >= 0 ? effect.summon : null);
+        if (effect.resurrectDeadEnemy)
+            ResurrectCharacter(mm.GetAllMonsters(true).Find(X => X.isDead));
+
+        var hud = ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD");
+        hud.UpdatePlayerIndicators();
+        hud.UpdateBattleHUDs();
+        yield return new WaitForSeconds(DelayManager.Instance.SkillApplyEffectDelay);
+    }
+
+    private IEnumerator PlayTerrainVisual(Effect fx)
+    {
+        if (fx == null) yield break;
+        var effectGO = (GameObject)Instantiate(fx.gameObject);
+        effectGO.transform.parent        = ScreenHelper.Instance.GetScreen("Panel-CombatEffects").transform;
+        effectGO.transform.localPosition = Vector3.zero;
+        effectGO.transform.localScale    = Vector3.one;
+        var custom = effectGO.GetInterface<ICustomAnimationEffect>();
+        var shown  = effectGO.GetComponent<Effect>();
+        if (custom != null)
+            yield return StartCoroutine(custom.DoCustomStuff(null, shown, null));
+        else if (shown.DestroyViaLifetime && shown.Lifetime > 0f)
+            yield return new WaitForSeconds(shown.Lifetime * 0.33f);
+    }
+
     public IEnumerator ShowBattleChat(List<Chat> chat)
 	{
 		MasterManager.Instance.inBattleChat = true;
@@ -535,7 +762,7 @@ public partial class BattleManager : MonoBehaviour
         _battleGoldGained += goldGained;
     }
 
-    public void UpdateMonsterSlotDepths(bool inBattle)
+    public void UpdateMonsterSlotDepths(bool inBattle = false)
     {
         _monsterSlots.depth = inBattle ? _monsterSlotsDepthBattle : _monsterSlotsDepthDefault;
     }
@@ -700,18 +927,19 @@ public partial class BattleManager : MonoBehaviour
         }
     }
 	#region Battle Chat (Not Dead Code, just Unused)
-	public bool CurrentBattleHasUnseenDialog(int index)
+	public bool CurrentBattleHasUnseenDialog(int index = -1)
 	{
 		bool chatFound = false;
 		if (questHasBattleHalfDialog)
 		{
-			// A chat index counts only while its HP-threshold dialog is still pending.
-			chatFound |= GameManager.Instance.CurrentQuest.chatBattleHalfHP.Find(x => x.index == index) != null;
+			// A chat index counts only while its HP-threshold dialog is still pending; index -1
+			// counts any chat.
+			chatFound |= GameManager.Instance.CurrentQuest.chatBattleHalfHP.Find(x => index < 0 || x.index == index) != null;
 		}
 
 		if (questHasBattleQuarterDialog)
 		{
-			chatFound |= GameManager.Instance.CurrentQuest.chatBattleQuarterHP.Find(x => x.index == index) != null;
+			chatFound |= GameManager.Instance.CurrentQuest.chatBattleQuarterHP.Find(x => index < 0 || x.index == index) != null;
 		}
 
 		return chatFound;

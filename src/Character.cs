@@ -2512,7 +2512,7 @@ public abstract class Character : MonoBehaviour
     /// <param name="dontSetDelay">True if it's the sound effect should not be delayed by the effect duration.</param>
     /// <param name="caster">Character that instantiated the skill producing the effect.</param>
     /// <returns></returns>
-    public GameObject CreateEffect(string name, bool loop,
+    public GameObject CreateEffect(string name, bool loop = false,
                                    string audioEffect = "", bool ignoreIfExists = false,
                                    bool dontSetDelay = false, Character caster = null)
     {

@@ -226,7 +226,7 @@ public class ChatManager : MonoBehaviour
     /// _callbackTime counts down once per shown line, and the callback object is told when it
     /// reaches zero.
     /// </summary>
-    public void AddChat(List<Chat> chats, GameObject callbackObj)
+    public void AddChat(List<Chat> chats, GameObject callbackObj = null)
     {
         chats.ForEach((obj) =>
         {
@@ -308,7 +308,7 @@ public class ChatManager : MonoBehaviour
         return Speaker.Master;
     }
 
-    public void RandomChat(ChatCategory category, float probability)
+    public void RandomChat(ChatCategory category, float probability = 1f)
     {
         RandomChat(category, probability, -1);
     }

@@ -37,8 +37,46 @@ public class Condition : MonoBehaviour
     public ConditionType condition;
     public AttributeRollType attributeRoll;
 
+    /// <summary>
+    /// Flat damage per level added to attacks made by a character carrying this condition
+    /// (negative for weakening ones), and to attacks made against a character carrying it.
+    /// </summary>
+    [SerializeField]
+    int _bonusDamageUsing;
+
+    [SerializeField]
+    int _bonusDamageTarget;
+
     public Character target { get; set; }
     public int level { get; private set; }
+
+    /// <summary>
+    /// The condition every critical hit inflicts before the item and class ones: the library's
+    /// Wound.
+    /// </summary>
+    public static Condition Critical
+    {
+        get
+        {
+            return GameLibrary.Instance.conditions.Find(X => X.condition == ConditionType.Wound);
+        }
+    }
+
+    /// <summary>
+    /// Bonus per level when the bearer attacks; the caller passes the attacker, i.e. the bearer.
+    /// </summary>
+    public int BonusDamageUsing(Character attacker)
+    {
+        return _bonusDamageUsing;
+    }
+
+    /// <summary>
+    /// Bonus per level when the bearer is attacked by the given attacker.
+    /// </summary>
+    public int BonusDamageTarget(Character attacker)
+    {
+        return _bonusDamageTarget;
+    }
 
     public int damageIncreaseOverTime
     {

@@ -143,7 +143,7 @@ public class ControllerSelector : MonoBehaviour
         // TAVERN Filters
         if (_buttons[_currentIndex].GetComponent<TavernSlotDrag>() != null)
         {
-            var tavern = ScreenHelper.Instance.GetScreen<TavernScreen>(PanelStates.Tavern);
+            var tavern = ScreenHelper.Instance.GetScreen<TavernScreen>("Panel-Tavern");
 
             if (Vector3.right.AxisCompareTo(movement, 0.75f))
             {

@@ -319,6 +319,73 @@ public partial class CraftingScreenWide : MonoBehaviour, IInputListener, IInputK
         StartCoroutine(_recipeUpdateEnumerator);
     }
 
+    /// <summary>
+    /// Rebuilds the recipe list from the recipes the party knows (CampaignSave.UnlockedRecipes),
+    /// sorted by the current sorter, a few rows a frame. Generic recipes show their kinds' sprites.
+    /// </summary>
+    private IEnumerator UpdateRecipeCoroutine()
+    {
+        UpdateSortArrows();
+        // The old rows are removed first, so the new ones are not mixed with them.
+        if (_disablePrevRecipeHightlight != null)
+        {
+            _disablePrevRecipeHightlight();
+        }
+        _disablePrevRecipeHightlight = null;
+        recipeScrollHighlight.enabled = false;
+        ControllerSelector.Instance.Close(false);
+        while (recipeScrollViewNest.childCount > 0)
+        {
+            Transform child = recipeScrollViewNest.GetChild(0);
+            child.parent = null;
+            Destroy(child.gameObject);
+        }
+
+        List<string> ids = new List<string>();
+        if (SaveManager.Instance != null && SaveManager.Instance.CampaignSave != null && SaveManager.Instance.CampaignSave.UnlockedRecipes != null)
+        {
+            ids = SaveManager.Instance.CampaignSave.UnlockedRecipes.Distinct().Where(X => CraftRecipeStorage.Instance.GetRecipeWithId(X) != null).ToList();
+        }
+        ids.Sort(GetCurrentSorter());
+
+        float y = 0f;
+        for (int i = 0; i < ids.Count; ++i)
+        {
+            ICraftRecipe recipe = CraftRecipeStorage.Instance.GetRecipeWithId(ids[i]);
+            if (recipe is GenericRecipe)
+            {
+                List<GenericIngType> types = (recipe as GenericRecipe).GenericIngredients;
+                RecipeListItem clone = recipeListPrefab.Instantiate<RecipeListItem>(recipeScrollViewNest, new Vector3(0, y));
+                clone.recipe = recipe;
+                List<string> sprites = types.ConvertAll<string>(X =>
+                {
+                    string sprite, title, text;
+                    GetGenericDescription(X, out sprite, out title, out text);
+                    return sprite;
+                });
+                SetRecipeListItemGfx(clone, ref y, sprites, "enchant_recipes_general_enchanted");
+                for (int t = 0; t < types.Count && t < clone.ingredients.Count; ++t)
+                {
+                    SetGenericRecipeListItemInput(clone.ingredients[t].gameObject, types[t]);
+                }
+                SetGenericRecipeListItemInput(clone.result.gameObject, GenericIngType.Result);
+            }
+            else
+            {
+                CreateRecipe(recipe, ref y);
+            }
+            // A few rows a frame keep the screen responsive while a long list is built.
+            if (i % 10 == 9)
+            {
+                yield return null;
+            }
+        }
+
+        recipeScrollView.ResetPosition();
+        recipeScrollView.verticalScrollBar.value = _recipesHelper.ScrollPos;
+        _recipeUpdateEnumerator = null;
+    }
+
     private void CreateRecipe(ICraftRecipe recipe, ref float y)
     {
         List<Item> ingredients = recipe.Ingredients;

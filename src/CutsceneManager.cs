@@ -1074,7 +1074,7 @@ public class CutsceneManager : MonoBehaviour
         // open.
         if (chatballoon._selection != 1)
         {
-            ParadoxLoginPopup popup = KyyExtensions.Instantiate(GameLibrary.Instance.paradoxLoginPopupPrefab, ScreenHelper.Instance.transform, Vector3.zero);
+            ParadoxLoginPopup popup = JalririaExtensions.Instantiate<ParadoxLoginPopup>(GameLibrary.Instance.paradoxLoginPopupPrefab, ScreenHelper.Instance.transform, Vector3.zero);
             bool? success = null;
             popup.completeDel = delegate (bool X) { success = X; };
             while (success == null) { yield return null; }
@@ -1082,7 +1082,7 @@ public class CutsceneManager : MonoBehaviour
         }
         else
         {
-            ParadoxLoginPopup popup = KyyExtensions.Instantiate(GameLibrary.Instance.paradoxLoginPopupPrefab, ScreenHelper.Instance.transform, Vector3.zero);
+            ParadoxLoginPopup popup = JalririaExtensions.Instantiate<ParadoxLoginPopup>(GameLibrary.Instance.paradoxLoginPopupPrefab, ScreenHelper.Instance.transform, Vector3.zero);
             bool? success = null;
             popup.completeDel = delegate (bool X) { success = X; };
             popup.RegisterPressed();

@@ -11,14 +11,14 @@ public class DefeatScreen : MonoBehaviour, IInputListener, IInputKeyListener {
     void OnEnable()
     {
         OnControllerChange();
-        KyyInputManager.RegisterListener(this);
+        JalririaInputManager.RegisterListener(this);
     }
 
     void OnDisable()
     {
         // Music returns to the place's track however this screen closes.
         MediaLibrary.Instance.PlayMusicFromPlace(true);
-        KyyInputManager.UnregisterListener(this);
+        JalririaInputManager.UnregisterListener(this);
     }
 
     public void OnControllerChange()

@@ -22,11 +22,19 @@ public class DelayManager : MonoBehaviour {
 	[SerializeField]private float _characterPostActionDelay;
 	[SerializeField]private float _characterPreActionDelay;
 	/// <summary>
-	/// Only the floater and location-name delays have code defaults; the other fields are zero
-	/// unless serialized.
+	/// Only the floater and location-name delays and the attack-step delays below have code
+	/// defaults; the other fields are zero unless serialized.
 	/// </summary>
 	[SerializeField]private float _floaterDelay = .25f;
 	[SerializeField]private float _locationNameDisplayDelay = 2f;
+	[SerializeField]private float _characterEarlyCounterDelay = .5f;
+	[SerializeField]private float _characterPassiveActivationDelay = .5f;
+	[SerializeField]private float _characterWorseInitiativeDelay = .25f;
+	[SerializeField]private float _characterPrePassivesCriticalEffect = .25f;
+	[SerializeField]private float _characterPreCriticalPassivesDelay = .1f;
+	[SerializeField]private float _characterSuccesfulHitDelay = .25f;
+	[SerializeField]private float _characterOnDealingDamageDelay = .1f;
+	[SerializeField]private float _characterSkillDelay = .25f;
 
 	/// <summary>
 	/// Setters let gameplay code change pacing at runtime; the change is shared by every reader of
@@ -49,6 +57,14 @@ public class DelayManager : MonoBehaviour {
 	public float CharacterPostActionDelay { set { _characterPostActionDelay = value; } get { return _characterPostActionDelay; } }
 	public float CharacterPreActionDelay { set { _characterPreActionDelay = value; } get { return _characterPreActionDelay; } }
 	public float LocationNameDisplayDelay { set { _locationNameDisplayDelay = value; } get { return _locationNameDisplayDelay; } }
+	public float CharacterEarlyCounterDelay { set { _characterEarlyCounterDelay = value; } get { return _characterEarlyCounterDelay; } }
+	public float CharacterPassiveActivationDelay { set { _characterPassiveActivationDelay = value; } get { return _characterPassiveActivationDelay; } }
+	public float CharacterWorseInitiativeDelay { set { _characterWorseInitiativeDelay = value; } get { return _characterWorseInitiativeDelay; } }
+	public float CharacterPrePassivesCriticalEffect { set { _characterPrePassivesCriticalEffect = value; } get { return _characterPrePassivesCriticalEffect; } }
+	public float CharacterPreCriticalPassivesDelay { set { _characterPreCriticalPassivesDelay = value; } get { return _characterPreCriticalPassivesDelay; } }
+	public float CharacterSuccesfulHitDelay { set { _characterSuccesfulHitDelay = value; } get { return _characterSuccesfulHitDelay; } }
+	public float CharacterOnDealingDamageDelay { set { _characterOnDealingDamageDelay = value; } get { return _characterOnDealingDamageDelay; } }
+	public float CharacterSkillDelay { set { _characterSkillDelay = value; } get { return _characterSkillDelay; } }
 	/// <summary>
 	/// Null until Awake runs, so callers in another object's Awake may see null depending on script
 	/// order.

@@ -304,7 +304,7 @@ public static class FileFunctions
 
 
         SaveManager.SaveFileCollection savefileCollection = new SaveManager.SaveFileCollection();
-        savefileCollection.campaigns = new List<Campaign>();
+        savefileCollection.campaigns = new List<SaveData.Campaign>();
 
         BinaryReader reader = new BinaryReader(iStream, Encoding.UTF8);
 
@@ -356,7 +356,7 @@ public static class FileFunctions
                     firstFile = false;
                 }
 				else {
-					savefileCollection.campaigns.Add((Campaign)model.Deserialize(cs, null, typeof(Campaign)));
+					savefileCollection.campaigns.Add((SaveData.Campaign)model.Deserialize(cs, null, typeof(SaveData.Campaign)));
                 }
             }
         }
@@ -367,7 +367,7 @@ public static class FileFunctions
         // throw.
         foreach (KeyValuePair<int, string> namePair in savefileCollection.general.SaveGameNames)
         {
-			Campaign campaign = savefileCollection.campaigns.Find((Campaign X) => { return X.fileName == namePair.Value;});
+			SaveData.Campaign campaign = savefileCollection.campaigns.Find((SaveData.Campaign X) => { return X.fileName == namePair.Value;});
             if (campaign == null) {
                 namesToRemove.Add(namePair.Key);
             }

@@ -1192,7 +1192,7 @@ public class GameManager : MonoBehaviour {
 		
 		if (!IsCampaignLoaded)
 			return;
-		Campaign campaignSave = SaveManager.Instance.CampaignSave;
+		SaveData.Campaign campaignSave = SaveManager.Instance.CampaignSave;
 		if (campaignSave == null)
 			return;
 		Dictionary<string, int> placesVisited = campaignSave.PlacesVisited;

@@ -115,7 +115,7 @@ public static class Helper
 		return 0.2f * index;
 	}
 
-    public static PopupQuestion ShowGetMoreGoldQuestion(string message)
+    public static PopupQuestion ShowGetMoreGoldQuestion(string message = null)
     {
         Popup.QuestionOptions options = new Popup.QuestionOptions();
         options.Title(Language.Get("GetGoldDialog_Title"));
@@ -142,7 +142,7 @@ public static class Helper
 	/// more than five steps. Values of 5 and up are tavern players, cycling within 5 +
 	/// tavernPlayers.Count.
 	/// </summary>
-	public static int GetNextPlayer(int playerSelected, bool isNext)
+	public static int GetNextPlayer(int playerSelected, bool isNext = true)
 	{
 		bool firstLoop = playerSelected < 5;
 		if (firstLoop)
@@ -303,7 +303,7 @@ public static class Helper
         return newbie;
     }
 	
-	public static GameObject LabelEffect(string text, Vector3 position, float size, Vector3 velocity, Color color, bool useHalfBold, Transform parent = null)
+	public static GameObject LabelEffect(string text, Vector3 position, float size, Vector3 velocity, Color color, bool useHalfBold = false, Transform parent = null)
 	{
 		GameObject newbie = null;
 		if (useHalfBold)

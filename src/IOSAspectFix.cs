@@ -1,5 +1,5 @@
 using UnityEngine;
-using KyyResolutionChange;
+using static JalririaResolutionChange;
 
 public class IOSAspectFix : MonoBehaviour {
 	private void Awake() {

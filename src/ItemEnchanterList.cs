@@ -14,6 +14,11 @@ public class ItemEnchanterList : MonoBehaviour
 	public UISprite primaryEffect;
 	public UILabel price;
 	public UILabel count;
+	/// <summary>
+	/// The slot's place in the shop grid, in the order the slots were made.
+	/// </summary>
+	[HideInInspector]
+	public int index;
 
     private UIDragScrollView _scrollView;
 	

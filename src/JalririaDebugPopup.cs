@@ -57,7 +57,7 @@ public class JalririaDebugPopup : JalririaDebugUIElement
 		}
 
 		var popup = (GameObject.Instantiate(Resources.Load("JalririaDebug/Prefabs/Popup/Popup")) as GameObject).GetComponent<JalririaDebugPopup>();
-		popup.transform.SetParent(JalririaDebugCanvas.Instance.transform, false);
+		popup.transform.SetParent(KyyDebugCanvas.Instance.transform, false);
 		popup.Setup(title, text, options, popupClosed);
 		// Set before Pop so a Create call made during setup is queued instead of opening a second
 		// popup.
@@ -133,7 +133,7 @@ public class JalririaDebugPopup : JalririaDebugUIElement
 		else
 		{
 			// The debug screen is turned off only when no queued popup follows.
-			JalririaDebugCanvas.Instance.DebugScreenActive(false);
+			KyyDebugCanvas.Instance.DebugScreenActive(false);
 		}
 
 		Destroy(this.gameObject);
@@ -204,7 +204,7 @@ public class JalririaDebugPopup : JalririaDebugUIElement
 			return;
 
 		transitioning = true;
-		JalririaDebugCanvas.Instance.DebugScreenActive(true);
+		KyyDebugCanvas.Instance.DebugScreenActive(true);
 		Popped();
 	}
 

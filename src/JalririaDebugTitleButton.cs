@@ -10,7 +10,7 @@ public class JalririaDebugTitleButton : JalririaDebugUIElement
 	private Button button;
 
 	private GameObject activate;
-	private JalririaDebugCanvas.TitleItemPressed del;
+	private KyyDebugCanvas.TitleItemPressed del;
 
 	protected override void OnAwake()
 	{
@@ -19,7 +19,7 @@ public class JalririaDebugTitleButton : JalririaDebugUIElement
 		base.OnAwake();
 	}
 
-	public void Init(string text, GameObject activate, JalririaDebugCanvas.TitleItemPressed del)
+	public void Init(string text, GameObject activate, KyyDebugCanvas.TitleItemPressed del)
 	{
 		label.text = text;
 		this.activate = activate;

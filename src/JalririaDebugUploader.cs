@@ -9,7 +9,7 @@ public class JalririaDebugUploader : MonoBehaviour
 	public delegate void UploadCompleted(string error);
 
 	private UploadCompleted del;
-	private JalririaDebugLoader loader;
+	private KyyDebugLoader loader;
 
 	/// <summary>
 	/// Dynamically creates the uploader and once its done uploading it destroys itself.
@@ -22,7 +22,7 @@ public class JalririaDebugUploader : MonoBehaviour
 
 		var uploader = uploaderObject.AddComponent<JalririaDebugUploader> ();
 		if (showLoader) {
-			uploader.loader = JalririaDebugLoader.Create ("Uploading");
+			uploader.loader = KyyDebugLoader.Create ("Uploading");
 		}
 		uploader.del = del;
 		uploader.UploadData (type, data);
@@ -53,9 +53,9 @@ public class JalririaDebugUploader : MonoBehaviour
 		
 		if (loader != null) {
 			if (!string.IsNullOrEmpty (www.error)) {
-				JalririaDebugLoader.Remove ("Upload failed", www.error);
+				KyyDebugLoader.Remove ("Upload failed", www.error);
 			} else {
-				JalririaDebugLoader.Remove ("Upload finished", "Data uploaded successfully");
+				KyyDebugLoader.Remove ("Upload finished", "Data uploaded successfully");
 			}
 		}
 

@@ -29,6 +29,6 @@ public class JalririaDelegateDataholder : MonoBehaviour
 		this.floatParamValue = other.floatParamValue;
 		this.stringParamValue = other.stringParamValue;
 		this.boolParamValue = other.boolParamValue;
-		JalririaGames.JalririaExtensions.SetParams (this._del, this);
+		JalririaExtensions.SetParams (this._del, this);
 	}
 }

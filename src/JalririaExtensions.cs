@@ -208,7 +208,7 @@ public static class JalririaExtensions
 		tf.localScale = scale;
 	}
 
-	public static Coroutine DelayedAction( this MonoBehaviour mb, Action action, float delayInSec )
+	public static Coroutine DelayedAction( this MonoBehaviour mb, Action action, float delayInSec = 0f )
 	{
 		return mb.StartCoroutine(DelayedAction(action, delayInSec));
 	}
@@ -259,7 +259,7 @@ public static class JalririaExtensions
         return Vector2.Angle(lhs, rhs) < 40.0f;
     }
 
-    public static void SetPositionAndClampToScreen( this UIWidget widget, Vector3 position, bool isLocal, bool isPixelPerfect, int padding = 0 )
+    public static void SetPositionAndClampToScreen( this UIWidget widget, Vector3 position, bool isLocal, bool isPixelPerfect = true, int padding = 0 )
 	{
 		Transform widgetTransform = widget.transform;
 

@@ -71,7 +71,7 @@ public static class JalririaNGUITools {
 	/// </summary>
 	/// <param name="scrollView">Scroll view.</param>
 	/// <param name="localPosition">Local position to move the scrollview.</param>
-	public static void CenterScrollViewOnLocalPos(UIScrollView scrollView, Vector3 localPosition)
+	public static void CenterScrollViewOnLocalPos(this UIScrollView scrollView, Vector3 localPosition)
 	{
 		// Content that fits, with dragging disabled, stays where it is.
 		if (scrollView.disableDragIfFits && !scrollView.shouldMoveHorizontally && !scrollView.shouldMoveVertically)
@@ -130,7 +130,7 @@ public static class JalririaNGUITools {
 	/// <summary>
 	/// Springs toward the target instead of jumping there; strength is handed to SpringPanel.
 	/// </summary>
-	public static void CenterScrollViewOnLocalPosAnimated(UIScrollView scrollView, Vector3 localPos, float strength)
+	public static void CenterScrollViewOnLocalPosAnimated(this UIScrollView scrollView, Vector3 localPos, float strength)
 	{
 		UIPanel panel = scrollView.panel;
 		Vector4 clipRect = panel.baseClipRegion;

@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 /// Singleton overlay canvas that hosts the content panels and their title buttons, and notifies
 /// registered callbacks when the debug screen opens or closes.
 /// </summary>
-public class KyyDebugCanvas : KyyDebugUIElement
+public class KyyDebugCanvas : JalririaDebugUIElement
 {
     public delegate void KyyDebugCanvasActive(bool val);
     public delegate void TitleItemPressed(GameObject activate);
@@ -143,26 +143,26 @@ public class KyyDebugCanvas : KyyDebugUIElement
         RectTransform rt = debugButton.GetComponent<RectTransform>();
         if (rt != null)
         {
-            switch (KyyDebugSettings.Instance.debugButtonPosition)
+            switch (JalririaDebugSettings.Instance.debugButtonPosition)
             {
-                case KyyDebugSettings.DebugButtonPosition.TopLeft:
-                    rt.anchorMin = new Vector2(0.0f, 1.0f - KyyDebugSettings.Instance.debugButtonHeight);
-                    rt.anchorMax = new Vector2(KyyDebugSettings.Instance.debugButtonWidth, 1.0f);
+                case JalririaDebugSettings.DebugButtonPosition.TopLeft:
+                    rt.anchorMin = new Vector2(0.0f, 1.0f - JalririaDebugSettings.Instance.debugButtonHeight);
+                    rt.anchorMax = new Vector2(JalririaDebugSettings.Instance.debugButtonWidth, 1.0f);
                     break;
-                case KyyDebugSettings.DebugButtonPosition.TopRight:
-                    rt.anchorMin = new Vector2(1.0f - KyyDebugSettings.Instance.debugButtonWidth,
-                                               1.0f - KyyDebugSettings.Instance.debugButtonHeight);
+                case JalririaDebugSettings.DebugButtonPosition.TopRight:
+                    rt.anchorMin = new Vector2(1.0f - JalririaDebugSettings.Instance.debugButtonWidth,
+                                               1.0f - JalririaDebugSettings.Instance.debugButtonHeight);
                     rt.anchorMax = new Vector2(1.0f, 1.0f);
                     break;
-                case KyyDebugSettings.DebugButtonPosition.BottomLeft:
+                case JalririaDebugSettings.DebugButtonPosition.BottomLeft:
                     rt.anchorMin = new Vector2(0.0f, 0.0f);
-                    rt.anchorMax = new Vector2(KyyDebugSettings.Instance.debugButtonWidth,
-                                               KyyDebugSettings.Instance.debugButtonHeight);
+                    rt.anchorMax = new Vector2(JalririaDebugSettings.Instance.debugButtonWidth,
+                                               JalririaDebugSettings.Instance.debugButtonHeight);
                     break;
-                case KyyDebugSettings.DebugButtonPosition.BottomRight:
-                    rt.anchorMin = new Vector2(1.0f - KyyDebugSettings.Instance.debugButtonWidth,
+                case JalririaDebugSettings.DebugButtonPosition.BottomRight:
+                    rt.anchorMin = new Vector2(1.0f - JalririaDebugSettings.Instance.debugButtonWidth,
                                                0.0f);
-                    rt.anchorMax = new Vector2(1.0f, KyyDebugSettings.Instance.debugButtonHeight);
+                    rt.anchorMax = new Vector2(1.0f, JalririaDebugSettings.Instance.debugButtonHeight);
                     break;
             }
         };
@@ -175,20 +175,20 @@ public class KyyDebugCanvas : KyyDebugUIElement
     /// </summary>
     void LoadPanels()
     {
-        foreach (KyyDebugSettings.ContentPanel prefab in KyyDebugSettings.Instance.contentPanels)
+        foreach (JalririaDebugSettings.ContentPanel prefab in JalririaDebugSettings.Instance.contentPanels)
         {
             GameObject panel = Instantiate(prefab.panel) as GameObject;
             panel.transform.SetParent(contentPanel.transform, false);
 
             panels.Add(panel);
 
-            KyyDebugUIElement ui = panel.GetComponent<KyyDebugUIElement>();
+            JalririaDebugUIElement ui = panel.GetComponent<JalririaDebugUIElement>();
             ui.Initialize();
 
             GameObject titleItem = Instantiate(titleButtonPrefab) as GameObject;
             titleItem.transform.SetParent(titlePanel.transform, false);
 
-            KyyDebugTitleButton titleButton = titleItem.GetComponent<KyyDebugTitleButton>();
+            JalririaDebugTitleButton titleButton = titleItem.GetComponent<JalririaDebugTitleButton>();
             titleButton.Init(prefab.name, panel, ActivatePanel);
         }
     }

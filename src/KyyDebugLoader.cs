@@ -6,7 +6,7 @@ using System.Text;
 /// <summary>
 /// Modal "Loading..." indicator; at most one exists at a time, tracked in currentLoader.
 /// </summary>
-public class KyyDebugLoader : KyyDebugUIElement
+public class KyyDebugLoader : JalririaDebugUIElement
 {
     public delegate void LoadingComplete();
 
@@ -114,7 +114,7 @@ public class KyyDebugLoader : KyyDebugUIElement
         yield return null;
         if (showPopupAtEnd)
         {
-            KyyDebugPopup.Create(popupTitle, popupDescription, null, new string[] { "OK" });
+            JalririaDebugPopup.Create(popupTitle, popupDescription, null, new string[] { "OK" });
         }
         KyyDebugCanvas.Instance.DebugScreenActive(false);
         RemoveLoader();

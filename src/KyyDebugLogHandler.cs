@@ -151,14 +151,14 @@ public class KyyDebugLogHandler : MonoBehaviour
             requestedLogs.Sort(CompareTime);
             if (limit == 0)
             {
-                limit = KyyDebugSettings.Instance.shownLogItems;
+                limit = JalririaDebugSettings.Instance.shownLogItems;
             }
             if (limit > requestedLogs.Count)
             {
                 limit = requestedLogs.Count;
             }
 
-            limit = Mathf.Min(limit, KyyDebugSettings.Instance.shownLogItems);
+            limit = Mathf.Min(limit, JalririaDebugSettings.Instance.shownLogItems);
             
             requestedLogs = requestedLogs.GetRange(requestedLogs.Count - limit, limit);
 
@@ -180,7 +180,7 @@ public class KyyDebugLogHandler : MonoBehaviour
         {
             requestedLogs.Sort(CompareTime);
 
-            int limit = Mathf.Min(requestedLogs.Count, KyyDebugSettings.Instance.maxUploadedLogs);
+            int limit = Mathf.Min(requestedLogs.Count, JalririaDebugSettings.Instance.maxUploadedLogs);
 
             requestedLogs = requestedLogs.GetRange(requestedLogs.Count - limit, limit);
             
@@ -204,7 +204,7 @@ public class KyyDebugLogHandler : MonoBehaviour
     public static string ConvertLogsToString()
     {
         StringBuilder sb = new StringBuilder();
-        sb.Append(string.Format("\"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\"\n", "Platform", KyyDebugSettings.GetPlatform(), "Device", KyyDebugSettings.GetDevice(), string.Empty));
+        sb.Append(string.Format("\"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\"\n", "Platform", JalririaDebugSettings.GetPlatform(), "Device", JalririaDebugSettings.GetDevice(), string.Empty));
         sb.Append(string.Format("\"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\"\n", "Time", "LogType", "LogString", "StackTrace", "Scene"));
         foreach (Log log in GetLogsForUpload())
         {

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// One row in the log list; its label and colors come from the log it is given.
 /// </summary>
-public class KyyDebugLogItem : KyyDebugUIElement
+public class KyyDebugLogItem : JalririaDebugUIElement
 {
     [SerializeField] Text label;
     [SerializeField] Button btn;
@@ -32,7 +32,7 @@ public class KyyDebugLogItem : KyyDebugUIElement
 
     void SetupColors()
     {
-        KyyDebugSettings.LogColor color = KyyDebugSettings.GetLogColorForType(mLog.logType);
+        JalririaDebugSettings.LogColor color = JalririaDebugSettings.GetLogColorForType(mLog.logType);
         label.color = color.m_NormalColor;
 
         ColorBlock cb = new ColorBlock();

@@ -50,8 +50,8 @@ public class KyyDebugLogPanel : KyyDebugPanel
         logButtonPrefab = Resources.Load<GameObject>("KyyDebug/Prefabs/Other/Log Button");
         toggleButtonPrefab = Resources.Load<GameObject>("KyyDebug/Prefabs/Other/Toggle Button");
 
-        loggedTypes = new List<LogType>(KyyDebugSettings.Instance.loggedTypes);
-        alertedLogTypes = new List<LogType>(KyyDebugSettings.Instance.alertedLogTypes);
+        loggedTypes = new List<LogType>(JalririaDebugSettings.Instance.loggedTypes);
+        alertedLogTypes = new List<LogType>(JalririaDebugSettings.Instance.alertedLogTypes);
         logItems = new List<KyyDebugLogItem>();
         unusedLogItems = new List<KyyDebugLogItem>();
 
@@ -149,7 +149,7 @@ public class KyyDebugLogPanel : KyyDebugPanel
             go = unusedLogItems[0].gameObject;
             unusedLogItems.RemoveAt(0);
         }
-        else if (logItems.Count < KyyDebugSettings.Instance.shownLogItems)
+        else if (logItems.Count < JalririaDebugSettings.Instance.shownLogItems)
         {
             go = Instantiate(logButtonPrefab) as GameObject;
         }
@@ -258,7 +258,7 @@ public class KyyDebugLogPanel : KyyDebugPanel
     {
         if (!string.IsNullOrEmpty(logsAsString))
         {
-            KyyDebugUploader.Upload("csv", logsAsString, true, UploadCompleted);
+            JalririaDebugUploader.Upload("csv", logsAsString, true, UploadCompleted);
         }
     }
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 using UnityEngine.UI;
 
-public class KyyDebugLogTypeToggle : KyyDebugUIElement
+public class KyyDebugLogTypeToggle : JalririaDebugUIElement
 {
     [SerializeField] Toggle toggle;
     [SerializeField] Text label;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class KyyDebugPanel : KyyDebugUIElement
+public class KyyDebugPanel : JalririaDebugUIElement
 {
     public virtual void Activate()
     {
@@ -11,7 +11,7 @@ public class KyyDebugPanel : KyyDebugUIElement
     {
         if (!string.IsNullOrEmpty(data))
         {
-            KyyDebugUploader.Upload(type, data, true, UploadCompleted);
+            JalririaDebugUploader.Upload(type, data, true, UploadCompleted);
         }
     }
 

@@ -25,7 +25,7 @@ public class LoadGameButton : MonoBehaviour
         get { return _loadButton.ButtonSprite.height; }
     }
 
-    public void Setup(Campaign save, int slotIndex, System.Action<int> loadSaveCallback, System.Action<int> deleteSaveCallback, MonoBehaviour callbackTarget)
+    public void Setup(SaveData.Campaign save, int slotIndex, System.Action<int> loadSaveCallback, System.Action<int> deleteSaveCallback, MonoBehaviour callbackTarget)
     {
         // A null save or a save with no place is shown as a new-game entry, with days, delete,
         // marker and heads hidden.

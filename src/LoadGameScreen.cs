@@ -52,7 +52,7 @@ public class LoadGameScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
 
         for (int i = 0; i < SaveManager.MAX_SAVE_SLOTS; ++i)
         {
-            Campaign campaignData = null;
+            SaveData.Campaign campaignData = null;
 
             // A slot that fails to load is still shown, given null campaign data, as an empty
             // slot.
@@ -257,7 +257,7 @@ public class LoadGameScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
 
         int index = currentSelectedGame;
         // Changes the loaded campaign save, not the one read from the chosen slot index.
-        Campaign newSave = SaveManager.Instance.CampaignSave;
+        SaveData.Campaign newSave = SaveManager.Instance.CampaignSave;
         if (newSave.NewGamePlusAvailable)
         {
             newSave.NewGamePlusAvailable = false;

@@ -168,7 +168,7 @@ public class MagazineScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
 					// including inactive ones; each view switch closes it first.
 					if (!ControllerSelector.Instance.Initialized)
 					{
-						ControllerSelector.Instance.Init(selectItem:false, allowSelectionLessMovement:true, currentIndex:0, buttons:magazineCoverList.ToArray());
+						ControllerSelector.Instance.Init(false, true, 0, magazineCoverList.ToArray());
 					}
 					ControllerSelector.Instance.Move(movement);
 					if (ControllerSelector.Instance.CurrentSelection != null &&
@@ -181,7 +181,7 @@ public class MagazineScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
 				{
 					if(!ControllerSelector.Instance.Initialized)
 					{
-						ControllerSelector.Instance.Init(selectItem:false, allowSelectionLessMovement:true, currentIndex:0, buttons:GetMagazineContentButtons().ToArray());
+						ControllerSelector.Instance.Init(false, true, 0, GetMagazineContentButtons().ToArray());
 					}
 					ControllerSelector.Instance.Move(movement);
 					if (ControllerSelector.Instance.CurrentSelection != null &&

@@ -6,7 +6,7 @@ using GarbeRio;
 using ProtoBuf;
 using UnityEngine;
 
-public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovementAxisListener, IFullInputListener
+public class MapScreen : JalririaGames.JalririaBehaviour, IInputListener, IInputKeyListener, IMovementAxisListener, IFullInputListener
 {
 	private enum TravelResult
 	{
@@ -76,7 +76,7 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 	public bool travelling;
 
 	[SerializeField]
-	private KyySimpleButton _travelButton;
+	private JalririaSimpleButton _travelButton;
 
 	[SerializeField]
 	private GameObject controllerBG;
@@ -195,7 +195,7 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 			}
 			PopulateMap();
 			SelectPlace(GameManager.Instance.Place);
-			KyyResolutionChange.ResolutionChanged.Listen(ResizeMap);
+			JalririaResolutionChange.ResolutionChanged.Listen(ResizeMap);
 			if (scrollView.panel != null)
 			{
 				FocusOn(GameManager.Instance.placeGO.position, false);
@@ -208,7 +208,7 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 					SetCurrentPlaceGraphics();
 				});
 			}
-			KyyInputManager.RegisterListener(this);
+			JalririaInputManager.RegisterListener(this);
 		}
 	}
 
@@ -308,9 +308,9 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 			MapLocationRef componentInChildren = gameObject.GetComponentInChildren<MapLocationRef>();
 			componentInChildren.icon.spriteName = place2.icon;
 			componentInChildren.icon.MakePixelPerfect();
-			gameObject.GetComponentInChildren<KyySimpleButton>().SetClickDelegate("SelectPlace", this, place2.name);
-			gameObject.GetComponentInChildren<KyySimpleButton>().SetMouseOverEnterDelegate("HighlightPlace", this, place2.name);
-			gameObject.GetComponentInChildren<KyySimpleButton>().SetMouseOverLeftDelegate("RemoveHighlight", this);
+			gameObject.GetComponentInChildren<JalririaSimpleButton>().SetClickDelegate("SelectPlace", this, place2.name);
+			gameObject.GetComponentInChildren<JalririaSimpleButton>().SetMouseOverEnterDelegate("HighlightPlace", this, place2.name);
+			gameObject.GetComponentInChildren<JalririaSimpleButton>().SetMouseOverLeftDelegate("RemoveHighlight", this);
 			UISprite notice = componentInChildren.notice;
 			Quest currentQuest = GameManager.Instance.CurrentQuest;
 			bool showNotice;
@@ -391,8 +391,8 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 	/// </summary>
 	private void SetCurrentPlaceGraphics()
 	{
-		List<KyySimpleButton> list = new List<KyySimpleButton>(nest.GetComponentsInChildren<KyySimpleButton>());
-		foreach (KyySimpleButton item in list)
+		List<JalririaSimpleButton> list = new List<JalririaSimpleButton>(nest.GetComponentsInChildren<JalririaSimpleButton>());
+		foreach (JalririaSimpleButton item in list)
 		{
 			if (item.transform.parent.GetComponent<UISprite>().spriteName == _selectedIconName)
 			{
@@ -400,7 +400,7 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 				break;
 			}
 		}
-		foreach (KyySimpleButton item2 in list)
+		foreach (JalririaSimpleButton item2 in list)
 		{
 			if (item2.GetDataholder().stringParamValue == GameManager.Instance.placeGO.name)
 			{
@@ -416,7 +416,7 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 		{
 			return;
 		}
-		List<KyySimpleButton> list = new List<KyySimpleButton>(nest.GetComponentsInChildren<KyySimpleButton>());
+		List<JalririaSimpleButton> list = new List<JalririaSimpleButton>(nest.GetComponentsInChildren<JalririaSimpleButton>());
 		// Clicking the current place again only recentres. Clicking an already selected other
 		// place starts travel, except on the gamepad's first move, so that initial focus does not
 		// trigger a journey.
@@ -435,7 +435,7 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 				StartTravel();
 				return;
 			}
-			foreach (KyySimpleButton item in list)
+			foreach (JalririaSimpleButton item in list)
 			{
 				if (item.GetDataholder().stringParamValue == placeSelected)
 				{
@@ -444,7 +444,7 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 					break;
 				}
 			}
-			foreach (KyySimpleButton item2 in list)
+			foreach (JalririaSimpleButton item2 in list)
 			{
 				if (item2.GetDataholder().stringParamValue == placeName)
 				{
@@ -1049,14 +1049,14 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 	{
 		Travelling = false;
 		StopAllCoroutines();
-		ScreenHelper.Instance.Trigger((!BattleOnArrival) ? PanelStates.Town : PanelStates.Dungeon);
+		ScreenHelper.Instance.Trigger((!BattleOnArrival) ? PanelStates.DungeonMasterMenu : PanelStates.Dungeon);
 	}
 
 	private void OnDisable()
 	{
-		KyyResolutionChange.ResolutionChanged.Unlisten(ResizeMap);
+		JalririaResolutionChange.ResolutionChanged.Unlisten(ResizeMap);
 		ControllerSelector.Instance.Close(false);
-		KyyInputManager.UnregisterListener(this);
+		JalririaInputManager.UnregisterListener(this);
 	}
 
 	private bool BattleOnArrival
@@ -1176,10 +1176,10 @@ public class MapScreen : KyyBehaviour, IInputListener, IInputKeyListener, IMovem
 		{
 			if (!ControllerSelector.Instance.Initialized)
 			{
-				List<KyySimpleButton> btnlist = new List<KyySimpleButton>(scrollView.GetComponentsInChildren<KyySimpleButton>());
+				List<JalririaSimpleButton> btnlist = new List<JalririaSimpleButton>(scrollView.GetComponentsInChildren<JalririaSimpleButton>());
 				// Starts the gamepad selector on the selected place's button; FindIndex returns -1
 				// when none matches.
-				ControllerSelector.Instance.Init(false, false, btnlist.FindIndex((KyySimpleButton x) => x.GetDataholder().stringParamValue == placeSelected), btnlist.ToArray());
+				ControllerSelector.Instance.Init(false, false, btnlist.FindIndex((JalririaSimpleButton x) => x.GetDataholder().stringParamValue == placeSelected), btnlist.ToArray());
 				ControllerSelector.Instance.acquistionStrength = 2f;
 			}
 			ControllerSelector.Instance.Move(movement);

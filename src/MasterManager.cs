@@ -317,7 +317,7 @@ public class MasterManager : MonoBehaviour
 
         if (!GameManager.Instance.players.ContainsKey(lastSelectedChair))
         {
-            lastSelectedChair = Helper.GetNextPlayer(-1, included : true);
+            lastSelectedChair = Helper.GetNextPlayer(-1, isNext : true);
         }
         if (GameManager.Instance.players.Count == 0)
         {
@@ -366,7 +366,7 @@ public class MasterManager : MonoBehaviour
 	public void Enchanter()
 	{
 		// Selects the first player so the shop opens with a character chosen.
-		lastSelectedChair = Helper.GetNextPlayer(-1, included : true);
+		lastSelectedChair = Helper.GetNextPlayer(-1, isNext : true);
 		if (GameManager.Instance.IsPC)
 		{
 			ScreenHelper.Instance.Trigger(PanelStates.ShopWide);
@@ -394,7 +394,7 @@ public class MasterManager : MonoBehaviour
 
     public void Stash()
     {
-		lastSelectedChair = Helper.GetNextPlayer(-1, included : true);
+		lastSelectedChair = Helper.GetNextPlayer(-1, isNext : true);
 		if (GameManager.Instance.IsPC)
 		{
 			ScreenHelper.Instance.Trigger(PanelStates.StashWide);
@@ -407,7 +407,7 @@ public class MasterManager : MonoBehaviour
 
 	public void Search()
 	{
-		lastSelectedChair = Helper.GetNextPlayer(-1, included : true);
+		lastSelectedChair = Helper.GetNextPlayer(-1, isNext : true);
 		ScreenHelper.Instance.Trigger(PanelStates.Search);
 	}
 

@@ -309,14 +309,18 @@ public class MonsterCharacter : Character
         }
     }
 
-    public IEnumerator TutorialActionAttack(Character target, int damage, bool crit)
+    /// <summary>
+    /// In cinematic mode the punch effect is the plain one, not one picked from a critical
+    /// condition.
+    /// </summary>
+    public IEnumerator TutorialActionAttack(Character target, int damage, bool crit = false, bool cinematicMode = false)
     {
         if(target == null)
         {
             Debug.LogError("Tutorial attack taget not set!");
         }
         string effect = string.Empty;
-        Condition cond = monsterCriticalConditions.GetRandomItem();
+        Condition cond = cinematicMode ? null : monsterCriticalConditions.GetRandomItem();
 
         if (cond != null)
         {

@@ -96,7 +96,7 @@ public class NewPlayerCustomization : NewPlayerScreen.Customization {
 		get{return 0;}
 	}
 
-	void NewPlayerScreen.Customization.UpdateButton (KyySimpleButton button, Character selectedChar)
+	void NewPlayerScreen.Customization.UpdateButton (JalririaSimpleButton button, Character selectedChar)
 	{
 		button.Text = AddButtonText (selectedChar);
 		button.ButtonSprite.spriteName = this.AddButtonSprite;

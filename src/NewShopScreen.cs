@@ -70,11 +70,11 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
 
     // Inspector lists for items
     [SerializeField]
-    private KyySimpleTab _tabEquipment;
+    private JalririaSimpleTab _tabEquipment;
     [SerializeField]
-    private KyySimpleTab _tabTrinkets;
+    private JalririaSimpleTab _tabTrinkets;
     [SerializeField]
-    private KyySimpleTab _tabConsumables;
+    private JalririaSimpleTab _tabConsumables;
     [SerializeField]
     private GameObject _stashTitle;
     [SerializeField]
@@ -119,7 +119,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
 
     public GameObject Closer;
 
-    private Dictionary<KyySimpleTab, KyyTabHelper> _tabHelpers = new Dictionary<KyySimpleTab, KyyTabHelper>();
+    private Dictionary<JalririaSimpleTab, JalririaTabHelper> _tabHelpers = new Dictionary<JalririaSimpleTab, JalririaTabHelper>();
 
     private void Awake()
     {
@@ -149,9 +149,9 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         }
 
         _tabHelpers.Clear();
-        _tabHelpers.Add(_tabConsumables, new KyyTabHelper("TabHelper_Consumables"));
-        _tabHelpers.Add(_tabEquipment, new KyyTabHelper("TabHelper_Equipment"));
-        _tabHelpers.Add(_tabTrinkets, new KyyTabHelper("TabHelper_Trinkets"));
+        _tabHelpers.Add(_tabConsumables, new JalririaTabHelper("TabHelper_Consumables"));
+        _tabHelpers.Add(_tabEquipment, new JalririaTabHelper("TabHelper_Equipment"));
+        _tabHelpers.Add(_tabTrinkets, new JalririaTabHelper("TabHelper_Trinkets"));
 
         // Keeps 30 list slots pooled, so rebuilds reuse instances through Spawn.
         listPrefab.CreatePool(30);
@@ -206,18 +206,18 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
 
         UpdateScreen();
 
-        KyyResolutionChange.ScreenOrientationChanged.Listen(ScreenOrientationChanged);
-        bgDeco.Reveal(KyyResolutionChange.IsLandscape(), false);
+        JalririaResolutionChange.ScreenOrientationChanged.Listen(ScreenOrientationChanged);
+        bgDeco.Reveal(JalririaResolutionChange.IsLandscape(), false);
 
-        KyyInputManager.RegisterListener(this);
+        JalririaInputManager.RegisterListener(this);
     }
 
     private void OnDisable()
     {
-        KyyResolutionChange.ScreenOrientationChanged.Unlisten(ScreenOrientationChanged);
+        JalririaResolutionChange.ScreenOrientationChanged.Unlisten(ScreenOrientationChanged);
 
         // Stored per-tab scroll positions and selections last only while the screen is open.
-        foreach (KeyValuePair<KyySimpleTab, KyyTabHelper> pair in _tabHelpers)
+        foreach (KeyValuePair<JalririaSimpleTab, JalririaTabHelper> pair in _tabHelpers)
         {
             pair.Value.ScrollPos = 0.0f;
             pair.Value.SelectedIndex = 0;
@@ -226,7 +226,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
 
         ControllerSelector.Instance.Close(false);
 
-        KyyInputManager.UnregisterListener(this);
+        JalririaInputManager.UnregisterListener(this);
     }
 
     private void SkinInterface()
@@ -285,9 +285,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         const int frameTimeLimitInMillis = 4;
         float lastFrameTime = Time.time;
 
-        Dictionary<Item, int> items = GlobalState.Team != null
-            ? GetTabItems(GlobalState.Team.PartyInventory.ItemsAvailable)
-            : MyPersistentDataLocal.Instance.Inventory.ContentsWithCount;
+        Dictionary<Item, int> items = GetTabItems(custom.Items);
 
         int slotCount = 0;
         int index = 0;
@@ -366,7 +364,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         // Select something
         if (ControllerSelector.Instance.Initialized)
         {
-            KyyNGUITools.CenterScrollViewOnLocalPos(scrollView, nestHighLight.transform.localPosition);
+            JalririaNGUITools.CenterScrollViewOnLocalPos(scrollView, nestHighLight.transform.localPosition);
         }
         else
         {
@@ -391,7 +389,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         theItem.itemDescription = item.Description;
         theItem.itemSprite.spriteName = item.SpriteName;
         theItem.itemSprite.enabled = true;
-        theItem.itemPrice = "[icon_gold]" + item.PriceWithDiscounts.NumberToHuman();
+        theItem.itemPrice = "[icon_gold]" + Helper.NumberToHuman(item.PriceWithDiscounts);
         theItem.price.text = theItem.itemPrice;
         theItem.price.enabled = true;
         theItem.count.text = "x" + count;
@@ -502,7 +500,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         item.background.MakePixelPerfect();
 
         //attach click and double click functionality for listitem
-        KyySimpleButton button = item.GetComponent<KyySimpleButton>();
+        JalririaSimpleButton button = item.GetComponent<JalririaSimpleButton>();
         if (setdelegates)
         {
             // While the screen is active, the click and hover delegates are attached one step
@@ -640,7 +638,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
                 {
                     // The gamepad selector is created lazily on first stick movement, starting
                     // from the current list selection.
-                    ControllerSelector.Instance.Init(false, false, purchaseItemIndex, currentItemsBtns.ConvertAll(x => x.GetComponent<KyySimpleButton>()).ToArray());
+                    ControllerSelector.Instance.Init(false, false, purchaseItemIndex, currentItemsBtns.ConvertAll(x => x.GetComponent<JalririaSimpleButton>()).ToArray());
                 }
                 ControllerSelector.Instance.Move(movement);
                 break;
@@ -671,7 +669,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         }
     }
 
-    private KyySimpleTab CurrentTab
+    private JalririaSimpleTab CurrentTab
     {
         get
         {
@@ -959,7 +957,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
 
     private void SetBuyButtonState(bool enabled)
     {
-        buyButtonBg.GetComponent<KyySimpleButton>().IsEnabled = enabled;
+        buyButtonBg.GetComponent<JalririaSimpleButton>().IsEnabled = enabled;
         buyButtonIconAnim.enabled = enabled;
     }
 
@@ -981,6 +979,6 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
 
     private void ScreenOrientationChanged(ScreenOrientation orientation)
     {
-        bgDeco.Reveal(KyyResolutionChangeExtension.IsLandscape(orientation), true);
+        bgDeco.Reveal(JalririaResolutionChangeExtension.IsLandscape(orientation), true);
     }
 }

@@ -64,11 +64,11 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
     // ------------------------------------------------------------------------
 
     [SerializeField]
-    private KyySimpleTab _tabEquipment = null;
+    private JalririaSimpleTab _tabEquipment = null;
     [SerializeField]
-    private KyySimpleTab _tabTrinkets = null;
+    private JalririaSimpleTab _tabTrinkets = null;
     [SerializeField]
-    private KyySimpleTab _tabConsumables = null;
+    private JalririaSimpleTab _tabConsumables = null;
 
     [SerializeField]
     private GameObject _stashTitle = null;
@@ -76,7 +76,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
     [SerializeField]
     private GameObject _tabsParent = null;
 
-    private Dictionary<KyySimpleTab, KyyTabHelper> _tabHelpers = new Dictionary<KyySimpleTab, KyyTabHelper>();
+    private Dictionary<JalririaSimpleTab, JalririaTabHelper> _tabHelpers = new Dictionary<JalririaSimpleTab, JalririaTabHelper>();
 
     [HideInInspector]
     public bool somethingWasBought
@@ -193,9 +193,9 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
 
         // Dictionary.Add throws on a duplicate key, so the map is cleared before it is filled.
         _tabHelpers.Clear();
-        _tabHelpers.Add(_tabConsumables, new KyyTabHelper("TabHelper_Consumables"));
-        _tabHelpers.Add(_tabEquipment, new KyyTabHelper("TabHelper_Equipment"));
-        _tabHelpers.Add(_tabTrinkets, new KyyTabHelper("TabHelper_Trinkets"));
+        _tabHelpers.Add(_tabConsumables, new JalririaTabHelper("TabHelper_Consumables"));
+        _tabHelpers.Add(_tabEquipment, new JalririaTabHelper("TabHelper_Equipment"));
+        _tabHelpers.Add(_tabTrinkets, new JalririaTabHelper("TabHelper_Trinkets"));
 
         // This pre-spawns 30 list slots for reuse by CreateSlot.
         listPrefab.CreatePool(30);
@@ -261,15 +261,15 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         UpdateScreen();
         
 
-        KyyResolutionChange.ScreenOrientationChanged.Listen(ScreenOrientationChanged);
-        bgDeco.Reveal(KyyResolutionChange.IsLandscape(), false);
+        JalririaResolutionChange.ScreenOrientationChanged.Listen(ScreenOrientationChanged);
+        bgDeco.Reveal(JalririaResolutionChange.IsLandscape(), false);
 
-        KyyInputManager.RegisterListener(this);
+        JalririaInputManager.RegisterListener(this);
     }
 
     void OnDisable()
     {
-        KyyResolutionChange.ScreenOrientationChanged.Unlisten(ScreenOrientationChanged);
+        JalririaResolutionChange.ScreenOrientationChanged.Unlisten(ScreenOrientationChanged);
 
         // Closing resets every tab's saved scroll and selection, so the next visit starts fresh.
         foreach (var kvp in _tabHelpers) {
@@ -283,7 +283,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         selectedIndex = -1;
         ControllerSelector.Instance.Close(false);
 
-        KyyInputManager.UnregisterListener(this);
+        JalririaInputManager.UnregisterListener(this);
     }
 
 	private void SkinInterface()
@@ -309,6 +309,80 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         // rebuild. It runs before the new rebuild starts so two rebuilds never fill the list at
         // once.
         StartCoroutine(UpdateScreenCoroutine());
+    }
+
+    /// <summary>
+    /// Rebuilds the item grid of the current tab a few slots a frame: the items first, then empty
+    /// slots up to the customization's minimum and extra lines, then restores the tab's scroll
+    /// position and selection.
+    /// </summary>
+    private IEnumerator UpdateScreenCoroutine()
+    {
+        // The old slots go back to the pool. currentItems and currentItemsBtns are filled in the
+        // same order, items first and empty slots after.
+        listPrefab.RecycleAll();
+        currentItems.Clear();
+        currentItemsBtns = new List<GameObject>();
+        purchaseItemIndex = -1;
+
+        const int frameTimeLimitInMillis = 4;
+        float lastFrameTime = Time.time;
+
+        Dictionary<Item, int> items = GetTabItems(custom.Items);
+
+        int slotCount = 0;
+        int x = 0;
+        int y = 0;
+        foreach (KeyValuePair<Item, int> item in items) {
+            // Once the frame budget is used up, the rest of the grid is built on the next frame.
+            if (Time.time - lastFrameTime > frameTimeLimitInMillis * 0.001) {
+                yield return null;
+                lastFrameTime = Time.time;
+            }
+            CreateNewItem(item.Key, item.Value, x, y, scrollView);
+            IncrementXY(ref x, ref y);
+            slotCount++;
+        }
+
+        // With extra lines, the last row is completed and the extra rows added; the grid never
+        // has fewer than MinItemSlots. Example: stash (16 minimum, 1 extra line, 8 per line) with
+        // 20 items gives 24 + 8 = 32 slots, with no items 16.
+        int numSlots = slotCount;
+        if (custom.ExtraItemLines > 0 && stashSlotsPerLine > 0) {
+            int lines = (slotCount + stashSlotsPerLine - 1) / stashSlotsPerLine + custom.ExtraItemLines;
+            numSlots = lines * stashSlotsPerLine;
+        }
+        numSlots = Mathf.Max(numSlots, custom.MinItemSlots);
+        while (slotCount < numSlots) {
+            if (Time.time - lastFrameTime > frameTimeLimitInMillis * 0.001) {
+                yield return null;
+                lastFrameTime = Time.time;
+            }
+            CreateEmptySlot(x, y, slotCount, scrollView);
+            IncrementXY(ref x, ref y);
+            slotCount++;
+        }
+
+        scrollView.ResetPosition();
+        UITable table = nest.GetComponent<UITable>();
+        if (table != null) {
+            table.enabled = true;
+        }
+
+        UIWidget scrollBarWidget = slider.foregroundWidget;
+        // A grid with fewer than 22 slots uses the short scroll thumb.
+        scrollBarWidget.height = slotCount < 22 ? scrollBarFGSmall : scrollBarFGLarge;
+        scrollView.UpdateScrollbars();
+        slider.value = _tabHelpers[CurrentTab].ScrollPos;
+        slider.ForceUpdate();
+
+        if (ControllerSelector.Instance.Initialized) {
+            JalririaNGUITools.CenterScrollViewOnLocalPos(scrollView, nestHighLight.transform.localPosition);
+        } else if (ScreenHelper.Instance.CurrentPanelState != PanelStates.StashWide && _tabHelpers[CurrentTab].SelectedIndex >= 0 && _tabHelpers[CurrentTab].SelectedIndex < currentItemsBtns.Count) {
+            // The stored selection is restored only in the shop, and only when it is still inside
+            // the rebuilt button list.
+            ShowInfo(_tabHelpers[CurrentTab].SelectedIndex);
+        }
     }
 
     private Dictionary<Item, int> GetTabItems(Dictionary<Item, int> list)
@@ -470,7 +544,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         list.background.spriteName = custom.Sprites.itemBg;
         list.background.MakePixelPerfect();
 
-        var button = list.GetComponent<KyySimpleButton>();
+        var button = list.GetComponent<JalririaSimpleButton>();
         if (setdelegates) {
             // While the screen is active, the new delegates are attached one step later through
             // DelayedAction. When it is inactive they are attached at once. In both cases the slot
@@ -621,7 +695,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
 
                     // Shop buttons come first and equipment/stash slots follow, so the starting
                     // index refers to this combined order.
-                    var list = new List<KyySimpleButton>(currentItemsBtns.ConvertAll(x => x.GetComponent<KyySimpleButton>()));
+                    var list = new List<JalririaSimpleButton>(currentItemsBtns.ConvertAll(x => x.GetComponent<JalririaSimpleButton>()));
                     var items = new List<SlotRefHelper>(inventory.inventorySlots);
 
                     items.Add(weapon);
@@ -635,7 +709,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
                     // skipped.
                     items = items.FindAll(x => x.gameObject.activeInHierarchy);
 
-                    list.AddRange(items.ConvertAll(x => x.foreground.GetComponent<KyySimpleButton>()));
+                    list.AddRange(items.ConvertAll(x => x.foreground.GetComponent<JalririaSimpleButton>()));
 
                     int index = 
                         GetSelectedItem() != null ? 
@@ -654,13 +728,13 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         }
     }
 
-    private KyySimpleButton GetSelectedItem()
+    private JalririaSimpleButton GetSelectedItem()
     {
         if (GetSelectedStashItem() != null) {
             var unitySelectedItem = GetSelectedStashItem();
-            return unitySelectedItem == null ? null : GetSelectedStashItem().foreground.GetComponent<KyySimpleButton>();
+            return unitySelectedItem == null ? null : GetSelectedStashItem().foreground.GetComponent<JalririaSimpleButton>();
         } else if (purchaseItemIndex >= 0 && purchaseItemIndex < currentItemsBtns.Count) {
-            return currentItemsBtns[purchaseItemIndex].GetComponent<KyySimpleButton>();
+            return currentItemsBtns[purchaseItemIndex].GetComponent<JalririaSimpleButton>();
         }
 
         return null;
@@ -680,7 +754,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         }
     }
 
-    private KyySimpleTab CurrentTab {
+    private JalririaSimpleTab CurrentTab {
         get {
             switch (tab) {
                 case 0: return _tabEquipment;
@@ -743,7 +817,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
 
     public void SelectControllerPosition()
     {
-        ShowInfo(currentItemsBtns.FindIndex(x => x.GetComponent<KyySimpleButton>() == ControllerSelector.Instance.CurrentSelection));
+        ShowInfo(currentItemsBtns.FindIndex(x => x.GetComponent<JalririaSimpleButton>() == ControllerSelector.Instance.CurrentSelection));
     }
 
     public void ShowInfo(int index)
@@ -786,7 +860,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
 
 		// Only controller navigation scrolls the list to keep the selection visible.
 		if (ControllerSelector.Instance.Initialized) {
-			KyyNGUITools.CenterScrollViewOnLocalPos (scrollView, nestHighLight.transform.localPosition);
+			JalririaNGUITools.CenterScrollViewOnLocalPos (scrollView, nestHighLight.transform.localPosition);
 		}
     }
 
@@ -862,7 +936,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
 
     private void SetBuyButtonState(bool enabled)
     {
-        buyButtonBg.GetComponent<KyySimpleButton>().IsEnabled = enabled;
+        buyButtonBg.GetComponent<JalririaSimpleButton>().IsEnabled = enabled;
         SpriteGrayscaler.SetGrayState(buyButtonIconAnim.GetComponent<UISprite>(), !enabled);
         buyButtonIconAnim.enabled = enabled;
     }

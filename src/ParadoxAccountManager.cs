@@ -6,7 +6,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
-using PrilalioTelemetry;
+using static PrilalioTelemetry;
 using Priority_Queue;
 using SaveData;
 using UnityEngine;
@@ -434,7 +434,7 @@ public class ParadoxAccountManager : MonoBehaviour {
 
                 if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password)) {
                     AsyncOperation<object> loginOp = new AsyncOperation<object>();
-                    var popup = GameLibrary.Instance.paradoxLoginPopupPrefab.Instantiate(ScreenHelper.Instance.transform, Vector3.zero);
+                    var popup = GameLibrary.Instance.paradoxLoginPopupPrefab.Instantiate<ParadoxLoginPopup>(ScreenHelper.Instance.transform, Vector3.zero);
                     popup.completeDel = delegate (bool X) {
                         loginOp.ResultCallback(X);
                     };

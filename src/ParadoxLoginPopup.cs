@@ -147,8 +147,8 @@ public class ParadoxLoginPopup : MonoBehaviour, IInputListener, IInputKeyListene
 
     public void RegisterPressed() {
         holder.SetActive(false);
-        var popup = GameLibrary.Instance.paradoxRegisterPopupPrefab.Instantiate(transform.parent, Vector3.zero);
-        popup.completeDel = RegisterScreenClosed;
+        var popup = GameLibrary.Instance.paradoxRegisterPopupPrefab.Instantiate<ParadoxLoginPopup>(transform.parent, Vector3.zero);
+        popup.completeDel = X => RegisterScreenClosed(X, popup.passwordInput.value);
     }
 
     private void RegisterScreenClosed(bool registered, string password) {

@@ -62,7 +62,7 @@ public class PlayerSheet : MonoBehaviour, IInputListener, IInputKeyListener, IMo
     // Must run after the buttons above are set up, since it toggles the button group for
     // controller mode.
     OnControllerChange();//If we are in controller mode, we need to hide some guis
-    KyyInputManager.RegisterListener(this);
+    JalririaInputManager.RegisterListener(this);
     // These handlers are removed in OnDisable; the two lists must stay paired so a disabled sheet
     // gets no updates.
     Character.ConditionsChanged += UpdateConditions;
@@ -71,7 +71,7 @@ public class PlayerSheet : MonoBehaviour, IInputListener, IInputKeyListener, IMo
   }
   private void OnDisable() {
     ControllerSelector.Instance.Close(false);
-    KyyInputManager.UnregisterListener(this);
+    JalririaInputManager.UnregisterListener(this);
     Character.ConditionsChanged -= UpdateConditions;
     Character.StatsChanged -= UpdateStats;
   }
@@ -90,7 +90,7 @@ public class PlayerSheet : MonoBehaviour, IInputListener, IInputKeyListener, IMo
     }
     // Condition icons are rebuilt from scratch each time; outside battle or while inactive the
     // list is left empty.
-    KyyExtensions.DestroyAllChildren(conditions);
+    JalririaExtensions.DestroyAllChildren(conditions);
     if (MasterManager.Instance.IsInBattleMode && gameObject.activeInHierarchy) {
       for (int i = 0; i < player.conditions.Count; i++) {
         Condition condition = player.conditions[i];
@@ -115,8 +115,8 @@ public class PlayerSheet : MonoBehaviour, IInputListener, IInputKeyListener, IMo
 
         // The index i passed here must match the child order under conditions, which
         // ShowConditionInfo uses to look the icon up; -1 clears the description.
-        go.GetComponent<KyySimpleButton>().SetMouseOverEnterDelegate("ShowConditionInfo", this, new object[] { i });
-        go.GetComponent<KyySimpleButton>().SetMouseOverLeftDelegate("ShowConditionInfo", this, new object[] { -1 });
+        go.GetComponent<JalririaSimpleButton>().SetMouseOverEnterDelegate("ShowConditionInfo", this, new object[] { i });
+        go.GetComponent<JalririaSimpleButton>().SetMouseOverLeftDelegate("ShowConditionInfo", this, new object[] { -1 });
 
         SetConditionPosition(i, sprite, label);
       }
@@ -290,10 +290,10 @@ public class PlayerSheet : MonoBehaviour, IInputListener, IInputKeyListener, IMo
   }
 
   // Controller methods
-  private System.Collections.Generic.List<KyySimpleButton> GetButtons() {
-    System.Collections.Generic.List<KyySimpleButton> result = new System.Collections.Generic.List<KyySimpleButton>();
-    result.AddRange(stats.GetComponentsInChildren<KyySimpleButton>());
-    result.AddRange(conditions.GetComponentsInChildren<KyySimpleButton>());
+  private System.Collections.Generic.List<JalririaSimpleButton> GetButtons() {
+    System.Collections.Generic.List<JalririaSimpleButton> result = new System.Collections.Generic.List<JalririaSimpleButton>();
+    result.AddRange(stats.GetComponentsInChildren<JalririaSimpleButton>());
+    result.AddRange(conditions.GetComponentsInChildren<JalririaSimpleButton>());
 
     return result;
   }

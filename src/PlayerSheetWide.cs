@@ -31,7 +31,7 @@ public class PlayerSheetWide : MonoBehaviour , IInputListener , IInputKeyListene
 	[SerializeField] private GameObject buttons = null, controllerBG = null, levelupControllerLabel = null, editControllerLabel = null, browseLabel = null;
 	[SerializeField] private UILabel equipLabel = null;
 
-	KyySimpleButton lastSelectedItem = null;
+	JalririaSimpleButton lastSelectedItem = null;
 
 	private PlayerCharacter SelectedPlayer { get { return MasterManager.Instance.playerSelectedGO as PlayerCharacter; } }
 
@@ -105,13 +105,13 @@ public class PlayerSheetWide : MonoBehaviour , IInputListener , IInputKeyListene
 
 		// Registers for input only after the sheet is fully built, and OnDisable unregisters, so
 		// input callbacks only run while the sheet is enabled.
-		KyyInputManager.RegisterListener(this);
+		JalririaInputManager.RegisterListener(this);
 	}
 
 	void OnDisable()
 	{
 		ControllerSelector.Instance.Close();
-		KyyInputManager.UnregisterListener(this);
+		JalririaInputManager.UnregisterListener(this);
 	}
 
 	public static void UpdateScreen()
@@ -391,7 +391,7 @@ public class PlayerSheetWide : MonoBehaviour , IInputListener , IInputKeyListene
 			case "leftstick" :
 				if(ControllerSelector.Instance.Initialized == false)
 				{
-					List<KyySimpleButton> selectables = new List<KyySimpleButton>(stats.GetComponentsInChildren<KyySimpleButton>());					
+					List<JalririaSimpleButton> selectables = new List<JalririaSimpleButton>(stats.GetComponentsInChildren<JalririaSimpleButton>());					
 					List<SlotRefHelper> items = new List<SlotRefHelper>(inventory.inventorySlots);
 					items.Add(weapon);
 					items.Add(armor);
@@ -401,11 +401,11 @@ public class PlayerSheetWide : MonoBehaviour , IInputListener , IInputKeyListene
 					// Hidden slots, such as trinket slots beyond the character's count or an
 					// inactive third hand, are left out so the cursor cannot land on them.
 					items = items.FindAll(x => x.gameObject.activeInHierarchy);
-					selectables.AddRange(items.ConvertAll(x => x.foreground.GetComponent<KyySimpleButton>()));
+					selectables.AddRange(items.ConvertAll(x => x.foreground.GetComponent<JalririaSimpleButton>()));
 					// The controller cursor starts on the slot currently selected, or else on the
 					// button remembered in lastSelectedItem; FindIndex gives -1 when neither is in
 					// the list.
-					int index = GetSelectedItem() == null ? selectables.FindIndex(x => x == lastSelectedItem) : selectables.FindIndex(x => x == GetSelectedItem().foreground.GetComponent<KyySimpleButton>());
+					int index = GetSelectedItem() == null ? selectables.FindIndex(x => x == lastSelectedItem) : selectables.FindIndex(x => x == GetSelectedItem().foreground.GetComponent<JalririaSimpleButton>());
 					ControllerSelector.Instance.Init(false, false, index, selectables.ToArray());
 				}
 				if (movement != Vector2.zero)

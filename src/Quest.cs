@@ -1313,7 +1313,7 @@ public class Quest : MonoBehaviour {
 				}
 
 				chat.NPCSprite = npcSprite;
-				chat.index = spriteIndex;
+				chat.index = spriteIndex.Value;
 
 				if (!mood.Contains("#!#") && mood.Length > 0)
 					chat.mood = DungeonMasterAnimationController.Instance.StringToMood(mood);

@@ -34,7 +34,7 @@ public class QuestCreateScreen : MonoBehaviour, IInputListener, IInputKeyListene
     #endregion
 
     [SerializeField]
-    private KyySimpleButton _createButton;
+    private JalririaSimpleButton _createButton;
 
     [SerializeField]
 	private GameObject _closeButton;
@@ -126,7 +126,7 @@ public class QuestCreateScreen : MonoBehaviour, IInputListener, IInputKeyListene
 		// Applies the button layout for the current input mode before input starts arriving.
 		OnControllerChange();
 
-		KyyInputManager.RegisterListener(this);
+		JalririaInputManager.RegisterListener(this);
 	}
 
 	public void OnControllerChange()
@@ -424,6 +424,6 @@ public class QuestCreateScreen : MonoBehaviour, IInputListener, IInputKeyListene
 		// enabled.
 		ControllerSelector.Instance.Close(false);
 
-		KyyInputManager.UnregisterListener(this);
+		JalririaInputManager.UnregisterListener(this);
 	}
 }

@@ -8,6 +8,10 @@ using System.IO;
 public class SaveManager : MonoBehaviour
 {
 	private const string SaveNameFormat = "slot-{0}.sav";
+	/// <summary>
+	/// The number of campaign slots (slot-0.sav to slot-2.sav).
+	/// </summary>
+	public const int MAX_SAVE_SLOTS = 3;
 	private static SaveData.General sharedSave;
 	private static bool shouldSaveShared = false;
 	private static bool shouldSaveCampaign = false;
@@ -473,7 +477,7 @@ public class SaveManager : MonoBehaviour
 
 	/// <summary>
 	/// Saves current state of the dungeon
-	/// To do that the current dungeon must be in the GameManger.Instance.placeGO
+	/// To do that the current dungeon must be in the GameManager.Instance.placeGO
 	/// Used also when the dungeon is not an active quest dungeon
 	/// </summary>
 	public void SaveCurrentDungeon()

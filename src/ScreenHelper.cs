@@ -90,7 +90,7 @@ public class ScreenHelper : MonoBehaviour, IInputListener, IInputKeyListener {
 		}
 		
 		InitStateMachine();
-		KyyInputManager.RegisterListener (this);
+		JalririaInputManager.RegisterListener (this);
 	}
 	
 	private bool HasChild(string name)

@@ -14,7 +14,7 @@ public class SecretSlot : MonoBehaviour {
 	[SerializeField]UISprite			_iconBg;
 	[SerializeField]UISprite			_icon;
 
-	[SerializeField]KyySimpleButton		_button;
+	[SerializeField]JalririaSimpleButton		_button;
 	[SerializeField]UILabel				_clues;
 	bool	_revealed	=false;
 

@@ -82,6 +82,23 @@ public abstract class ShopCustomization
         get { return false; }
     }
 
+    /// <summary>
+    /// Slots per row of the gold shop's grid (PanelStates.Shop), used to pad the last row. It must
+    /// match the screen's stashSlotsPerLine, where the grid wraps.
+    /// </summary>
+    public virtual int GoldScreenSlotsPerLine
+    {
+        get { return 0; }
+    }
+
+    /// <summary>
+    /// The fewest slots the gold shop's grid shows; 0 means no padding.
+    /// </summary>
+    public virtual int GoldScreenMinimumSlotNumber
+    {
+        get { return 0; }
+    }
+
     public virtual bool IsButtonActive(ItemOrigin itemOrigin, Item item)
     {
         return true;

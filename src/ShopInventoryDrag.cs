@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent(typeof(BoxCollider))]
-public class ShopInventoryDrag : KyyDraggableItem 
+public class ShopInventoryDrag : JalririaDraggableItem 
 {
 	public NewShopScreen newShop;
 	SlotRefHelper iel;
@@ -28,7 +28,7 @@ public class ShopInventoryDrag : KyyDraggableItem
 
 		// Selection comes from the index stored on the slot's foreground sprite, so SetValues must
 		// run before any drag starts.
-		newShop.inventory.SelectedIndex = iel.foreground.GetComponent<KyyDelegateDataholder>().intParamValue;
+		newShop.inventory.SelectedIndex = iel.foreground.GetComponent<JalririaDelegateDataholder>().intParamValue;
 		newShop.ShowStashInfo(newShop.inventory.SelectedIndex);
 		base.OnDragDropStart();
 	}

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent(typeof(BoxCollider))]
-public class ShopItemDrag : KyyDraggableItem 
+public class ShopItemDrag : JalririaDraggableItem 
 {
 	IShopScreen _newShop;
 	public IShopScreen newShop
@@ -92,7 +92,7 @@ public class ShopItemDrag : KyyDraggableItem
 		// not checked.
 		if (newShop is NewShopScreenWide)
 		{
-			if (surface.transform.CheckParentRecursively("RightWindow"))
+			if (Helper.CheckParentRecursively(surface.transform, "RightWindow"))
 			{
 				newShop.BuyButtonPressed();
 			}

@@ -272,6 +272,17 @@ public class ShopSpecialization : ShopCustomization
         get { return true; }
     }
 
+    public override int GoldScreenSlotsPerLine
+    {
+        get { return 6; }
+    }
+
+    public override int GoldScreenMinimumSlotNumber
+    {
+        // Three full rows of six, the rows the list shows without scrolling.
+        get { return 3 * 6; }
+    }
+
     public override Vector3 FirstSlotOffset
     {
         get { return new Vector3(-61, -22); }

@@ -31,6 +31,10 @@ public class Skill : MonoBehaviour
 	public SkillTargetType TargetType;
 	public SkillTriggerType TriggerType;
 	public float timeBeforeDamage = 0;
+	/// <summary>
+	/// Seconds waited before this skill runs as a passive fired through a callback.
+	/// </summary>
+	public float StartingDelay = 0;
 	public float timeBetweenAttack = 0;
 	public bool _igoreDelays = false;
 	public bool ActivatedViaCallback;
@@ -189,6 +193,16 @@ public class Skill : MonoBehaviour
 	public bool CanTargetDead { get { return _canTargetDead || resurect; } }
 
 	public float DmgRange { get { return _dmgRange + GameManager.Instance.dmgRange; } }
+
+	/// <summary>
+	/// Share of the caster's AttackMax that this attack passive deals as an extra hit, by level
+	/// (the entry for Level-1, clamped); 0 or no entries means no extra hit.
+	/// </summary>
+	[SerializeField] float[] _additionalPhysicalDamageLevelPercentage = new float[0];
+	public float AdditionalPhysicalDamageLevelPercentage { get {
+			if (_additionalPhysicalDamageLevelPercentage.Length == 0) { return 0; }
+			return _additionalPhysicalDamageLevelPercentage[Mathf.Clamp(Level - 1, 0, _additionalPhysicalDamageLevelPercentage.Length - 1)];
+		} }
 
 	/// <summary>
 	/// The spread is the base 0.1 plus the global game modifier. Example: Damage 20 with a total
@@ -583,12 +597,18 @@ public class Skill : MonoBehaviour
 		return new Dictionary<Character, List<Condition.ConditionType>>(potentialTargets);
 	}
 
-	public IEnumerator UseSkill()
+	/// <summary>
+	/// countAsUsed false (a counter fired by another's hit) runs the skill without raising
+	/// SkillUsed or counting it in the stats.
+	/// </summary>
+	public IEnumerator UseSkill(bool countAsUsed = true)
 	{
 		Debug.Log("Skill used: "+this.SkillName);
-        SkillUsed(this);
-		
-		StatsCenter.UsedSkill(this);
+		if (countAsUsed)
+		{
+			SkillUsed(this);
+			StatsCenter.UsedSkill(this);
+		}
 
 		if (prefiredSkill != null)
 		{
@@ -1746,7 +1766,7 @@ public class Skill : MonoBehaviour
 		}
         else if (performAttack)
 		{
-		    var attackMin = caster.AttackMin + AttackStats;
+		    float attackMin = caster.AttackMin + AttackStats;
 			// ExtraAttack multiplies the estimate by (1+ExtraAttack), and AttackBonus then scales
 			// it. Example: 10 with one extra attack and a bonus of 1.5 gives 30.
 			attackMin += attackMin * ExtraAttack;
@@ -1754,7 +1774,7 @@ public class Skill : MonoBehaviour
 					
 			minDamage = Mathf.RoundToInt(attackMin);
 			
-			var attackMax = caster.AttackMax + AttackStats;
+			float attackMax = caster.AttackMax + AttackStats;
 			attackMax += attackMax * ExtraAttack;
 			attackMax *= AttackBonus;
 

@@ -33,7 +33,7 @@ public class TORVATRA_Magazine : MonoBehaviour {
 		origTitleColor = title.color;
 	}
 	
-	public void SetMagInfo(MagazineInfo magInfo, bool whiteBg)
+	public void SetMagInfo(MagazineInfo magInfo, bool whiteBg = false)
 	{
 		if (whiteBg) {
 			title.color = Color.white;

@@ -1,0 +1,47 @@
+/// <summary>
+/// Who says a chat line. ChatManager.StringToSpeaker finds a value by its exact name, so the names
+/// are those used in the language sheets. MonsterN and PlayerN name one monster or player by position.
+/// </summary>
+public enum Speaker
+{
+	Master,
+	Player,
+	Player1,
+	Player2,
+	Player3,
+	Player4,
+	Player5,
+	NPCLeft,
+	NPCRight,
+	Monster,
+	Monster1,
+	Monster2,
+	Monster3,
+	Monster4,
+	Monster5,
+	Monster6,
+	Monster7,
+	Barbarian,
+	Cleric,
+	Druid,
+	Hunter,
+	Knight,
+	Mage,
+	Monk,
+	Ninja,
+	Paladin,
+	Psion,
+	Rogue,
+	Warlock,
+	Warrior,
+	Bookworm,
+	Cheerleader,
+	Exchangestudent,
+	Goth,
+	Hipster,
+	Jock,
+	Labrat,
+	Richkid,
+	Rocker,
+	Surfer
+}

@@ -1,0 +1,100 @@
+// Host-only part of the engine stand-in (UnityEngine): what the engine's player does around the
+// scripts. The host program and the tests register the scenes, load one, step frames and set input.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class EngineHost
+	{
+		static readonly List<KeyCode> releaseNextFrame = new List<KeyCode>();
+
+		/// <summary>Seconds of game time a frame (default 1/30).</summary>
+		public static float FrameTime { get; set; } = 1f / 30f;
+
+		/// <summary>Set by Application.Quit.</summary>
+		public static bool QuitRequested { get; set; }
+
+		/// <summary>Frames run so far.</summary>
+		public static int FrameCount { get { return Time.frameCount; } }
+
+		/// <summary>Registers a scene: build makes its GameObjects with new GameObject / AddComponent and
+		/// may set fields; Awake and OnEnable run when build returns, after the serializer's defaults.</summary>
+		public static void RegisterScene(string name, Action build)
+		{
+			Engine.RegisterScene(name, build);
+		}
+
+		/// <summary>Loads a scene now, as Application.LoadLevel does.</summary>
+		public static void LoadScene(string name)
+		{
+			Engine.LoadScene(name);
+		}
+
+		/// <summary>Runs one frame.</summary>
+		public static void Step()
+		{
+			Input.__BeginFrame();
+			foreach (KeyCode k in releaseNextFrame)
+				Input.__SetKey(k, false);
+			releaseNextFrame.Clear();
+			Engine.Step(FrameTime);
+		}
+
+		/// <summary>Runs frames until the seconds of game time have passed (or the game quits).</summary>
+		public static void RunSeconds(float seconds)
+		{
+			double end = Time.unscaledTimeNow + seconds - 1e-6;
+			while (Time.unscaledTimeNow < end && !QuitRequested)
+				Step();
+		}
+
+		#region Input for the next frame
+
+		public static void SetKey(KeyCode k, bool down)
+		{
+			releaseNextFrame.Remove(k);
+			Input.__SetKey(k, down);
+		}
+
+		/// <summary>The key is down for the next frame only.</summary>
+		public static void PressKey(KeyCode k)
+		{
+			Input.__SetKey(k, true);
+			if (!releaseNextFrame.Contains(k))
+				releaseNextFrame.Add(k);
+		}
+
+		public static void SetMouseButton(int b, bool down)
+		{
+			Input.__SetMouseButton(b, down);
+		}
+
+		public static void SetMousePosition(Vector3 p)
+		{
+			Input.__SetMousePosition(p);
+		}
+
+		public static void SetAxis(string name, float v)
+		{
+			Input.__SetAxis(name, v);
+		}
+
+		public static void SetInputString(string s)
+		{
+			Input.__SetInputString(s);
+		}
+
+		#endregion
+
+		/// <summary>Destroys every object, forgets scenes, loaded assets, input and the clock (tests).
+		/// Application's log callbacks stay.</summary>
+		public static void Reset()
+		{
+			Engine.Reset();
+			releaseNextFrame.Clear();
+			Input.__Reset();
+			QuitRequested = false;
+		}
+	}
+}

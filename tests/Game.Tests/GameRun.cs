@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game the way the host does, on a fresh data folder, and drives it with the host's
+/// commands.
+/// </summary>
+public static class GameRun
+{
+	public static HostConsole Console = new HostConsole(TextWriter.Null);
+
+	public static string Start(string dataDir = null)
+	{
+		dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+		EngineHost.Reset();
+		PlayerPrefs.__Reload();
+		Scenes.Register();
+		EngineHost.LoadScene("Splash");
+		EngineHost.RunSeconds(10);
+		return dataDir;
+	}
+
+	public static void Do(params string[] lines)
+	{
+		foreach (string line in lines)
+			Console.Execute(line);
+	}
+}

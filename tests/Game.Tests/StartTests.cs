@@ -1,0 +1,16 @@
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	[Fact]
+	public void SplashLeadsToTheMainMenuInTheThroneRoom()
+	{
+		GameRun.Start();
+
+		Assert.Equal(PanelStates.MainMenu, ScreenHelper.Instance.CurrentPanelState);
+		Assert.True(ScreenHelper.Instance.GetScreen("Panel-Menu").activeInHierarchy);
+		Assert.Equal("Place_ThroneRoom", GameManager.Instance.Place);
+		Assert.Contains("Button-LoadGame", HostConsole.Show());
+	}
+}
