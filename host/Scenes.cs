@@ -88,20 +88,45 @@ public static class Scenes
 		managers.AddComponent<MediaLibrary>();
 		managers.AddComponent<JalririaInputManager>();
 		managers.AddComponent<ControllerSelector>();
-		managers.AddComponent<MasterManager>();
-		managers.AddComponent<BattleManager>();
+		Set(managers.AddComponent<MasterManager>(), "_5playerUnlockQuest", Resources.Load<GameObject>("Content/Quests/Quest03").GetComponent<Quest>());
+		var battle = managers.AddComponent<BattleManager>();
 		managers.AddComponent<ChatManager>();
 		managers.AddComponent<DungeonEventsContainer>();
-		managers.AddComponent<GoodieManager>();
 		managers.AddComponent<ParadoxAccountManager>();
-		managers.AddComponent<DrawBackground>();
-		managers.AddComponent<GameManager>();
+		var game = managers.AddComponent<GameManager>();
+		EngineHost.KeepNull(game, "placeGO", "currentCampaign", "currentSecretEncounter");
+		var chairs = new List<Transform>();
+		foreach (Transform child in root.transform.Find("Panel-Scene"))
+			if (child.name.ToLower().Contains("chair"))
+				chairs.Add(child);
+		Set(game, "_chairs", chairs);
+		Set(managers.AddComponent<GoodieManager>(), "allGoodies", Load<Goodie>("Content/Goodies"));
+
+		// The seven monster slots of the battlefield, left to right.
+		var slots = Child(root, "MonsterSlots");
+		Set(battle, "_monsterSlots", slots.AddComponent<UIPanel>());
+		var places = new List<MonsterManager.Place>();
+		for (int i = 0; i < 7; i++) {
+			var slot = Child(slots, "Slot" + i);
+			slot.AddComponent<BoxCollider>();
+			places.Add(new MonsterManager.Place { monsterSlot = slot.transform });
+		}
+		Set(game.monsterManager, "placesLeftToRight", places);
 	}
 
 	static List<T> Load<T>(string folder) where T : Component
 	{
 		return Resources.LoadAll<GameObject>(folder).OrderBy(p => p.name)
 			.Select(p => p.GetComponent<T>()).Where(c => c != null).ToList();
+	}
+
+	/// <summary>
+	/// Sets a serialized field, as the scene file does, private ones included.
+	/// </summary>
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+			| System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static GameObject Child(GameObject parent, string name)

@@ -1,6 +1,7 @@
 // Stand-in for the engine's Application (UnityEngine) on a desktop player: log callbacks, the data
 // folder (GAME_DATA_DIR), level loading through the scenes that the host registered, Quit and OpenURL.
 using System;
+using System.Linq;
 using System.IO;
 
 namespace UnityEngine
@@ -58,6 +59,8 @@ namespace UnityEngine
 		{
 			string prefix = type == LogType.Log ? "" : "[" + type + "] ";
 			Console.Error.WriteLine(prefix + message);
+			if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace))
+				Console.Error.WriteLine(string.Join("\n", stackTrace.Split('\n').Take(4)));
 			if (inLogCallback)
 				return;
 			inLogCallback = true;

@@ -25,6 +25,14 @@ namespace UnityEngine
 			Engine.RegisterScene(name, build);
 		}
 
+		/// <summary>Marks object fields that a scene leaves empty on purpose: the serializer's defaults
+		/// give them no placeholder, as a scene's "None" reference.</summary>
+		public static void KeepNull(Component c, params string[] fields)
+		{
+			foreach (string field in fields)
+				Serializer.MarkExplicitNull(c, field);
+		}
+
 		/// <summary>Loads a scene now, as Application.LoadLevel does.</summary>
 		public static void LoadScene(string name)
 		{
