@@ -17,6 +17,16 @@ public static class Scenes
 		{ "Button-Shop", PanelStates.GoodieShop },
 	};
 
+	/// <summary>
+	/// The dungeon master's menu buttons and the MasterManager method that each one calls.
+	/// </summary>
+	static readonly Dictionary<string, string> masterButtons = new Dictionary<string, string> {
+		{ "battleBtn", "Battle" }, { "mapBtn", "Map" }, { "campBtn", "Rest" }, { "innBtn", "Inn" },
+		{ "questBtn", "Quest" }, { "craftingBtn", "Crafting" }, { "enchanterBtn", "Enchanter" },
+		{ "stashBtn", "Stash" }, { "tavernBtn", "Tavern" }, { "dungeonBtn", "Dungeon" },
+		{ "searchBtn", "Search" }, { "secretEncounterBtn", "SecretEncounter" },
+	};
+
 	public static void Register()
 	{
 		EngineHost.RegisterScene("Splash", BuildSplash);
@@ -45,18 +55,24 @@ public static class Scenes
 	{
 		var camera = new GameObject("Main Camera");
 		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
+		// An NGUI camera: the UI root scales the screen's height to 2 world units, so the camera
+		// sees 1 unit up and down (the background's cover tiles are counted from its corners).
+		camera.AddComponent<Camera>().orthographicSize = 1f;
 		camera.AddComponent<UICamera>();
 
 		// The UI root holds every panel; ScreenHelper finds them as its children.
 		var root = new GameObject("UI Root");
 		root.AddComponent<UIRoot>();
+		// The root's panel gives the screen bounds that widgets are clamped to.
+		root.AddComponent<UIPanel>();
 		var screens = root.AddComponent<ScreenHelper>();
 		screens.newPanels = new List<GameObject>();
 		foreach (GameObject panel in Resources.LoadAll<GameObject>("Panels").OrderBy(p => p.name)) {
-			GameObject instance = (GameObject)Object.Instantiate(panel);
-			instance.name = panel.name;
-			instance.transform.parent = root.transform;
+			// The NPC panel is active in the scene (its Awake sets NPCscreen.Instance) and its
+			// OnEnable reads the managers, so it is made after them, below. So is the magazine:
+			// active at load, its Awake reads the shared save and then hides it.
+			if (panel.name != "Panel-Npc" && panel.name != "Panel-Magazine")
+				AddPanel(root, panel);
 			screens.newPanels.Add(panel);
 		}
 		Transform menu = root.transform.Find("Panel-Menu");
@@ -85,7 +101,11 @@ public static class Scenes
 		library.items = Load<Item>("Content/Items");
 		library.conditions = Load<Condition>("Content/Conditions");
 		library.DLCs = Load<DLC>("Content/DLCs");
-		managers.AddComponent<MediaLibrary>();
+		library.paradoxLoginPopupPrefab = Resources.Load<GameObject>("UI/Account/ParadoxLoginPopup");
+		library.paradoxRegisterPopupPrefab = Resources.Load<GameObject>("UI/Account/ParadoxRegisterPopup");
+		var media = managers.AddComponent<MediaLibrary>();
+		media.panelChatBalloon = Resources.Load<GameObject>("UI/Chat/ChatBalloon");
+		media.panelChatBalloonOption = Resources.Load<GameObject>("UI/Chat/ChatBalloonOption");
 		managers.AddComponent<JalririaInputManager>();
 		managers.AddComponent<ControllerSelector>();
 		Set(managers.AddComponent<MasterManager>(), "_5playerUnlockQuest", Resources.Load<GameObject>("Content/Quests/Quest03").GetComponent<Quest>());
@@ -93,25 +113,62 @@ public static class Scenes
 		managers.AddComponent<ChatManager>();
 		managers.AddComponent<DungeonEventsContainer>();
 		managers.AddComponent<ParadoxAccountManager>();
+		managers.AddComponent<PrilalioTelemetry>();
 		var game = managers.AddComponent<GameManager>();
 		EngineHost.KeepNull(game, "placeGO", "currentCampaign", "currentSecretEncounter");
 		var chairs = new List<Transform>();
 		foreach (Transform child in root.transform.Find("Panel-Scene"))
 			if (child.name.ToLower().Contains("chair"))
 				chairs.Add(child);
+		// A tap on a chair is MasterManager.Chair with its index: the sheet of the one sitting
+		// there, or the character creator for an empty chair.
+		for (int i = 0; i < chairs.Count; i++) {
+			int index = i;
+			chairs[i].Find("Button").GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(() => MasterManager.Instance.Chair(index)));
+		}
 		Set(game, "_chairs", chairs);
 		Set(managers.AddComponent<GoodieManager>(), "allGoodies", Load<Goodie>("Content/Goodies"));
+		// The goodies on the table, one selector a slot; they read GoodieManager when enabled, so
+		// they are made after it.
+		foreach (GoodieSlot slot in new[] { GoodieSlot.GoodieSlot1, GoodieSlot.GoodieSlot2 }) {
+			var goodie = Child(root.transform.Find("Panel-Scene").gameObject, "Goodie-" + slot);
+			goodie.AddComponent<BoxCollider>();
+			var selector = goodie.AddComponent<GoodieSelector>();
+			selector.sprite = goodie.AddComponent<UISprite>();
+			selector.slot = slot;
+		}
+		AddPanel(root, Resources.Load<GameObject>("Panels/Panel-Npc"));
+		// The dungeon master's buttons call the MasterManager, a scene object outside their prefab.
+		Transform master = root.transform.Find("Panel-Master");
+		foreach (var button in masterButtons) {
+			Transform t = master.Find(button.Key);
+			if (t != null)
+				t.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), button.Value));
+		}
+		AddPanel(root, Resources.Load<GameObject>("Panels/Panel-Magazine"));
 
-		// The seven monster slots of the battlefield, left to right.
-		var slots = Child(root, "MonsterSlots");
+		// The seven monster slots of the battlefield, left to right; a tap on a slot is
+		// BattleManager.MonsterTap with its index. They sit under a plain holder, not straight
+		// under the UI root, so that ScreenHelper does not take their panel for a screen.
+		var slots = Child(Child(root, "Battlefield"), "MonsterSlots");
 		Set(battle, "_monsterSlots", slots.AddComponent<UIPanel>());
 		var places = new List<MonsterManager.Place>();
 		for (int i = 0; i < 7; i++) {
 			var slot = Child(slots, "Slot" + i);
+			slot.SetActive(false);
 			slot.AddComponent<BoxCollider>();
+			int index = i;
+			slot.AddComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(() => BattleManager.Instance.MonsterTap(index)));
 			places.Add(new MonsterManager.Place { monsterSlot = slot.transform });
 		}
 		Set(game.monsterManager, "placesLeftToRight", places);
+	}
+
+	static void AddPanel(GameObject root, GameObject panel)
+	{
+		GameObject instance = (GameObject)Object.Instantiate(panel);
+		instance.name = panel.name;
+		instance.transform.parent = root.transform;
 	}
 
 	static List<T> Load<T>(string folder) where T : Component

@@ -204,7 +204,8 @@ public partial class BattleManager : MonoBehaviour
         {
             MediaLibrary.Instance.PlayMusicFromPlace();
         }
-        MasterManager.Instance.runFromBattle = false;
+        // runFromBattle stays set after a flight: the wave quests read it to skip their remaining
+        // waves; the next battle clears it when it starts.
     }
 
     private void EndBattle()

@@ -1551,6 +1551,7 @@ public abstract class Character : MonoBehaviour
                                     int bonusCrit, string effect, string audioEffect = "", 
                                     bool basicAttack = false)
     {
+        target = targetChar;
         float totalBonus = bonusDmg;
         int totalCrit = CriticalChance + bonusCrit;
 
@@ -1566,6 +1567,7 @@ public abstract class Character : MonoBehaviour
 
         if (target.isDead)
         {
+            Attacking = false;
             yield break;
         }
         
@@ -1805,6 +1807,7 @@ public abstract class Character : MonoBehaviour
         // Damage-dealing passives run on every hit, critical or not.
         yield return StartCoroutine(UseSkillsCoroutine(PassiveTriggerOnDealingDamage));
 		yield return new WaitForSeconds(DelayManager.Instance.CharacterOnDealingDamageDelay);
+        Attacking = false;
     }
 
     private IEnumerator ApplyWeaponCriticalEffects(Item weapon, Character target)

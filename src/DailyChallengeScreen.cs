@@ -82,7 +82,7 @@ public class DailyChallengeScreen : MonoBehaviour
         }
     }
 	
-	private void Awake2()
+	private void Awake()
 	{
         listBox = listBoxPrefab.Instantiate<ListBox>(transform, listBoxPosition);
         listBox.Initialize(Language.Get("DailyChallenge_ActiveChallenges"));
@@ -103,6 +103,7 @@ public class DailyChallengeScreen : MonoBehaviour
 		
 	private void OnEnable()
 	{
+		UpdateChallenges();
 	}
 
     private void UpdateChallenges()

@@ -861,6 +861,7 @@ public class Dungeon : Place
                 {
                     if (treasurecount > 1)
                     {
+                        treasurecount -= 1;
                         room.dungeonEvents.RemoveAt(i);
                     }
                     else

@@ -10,7 +10,8 @@ using System;
 
 /// <summary>
 /// Holds key and controller bindings plus depth-sorted input listeners. The last element of each
-/// listener list is the topmost one and the only one that gets Escape and empty-axis resets.
+/// listener list is the topmost one and the only one that gets key events, axis movement and
+/// empty-axis resets.
 /// </summary>
 public class JalririaInputManager : MonoBehaviour
 {
@@ -221,6 +222,14 @@ public class JalririaInputManager : MonoBehaviour
         JalririaInputManager._instance = this;
         // _defaultKeys is built here so LoadKeybinds can fill in events missing from a save.
         CreateKeybindsList(ref _defaultKeys);
+    }
+
+    /// <summary>
+    /// The bindings and axes are built once every Awake has run, so the shared save is loaded.
+    /// </summary>
+    void Start()
+    {
+        LoadDefaults();
     }
 
     void OnEnable()
@@ -533,6 +542,50 @@ public class JalririaInputManager : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Escape) && _keyListeners.Count > 0 && ((MonoBehaviour)_keyListeners.Last()).gameObject.activeInHierarchy)
         {
             _keyListeners.Last().OnKeyPress(InputEvents.Close, false);
+        }
+
+        // While a controller button is being rebound, bindings, keys and axes are not sent.
+        if (Disabled)
+            return;
+
+        // Bound events go to the topmost key listener; Escape is already sent above.
+        if (_keyListeners.Count > 0 && ((MonoBehaviour)_keyListeners.Last()).gameObject.activeInHierarchy)
+        {
+            foreach (InputKey ik in _inputKeys.ToArray())
+            {
+                bool pressed = false;
+                if (ik.Type == InputType.Keyboard && ik.Key != KeyCode.None && ik.Key != KeyCode.Escape)
+                    pressed = ik.Hold ? Input.GetKey(ik.Key) : Input.GetKeyDown(ik.Key);
+                else if (ik.Type == InputType.InControl && ik.ControllerInput != InputControlType.None)
+                    pressed = ik.Hold ? InputManager.ActiveDevice.GetControl(ik.ControllerInput).IsPressed : InputManager.ActiveDevice.GetControl(ik.ControllerInput).WasPressed;
+                if (pressed)
+                    _keyListeners.Last().OnKeyPress(ik.Event, true);
+            }
+        }
+
+        // Any key that went down goes to the latest any-key listener (the rebinding popup), after
+        // the bindings, so a key being bound is not also sent as the event it now has.
+        if (_anyKeyListeners.Count > 0 && Input.anyKeyDown)
+        {
+            foreach (KeyCode code in Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>().Distinct())
+            {
+                if (Input.GetKeyDown(code))
+                    _anyKeyListeners.Last().OnAnyKeyPress(code);
+            }
+        }
+
+        // Each axis that moves, or comes back to rest, goes to the topmost axis listener; the
+        // movement of the frame before stays in lastMovement, which ControllerSelector reads to
+        // pace a held stick.
+        foreach (MovementAxis ma in _movementAxises)
+        {
+            Vector2 movement = ma.Movement;
+            if (movement == Vector2.zero && ma.lastMovement == Vector2.zero)
+                continue;
+            currentMovementAxis = ma;
+            if (_axisListeners.Count > 0 && ((MonoBehaviour)_axisListeners.Last()).gameObject.activeInHierarchy)
+                _axisListeners.Last().OnAxisMovement(ma.Event, movement);
+            ma.lastMovement = movement;
         }
     }
 

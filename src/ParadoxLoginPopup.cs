@@ -157,6 +157,45 @@ public class ParadoxLoginPopup : MonoBehaviour, IInputListener, IInputKeyListene
         holder.SetActive(true);
     }
 
+    /// <summary>
+    /// The register popup's button: registers the account; on success the login popup that opened
+    /// this one gets the e-mail and password filled in.
+    /// </summary>
+    public void CreateAccountPressed() {
+        string email = emailInput.value;
+        string password = passwordInput.value;
+
+        if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password)) {
+            return;
+        }
+
+        StartCoroutine(RegisterHandler(email, password));
+    }
+
+    IEnumerator RegisterHandler(string email, string password) {
+        AsyncValue<ParadoxAccountManager.RegisterResponse> response = new AsyncValue<ParadoxAccountManager.RegisterResponse>();
+
+        popupText.text = string.Empty;
+        PopupShowing = true;
+        popupLoading.gameObject.SetActive(true);
+        popupOkButton.gameObject.SetActive(false);
+        yield return StartCoroutine(ParadoxAccountManager.Instance.Register(response, email, password));
+        popupLoading.gameObject.SetActive(false);
+        popupOkButton.gameObject.SetActive(true);
+
+        if (response.data.result == "OK") {
+            StatsCenter.RegisteredForParadoxAccount();
+            SaveManager.Instance.SharedSave.ParadoxAccount.Email = email;
+            PopupShowing = false;
+            if (completeDel != null) {
+                completeDel(true);
+            }
+            Close();
+        } else {
+            popupText.text = Language.Get("Account_Register_Screen_Error", "Interface");
+        }
+    }
+
     public void LoginPressed() {
         string email = emailInput.value;
         string password = passwordInput.value;

@@ -11,7 +11,7 @@ using SaveData;
 /// </summary>
 [ProtoContract]
 [ProtoInclude(100, typeof(General))]
-[ProtoInclude(101, typeof(Campaign))]
+[ProtoInclude(101, typeof(SaveData.Campaign))]
 public abstract class SaveFile
 {
 	/// <summary>

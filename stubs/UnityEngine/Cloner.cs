@@ -38,8 +38,11 @@ namespace UnityEngine
 			try {
 				List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
 				root = CopyTree(source, null, map, pairs);
-				foreach (KeyValuePair<Component, Component> pair in pairs)
+				foreach (KeyValuePair<Component, Component> pair in pairs) {
 					CopyFields(pair.Key, pair.Value, map);
+					// A field the original holds null on purpose stays null in the copy.
+					Serializer.CopyExplicitNulls(pair.Key, pair.Value);
+				}
 				root.name = source.name + "(Clone)";
 				if (parent != null)
 					root.transform.SetParent(parent, worldStays);

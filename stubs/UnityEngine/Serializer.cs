@@ -101,6 +101,13 @@ namespace UnityEngine
 			explicitNulls.GetOrCreateValue(c).Add(field);
 		}
 
+		internal static void CopyExplicitNulls(Component from, Component to)
+		{
+			HashSet<string> fields;
+			if (explicitNulls.TryGetValue(from, out fields))
+				explicitNulls.GetOrCreateValue(to).UnionWith(fields);
+		}
+
 		/// <summary>Applies the empty-value defaults to an object without a GameObject (ScriptableObject).</summary>
 		internal static void ApplyDefaults(object target)
 		{

@@ -38,6 +38,16 @@ public class EventDelegate
 				if (fi != null) return fi.GetValue(obj);
 				PropertyInfo pi = obj.GetType().GetProperty(this.field, flags);
 				if (pi != null) return pi.GetValue(obj, null);
+				// A prefab names the object only; the field is then read from its component
+				// that has it, as the editor's component pick would.
+				GameObject go = obj as GameObject;
+				if (go != null) {
+					foreach (Component c in go.GetComponents<Component>()) {
+						if (c is Transform) continue;
+						object v = new Parameter(c, this.field).value;
+						if (v != null) return v;
+					}
+				}
 				return null;
 			}
 		}
