@@ -35,6 +35,7 @@ public static class Program
 				EngineHost.Step();
 			}
 		}
+		EngineHost.Quit();
 		return 0;
 	}
 }

@@ -2,6 +2,7 @@
 // scripts. The host program and the tests register the scenes, load one, step frames and set input.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -31,6 +32,14 @@ namespace UnityEngine
 		{
 			foreach (string field in fields)
 				Serializer.MarkExplicitNull(c, field);
+		}
+
+		/// <summary>Ends the player as the engine does: every active script gets OnApplicationQuit.</summary>
+		public static void Quit()
+		{
+			foreach (GameObject go in Engine.SceneObjects().ToArray())
+				if (go != null && go.activeInHierarchy)
+					go.SendMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
 		}
 
 		/// <summary>Loads a scene now, as Application.LoadLevel does.</summary>
