@@ -1,0 +1,192 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The shop (the master menu's enchanter button) and the stash (its stash button): both are the
+/// NewShopScreen, the item list above and the party's 18-slot inventory below, with one button
+/// that buys, sells, stores or takes the item selected.
+/// </summary>
+public class ShopTests
+{
+	static NewShopScreen Shop { get { return ScreenHelper.Instance.GetScreen<NewShopScreen>("Panel-NewShop"); } }
+
+	/// <summary>
+	/// Takes the party to the town (which has the crafting table, the shop and the inn with its
+	/// stash), opens the dungeon master's menu as its toggle does and clicks one of its buttons.
+	/// </summary>
+	static void OpenFromMasterMenu(string button)
+	{
+		if (GameManager.Instance.placeGO.name != "Place_SpawnPointVillage")
+			GameManager.Instance.ChangePlace("Place_SpawnPointVillage");
+		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
+		GameRun.Do("wait 0.5", "click Panel-Master/" + button, "wait 1");
+	}
+
+	static int Gold { get { return SaveManager.Instance.SharedSave.Gold; } }
+
+	static void SetGold(int gold)
+	{
+		GameManager.Instance.SpendGold(Gold);
+		GameManager.Instance.GainGold(gold);
+	}
+
+	/// <summary>
+	/// Clicks the inventory slot that shows the item. The 18 slots share one name, so the slot is
+	/// clicked as an object rather than by its path.
+	/// </summary>
+	static void ClickInventorySlot(string item)
+	{
+		int index = Shop.inventory.GetItemIndex(ItemParty.Item(item));
+		UICamera.Click(Shop.inventory.inventorySlots[index].gameObject);
+		EngineHost.RunSeconds(0.2f);
+	}
+
+	/// <summary>
+	/// Clicks the item's button in the list (shop goods or stashed items).
+	/// </summary>
+	static void ClickListItem(string item)
+	{
+		GameRun.Do("click Panel-NewShop/ItemView/ScrollView/Nest/" + item, "wait 0.2");
+	}
+
+	static void Press()
+	{
+		GameRun.Do("click Panel-NewShop/BuyButton", "wait 0.5");
+	}
+
+	/// <summary>
+	/// Fills the inventory's 18 slots with copies of the herb under other names.
+	/// </summary>
+	static void FillInventory()
+	{
+		for (int i = GameManager.Instance.itemInventory.Count; i < 18; i++) {
+			Item filler = Object.Instantiate(ItemParty.Item("Herb"));
+			filler.name = "Filler" + i;
+			GameManager.Instance.AddItemToInventory(filler);
+		}
+		Assert.True(GameManager.Instance.InventoryFull);
+	}
+
+	static string QuestionText()
+	{
+		GameObject question = GameObject.Find("Panel-Question(Clone)");
+		if (question == null)
+			return null;
+		PopupQuestion popup = question.GetComponent<PopupQuestion>();
+		return popup._titleLabel.text + " | " + popup._textLabel.text;
+	}
+
+	[Fact]
+	public void ShopListsItsGoodsAndBuyingSpendsThePrice()
+	{
+		ItemParty.Start();
+		SetGold(100);
+		OpenFromMasterMenu("enchanterBtn");
+		Assert.Equal(PanelStates.Shop, ScreenHelper.Instance.CurrentPanelState);
+
+		// The first tab lists the equipment that the shop sells; ingredients are hidden from it.
+		string[] listed = Shop.currentItems.Select(X => X.name).ToArray();
+		Assert.Contains("Sword", listed);
+		Assert.DoesNotContain("Herb", listed);
+		Assert.DoesNotContain("HealthPotion", listed);
+
+		ClickListItem("Sword");
+		Press();
+		Assert.Equal("Buy item title | Buy item", QuestionText());
+		ItemParty.Answer(true);
+
+		Assert.Equal(100 - 40, Gold);
+		Assert.Equal(1, ItemParty.Count("Sword"));
+		Assert.True(Shop.somethingWasBought);
+	}
+
+	[Fact]
+	public void BuyingIsRefusedWhenGoldIsShortOrTheInventoryFull()
+	{
+		ItemParty.Start();
+		SetGold(30);
+		OpenFromMasterMenu("enchanterBtn");
+
+		ClickListItem("Sword");
+		Press();
+		Assert.Equal("Title | Out of gold", QuestionText());
+		ItemParty.Answer(false);
+		Assert.Equal(30, Gold);
+		Assert.Equal(0, ItemParty.Count("Sword"));
+
+		// The refusal cleared the pending purchase: a cheaper item can be bought next.
+		ClickListItem("Dagger");
+		Press();
+		ItemParty.Answer(true);
+		Assert.Equal(30 - 25, Gold);
+		Assert.Equal(1, ItemParty.Count("Dagger"));
+
+		SetGold(100);
+		FillInventory();
+		ClickListItem("Sword");
+		Press();
+		Assert.Equal("Full blocked title | Full blocked text", ItemParty.AlertText());
+		Assert.Null(QuestionText());
+		Assert.Equal(100, Gold);
+		Assert.Equal(0, ItemParty.Count("Sword"));
+	}
+
+	[Fact]
+	public void SellingAnInventoryItemGivesItsSellPrice()
+	{
+		ItemParty.Start();
+		ItemParty.Give("Dagger");
+		int gold = Gold;
+		int sellPrice = ItemParty.Item("Dagger").SellPrice;
+		OpenFromMasterMenu("enchanterBtn");
+
+		ClickInventorySlot("Dagger");
+		Assert.Equal("Buy button sell " + sellPrice, Shop.buyButtonLabel.text);
+		Press();
+		ItemParty.Answer(true);
+
+		Assert.Equal(gold + sellPrice, Gold);
+		Assert.Equal(0, ItemParty.Count("Dagger"));
+	}
+
+	[Fact]
+	public void StashStoresAndGivesBackItems()
+	{
+		ItemParty.Start();
+		ItemParty.Give("Dagger");
+		OpenFromMasterMenu("stashBtn");
+		Assert.Equal(PanelStates.Stash, ScreenHelper.Instance.CurrentPanelState);
+
+		ClickInventorySlot("Dagger");
+		Press();
+		Assert.Equal(0, ItemParty.Count("Dagger"));
+		Assert.Equal(1, ItemParty.Stashed("Dagger"));
+		Assert.Equal(new[] { "Dagger" }, Shop.currentItems.Select(X => X.name).ToArray());
+
+		ClickListItem("Dagger");
+		Press();
+		Assert.Equal(1, ItemParty.Count("Dagger"));
+		Assert.Equal(0, ItemParty.Stashed("Dagger"));
+	}
+
+	[Fact]
+	public void AFullInventorySendsNewItemsToTheStashAndBlocksTakingThemBack()
+	{
+		ItemParty.Start();
+		FillInventory();
+
+		ItemParty.Give("Sword");
+		Assert.Equal(0, ItemParty.Count("Sword"));
+		Assert.Equal(1, ItemParty.Stashed("Sword"));
+		Assert.Equal("Inventory full | The item was sent to the stash.", ItemParty.AlertText());
+		GameRun.Do("click Panel-Alert(Clone)/Button-Ok", "wait 0.5");
+
+		OpenFromMasterMenu("stashBtn");
+		ClickListItem("Sword");
+		Press();
+		Assert.Equal("Full blocked title | Full blocked text", ItemParty.AlertText());
+		Assert.Equal(1, ItemParty.Stashed("Sword"));
+		Assert.Equal(0, ItemParty.Count("Sword"));
+	}
+}
