@@ -145,6 +145,11 @@ public static class Scenes
 			if (t != null)
 				t.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), button.Value));
 		}
+		// The settings' redeem button closes the settings (its prefab's Close), as their other
+		// Open buttons do, then opens the redeem screen through the MasterManager.
+		Transform redeem = root.transform.Find("Panel-System/Button-Redeem");
+		if (redeem != null)
+			redeem.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), "RedeemCode"));
 		AddPanel(root, Resources.Load<GameObject>("Panels/Panel-Magazine"));
 
 		// The seven monster slots of the battlefield, left to right; a tap on a slot is

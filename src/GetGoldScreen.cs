@@ -22,7 +22,7 @@ public class GetGoldScreen : MonoBehaviour
 
     public void SetDLC()
     {
-        purchacetype = PurchaseType.GOLD;
+        purchacetype = PurchaseType.DLC;
         UpdateScreen();
     }
 

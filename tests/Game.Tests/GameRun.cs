@@ -18,6 +18,8 @@ public static class GameRun
 		dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 		EngineHost.Reset();
+		// A new process starts with no background change under way, whatever the last test left.
+		typeof(DrawBackground).GetProperty("ChangingBackground").SetValue(null, false);
 		PlayerPrefs.__Reload();
 		Scenes.Register();
 		EngineHost.LoadScene("Splash");
