@@ -145,6 +145,13 @@ public static class Scenes
 			if (t != null)
 				t.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), button.Value));
 		}
+		// A tap on the dungeon master at the table opens or closes his menu: the MasterManager's
+		// master button, enabled by it only while the menu or the bare table shows.
+		GameObject dungeonMaster = root.transform.Find("Panel-Scene/Master").gameObject;
+		dungeonMaster.AddComponent<BoxCollider>();
+		var masterButton = dungeonMaster.AddComponent<JalririaSimpleButton>();
+		masterButton.onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), "ToggleMenu"));
+		Set(managers.GetComponent<MasterManager>(), "_masterButton", masterButton);
 		// The settings' redeem button closes the settings (its prefab's Close), as their other
 		// Open buttons do, then opens the redeem screen through the MasterManager.
 		Transform redeem = root.transform.Find("Panel-System/Button-Redeem");

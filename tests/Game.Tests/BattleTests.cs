@@ -166,6 +166,8 @@ public class BattleTests
 		GameManager.Instance.AddItemToInventory(potion, 2);
 		var knight = GameManager.Instance.players[1];
 		knight.hpTarget = 2;
+		// Senses enough for the first turn, before a blow can fell him at 2 hit points.
+		knight.senses += 30;
 		EngineHost.RunSeconds(1);
 		CreateBattle(0);
 		GameRun.Do("click Panel-Battle/StartBattle");

@@ -248,6 +248,9 @@ public class DungeonTests
 		SaveManager.Instance.TutorialShown = true;
 		Dungeon crypt = CryptParty.Enter(30, 0, 40, 30);
 		int next = crypt.currentRoom.nearbyRooms[0].roomId;
+		// The room the party walks into is left empty (a rolled option event would wait on the
+		// player's choice), so entering clears it; the other rooms keep what the floor rolled.
+		crypt.currentFloor.rooms[next].dungeonEvents.Clear();
 		CryptParty.Go(next);
 		EngineHost.RunSeconds(2);
 		Assert.False(MasterManager.Instance.IsInBattleMode);

@@ -21,6 +21,8 @@ public static class GameRun
 		// A new process starts with no background change under way, whatever the last test left.
 		typeof(DrawBackground).GetProperty("ChangingBackground").SetValue(null, false);
 		PlayerPrefs.__Reload();
+		// The same dice for every run of a test.
+		UnityEngine.Random.seed = 1;
 		Scenes.Register();
 		EngineHost.LoadScene("Splash");
 		EngineHost.RunSeconds(10);

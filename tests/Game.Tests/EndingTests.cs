@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The ending and the credits: the System screen's Credits button, the credit roll, the ending
+/// chats on the campaign's end quest, and the campaign-complete panel after the end quest.
+/// </summary>
+public class EndingTests
+{
+	static EndingScreen Ending { get { return ScreenHelper.Instance.GetScreen<EndingScreen>("Panel-Credits"); } }
+
+	static string BalloonText()
+	{
+		GameObject balloon = GameObject.Find("Panel-ChatBalloon(Clone)");
+		return balloon == null ? null : balloon.transform.Find("Background/Balloon/Text").GetComponent<UILabel>().text;
+	}
+
+	/// <summary>The campaign's end quest made current as the cheat "credits=show" makes it.</summary>
+	static Quest StartEndQuest()
+	{
+		Quest end = GameManager.Instance.currentCampaign.endQuest;
+		Quest quest = ((GameObject)Object.Instantiate(end.gameObject)).GetComponent<Quest>();
+		quest.name = end.name;
+		GameManager.Instance.CurrentQuest = quest;
+		quest.Startup();
+		// Its opening chat, read to the end.
+		for (int i = 0; i < 30 * 30 && ChatManager.Instance.IsInChat; i++) {
+			if (HostConsole.Find("Panel-GoToNextChat/Button") != null)
+				GameRun.Do("click Panel-GoToNextChat/Button");
+			EngineHost.Step();
+		}
+		EngineHost.RunSeconds(1);
+		return quest;
+	}
+
+	[Fact]
+	public void CreditsFromTheMainMenusSettingsRollAndEndBackAtTheMenu()
+	{
+		GameRun.Start();
+		GameRun.Do("click Panel-Menu/Button-Settings", "wait 1", "click Panel-System/creditsButton", "wait 1");
+
+		Assert.Equal(PanelStates.Credits, ScreenHelper.Instance.CurrentPanelState);
+		string screen = HostConsole.Show();
+		Assert.Contains("Panel-Credits/Button-Skip \"Skip\"", screen);
+		foreach (string line in new[] { "Story", "The Dungeon Master", "The Paper Knight", "Special thanks", "Everyone at the table", "Thanks for playing!" })
+			Assert.Contains("label \"" + line + "\"", screen);
+		Assert.True(Ending.skipChat);
+		Assert.False(MasterManager.Instance.IsAvailable);
+
+		GameRun.Do("wait 10");
+		Assert.Equal(PanelStates.MainMenu, ScreenHelper.Instance.CurrentPanelState);
+		Assert.False(Ending.gameObject.activeSelf);
+		Assert.True(MasterManager.Instance.IsAvailable);
+	}
+
+	[Fact]
+	public void OnTheEndQuestTheCreditsPlayTheEndingChatsAndCompleteTheCampaign()
+	{
+		PartyAt.Place("Place_SpawnPointVillage");
+		StartEndQuest();
+		// The ending's song: a minute, which the ending shares out among its chats.
+		((AudioClip)Resources.Load("Audio/music-ending", typeof(AudioClip))).length = 60f;
+		GameRun.Do("click Panel-StatusBar/settingsBtn", "wait 1", "click Panel-System/creditsButton", "wait 1");
+		Assert.Equal(PanelStates.Credits, ScreenHelper.Instance.CurrentPanelState);
+		Assert.False(Ending.skipChat);
+
+		// The chats advance by themselves; the next button stays off meanwhile.
+		var seen = new List<string>();
+		for (int f = 0; f < 30 * 120 && ScreenHelper.Instance.CurrentPanelState == PanelStates.Credits; f++) {
+			string text = BalloonText();
+			if (text != null && (seen.Count == 0 || seen[seen.Count - 1] != text))
+				seen.Add(text);
+			EngineHost.Step();
+		}
+
+		Assert.Equal(new[] { "And so the tale of the heroes ends.", "They go home, richer and wiser.", "Until the next adventure!" }, seen);
+		Assert.Equal(PanelStates.Background, ScreenHelper.Instance.CurrentPanelState);
+		Assert.True(GameManager.Instance.IsQuestCompleted("Quest03"));
+		Assert.Null(GameManager.Instance.CurrentQuest);
+		Assert.True(SaveManager.Instance.CampaignSave.NewGamePlusAvailable);
+		Assert.Equal("Place_SpawnPointVillage", SaveManager.Instance.CampaignSave.Place);
+		Assert.True(MasterManager.Instance.IsAvailable);
+	}
+
+	[Fact]
+	public void TheSkipButtonEndsTheCreditsAtTheTableWithoutFinishingTheCampaign()
+	{
+		PartyAt.Place("Place_SpawnPointVillage");
+		GameRun.Do("click Panel-StatusBar/settingsBtn", "wait 1", "click Panel-System/creditsButton", "wait 1");
+		Assert.True(Ending.skipChat);
+		Assert.Equal(PanelStates.Credits, ScreenHelper.Instance.CurrentPanelState);
+
+		GameRun.Do("click Panel-Credits/Button-Skip", "wait 1");
+
+		Assert.Equal(PanelStates.Background, ScreenHelper.Instance.CurrentPanelState);
+		Assert.False(Ending.gameObject.activeSelf);
+		Assert.False(SaveManager.Instance.CampaignSave.NewGamePlusAvailable);
+		Assert.True(MasterManager.Instance.IsAvailable);
+		Assert.Equal("Place_SpawnPointVillage", GameManager.Instance.Place);
+	}
+
+	[Fact]
+	public void TheCreditsButtonIsOffWhileAChatIsUnderWay()
+	{
+		PartyAt.Place("Place_SpawnPointVillage");
+		Quest end = GameManager.Instance.currentCampaign.endQuest;
+		Quest quest = ((GameObject)Object.Instantiate(end.gameObject)).GetComponent<Quest>();
+		quest.name = end.name;
+		GameManager.Instance.CurrentQuest = quest;
+		quest.Startup();
+		EngineHost.RunSeconds(2);
+		Assert.True(ChatManager.Instance.IsInChat);
+
+		GameRun.Do("click Panel-StatusBar/settingsBtn", "wait 1", "click Panel-System/creditsButton", "wait 1");
+
+		Assert.Equal(PanelStates.Settings, ScreenHelper.Instance.CurrentPanelState);
+		Assert.False(Ending.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void DeliveringTheEndQuestShowsTheCampaignComplete()
+	{
+		PartyAt.Place("Place_SpawnPointVillage");
+		Quest quest = StartEndQuest();
+		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
+		EngineHost.RunSeconds(1);
+		// Done and back at its delivery place, as QuestScreen reads a quest to deliver.
+		quest.justgot = true;
+		quest.questState = QuestState.Complete;
+		GameRun.Do("click Panel-Master/questBtn", "wait 1");
+		for (int f = 0; f < 30 * 40 && ScreenHelper.Instance.CurrentPanelState != PanelStates.Victory; f++) {
+			if (HostConsole.Find("Panel-GoToNextChat/Button") != null)
+				GameRun.Do("click Panel-GoToNextChat/Button");
+			EngineHost.Step();
+		}
+		Assert.Equal(PanelStates.Victory, ScreenHelper.Instance.CurrentPanelState);
+
+		var shown = ScreenHelper.Instance.GetScreen("Panel-CampaignComplete").AddComponent<EnableCounter>();
+
+		GameRun.Do("wait 2", "click Panel-Victory/Continue", "wait 1");
+
+		// The panel is switched on after the rewards; the quest screen's Close, right after,
+		// returns to the table (Background), which hides it again in the same frame.
+		Assert.Equal(1, shown.Count);
+		Assert.Equal(PanelStates.Background, ScreenHelper.Instance.CurrentPanelState);
+		Assert.True(GameManager.Instance.IsQuestCompleted("Quest03"));
+		Assert.Null(GameManager.Instance.CurrentQuest);
+	}
+}
+
+/// <summary>Counts how often its GameObject is switched on.</summary>
+public class EnableCounter : MonoBehaviour
+{
+	public int Count;
+
+	void OnEnable()
+	{
+		Count++;
+	}
+}
