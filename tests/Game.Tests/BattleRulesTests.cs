@@ -18,16 +18,7 @@ public class BattleRulesTests
 	/// </summary>
 	static void NewParty(string secondClass = "Mage")
 	{
-		GameRun.Start();
-		GameManager.Instance.CreateNewGame(0);
-		EngineHost.RunSeconds(2);
-		GameManager.Instance.SkipIntro();
-		EngineHost.RunSeconds(1);
-		var lib = GameLibrary.Instance;
-		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Jock"), lib.GetClassByName("Warrior"), lib.GetRaceByName("Human"), 1);
-		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Bookworm"), lib.GetClassByName(secondClass), lib.GetRaceByName("Elf"), 3);
-		GameManager.Instance.ChangePlace("Place_SteamFlats");
-		EngineHost.RunSeconds(1);
+		BattleTests.NewParty("Place_SteamFlats", secondClass);
 	}
 
 	static BattleScreen CreateBattleScreen { get { return ScreenHelper.Instance.GetScreen<BattleScreen>("Panel-Battle"); } }

@@ -12,10 +12,11 @@ public class BattleTests
 	#region helpers
 	/// <summary>
 	/// A new game whose intro is skipped (as the status bar's skip does), two characters made as
-	/// the new player screen makes them in the two chairs open at the start, at a place with
-	/// monsters (Rat, Goblin, Slime).
+	/// the new player screen makes them in the two chairs open at the start (a warrior in chair 1,
+	/// a mage or the class given in chair 3), at a place with monsters (Rat, Goblin, Slime).
+	/// Shared with BattleRulesTests.
 	/// </summary>
-	static void NewParty(string place = "Place_SteamFlats")
+	internal static void NewParty(string place = "Place_SteamFlats", string secondClass = "Mage")
 	{
 		GameRun.Start();
 		GameManager.Instance.CreateNewGame(0);
@@ -24,7 +25,7 @@ public class BattleTests
 		EngineHost.RunSeconds(1);
 		var lib = GameLibrary.Instance;
 		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Jock"), lib.GetClassByName("Warrior"), lib.GetRaceByName("Human"), 1);
-		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Bookworm"), lib.GetClassByName("Mage"), lib.GetRaceByName("Elf"), 3);
+		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Bookworm"), lib.GetClassByName(secondClass), lib.GetRaceByName("Elf"), 3);
 		GameManager.Instance.ChangePlace(place);
 		EngineHost.RunSeconds(1);
 	}

@@ -5,18 +5,6 @@ public class CraftingTests
 {
 	static CraftingScreen Screen { get { return ScreenHelper.Instance.GetScreen<CraftingScreen>("Panel-Crafting"); } }
 
-	/// <summary>
-	/// Takes the party to the town (which has the crafting table, the shop and the inn with its
-	/// stash), opens the dungeon master's menu as its toggle does and clicks one of its buttons.
-	/// </summary>
-	static void OpenFromMasterMenu(string button)
-	{
-		if (GameManager.Instance.placeGO.name != "Place_SpawnPointVillage")
-			GameManager.Instance.ChangePlace("Place_SpawnPointVillage");
-		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
-		GameRun.Do("wait 0.5", "click Panel-Master/" + button, "wait 1");
-	}
-
 	static int Gold { get { return SaveManager.Instance.SharedSave.Gold; } }
 
 	/// <summary>
@@ -25,7 +13,7 @@ public class CraftingTests
 	/// </summary>
 	static void PutIngredients(params string[] items)
 	{
-		OpenFromMasterMenu("craftingBtn");
+		ItemParty.OpenFromMasterMenu("craftingBtn");
 		Assert.Equal(PanelStates.Crafting, ScreenHelper.Instance.CurrentPanelState);
 		// The 18 slots share one name, so each is clicked as an object rather than by its path.
 		foreach (string item in items) {
@@ -41,15 +29,6 @@ public class CraftingTests
 		GameRun.Do("click Panel-Crafting/Tab0/CraftButton", "wait 0.5");
 	}
 
-	static string QuestionText()
-	{
-		GameObject question = GameObject.Find("Panel-Question(Clone)");
-		if (question == null)
-			return null;
-		PopupQuestion popup = question.GetComponent<PopupQuestion>();
-		return popup._titleLabel.text + " | " + popup._textLabel.text;
-	}
-
 	[Fact]
 	public void KnownRecipeCraftsItsItemForTheCraftCost()
 	{
@@ -63,7 +42,7 @@ public class CraftingTests
 		int cost = Screen.CraftCost;
 		Assert.Equal("Craft button label crafting " + cost, Screen.transform.Find("Tab0/CraftButton/Label").GetComponent<UILabel>().text);
 		PressCraft();
-		Assert.Equal("Pay for craft title | Pay for craft text " + cost, QuestionText());
+		Assert.Equal("Pay for craft title | Pay for craft text " + cost, ItemParty.QuestionText());
 		ItemParty.Answer(true);
 		EngineHost.RunSeconds(3);
 
@@ -127,7 +106,7 @@ public class CraftingTests
 
 		PutIngredients("Herb", "Lettuce");
 		PressCraft();
-		Assert.Equal("Title | Not enough gold", QuestionText());
+		Assert.Equal("Title | Not enough gold", ItemParty.QuestionText());
 		ItemParty.Answer(false);
 		Assert.Equal(2, Gold);
 		Assert.Equal(2, ItemParty.Count("Herb"));
@@ -143,7 +122,7 @@ public class CraftingTests
 		}
 		PressCraft();
 		Assert.Equal("No room for item title | No room for item text " + Screen.CraftCost, ItemParty.AlertText());
-		Assert.Null(QuestionText());
+		Assert.Null(ItemParty.QuestionText());
 		Assert.Equal(102, Gold);
 		Assert.Equal(2, ItemParty.Count("Herb"));
 		Assert.Equal(0, ItemParty.Count("HealthPotion"));

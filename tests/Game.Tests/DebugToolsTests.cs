@@ -3,23 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class DebugToolsTests : IDisposable
+public class DebugToolsTests : ServerGameTests
 {
-	readonly GameServer server = new GameServer();
-
-	public DebugToolsTests()
-	{
-		server.Start(0);
-		Environment.SetEnvironmentVariable("GAME_SERVER", server.Url);
-		GameRun.Start();
-	}
-
-	public void Dispose()
-	{
-		Environment.SetEnvironmentVariable("GAME_SERVER", null);
-		server.Dispose();
-	}
-
 	static CheatsScreen Cheats
 	{
 		get { return ScreenHelper.Instance.GetScreen<CheatsScreen>("Panel-Cheats"); }

@@ -29,6 +29,18 @@ public static class ItemParty
 
 	public static Character Warrior { get { return GameManager.Instance.players[1]; } }
 
+	/// <summary>
+	/// Takes the party to the town (which has the crafting table, the shop and the inn with its
+	/// stash), opens the dungeon master's menu as its toggle does and clicks one of its buttons.
+	/// </summary>
+	public static void OpenFromMasterMenu(string button)
+	{
+		if (GameManager.Instance.placeGO.name != "Place_SpawnPointVillage")
+			GameManager.Instance.ChangePlace("Place_SpawnPointVillage");
+		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
+		GameRun.Do("wait 0.5", "click Panel-Master/" + button, "wait 1");
+	}
+
 	public static Item Item(string name)
 	{
 		return GameLibrary.Instance.GetItem(name);
@@ -57,6 +69,18 @@ public static class ItemParty
 	public static void Answer(bool yes)
 	{
 		GameRun.Do("click Panel-Question(Clone)/" + (yes ? "Button-Yes" : "Button-No"), "wait 0.5");
+	}
+
+	/// <summary>
+	/// The texts of the open question popup, or null when none is open.
+	/// </summary>
+	public static string QuestionText()
+	{
+		GameObject question = GameObject.Find("Panel-Question(Clone)");
+		if (question == null)
+			return null;
+		PopupQuestion popup = question.GetComponent<PopupQuestion>();
+		return popup._titleLabel.text + " | " + popup._textLabel.text;
 	}
 
 	/// <summary>

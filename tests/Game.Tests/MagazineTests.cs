@@ -4,11 +4,15 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class MagazineTests : IDisposable
+/// <summary>
+/// Tests that start the game against the servers' stand-in, started in-process on a free port
+/// for each test and stopped after it; shared by the magazine and debug tools tests.
+/// </summary>
+public abstract class ServerGameTests : IDisposable
 {
-	readonly GameServer server = new GameServer();
+	protected readonly GameServer server = new GameServer();
 
-	public MagazineTests()
+	protected ServerGameTests()
 	{
 		server.Start(0);
 		Environment.SetEnvironmentVariable("GAME_SERVER", server.Url);
@@ -20,7 +24,10 @@ public class MagazineTests : IDisposable
 		Environment.SetEnvironmentVariable("GAME_SERVER", null);
 		server.Dispose();
 	}
+}
 
+public class MagazineTests : ServerGameTests
+{
 	static MagazineScreen Screen
 	{
 		get { return ScreenHelper.Instance.GetScreen<MagazineScreen>("Panel-Magazine"); }

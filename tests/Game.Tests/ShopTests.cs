@@ -11,18 +11,6 @@ public class ShopTests
 {
 	static NewShopScreen Shop { get { return ScreenHelper.Instance.GetScreen<NewShopScreen>("Panel-NewShop"); } }
 
-	/// <summary>
-	/// Takes the party to the town (which has the crafting table, the shop and the inn with its
-	/// stash), opens the dungeon master's menu as its toggle does and clicks one of its buttons.
-	/// </summary>
-	static void OpenFromMasterMenu(string button)
-	{
-		if (GameManager.Instance.placeGO.name != "Place_SpawnPointVillage")
-			GameManager.Instance.ChangePlace("Place_SpawnPointVillage");
-		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
-		GameRun.Do("wait 0.5", "click Panel-Master/" + button, "wait 1");
-	}
-
 	static int Gold { get { return SaveManager.Instance.SharedSave.Gold; } }
 
 	static void SetGold(int gold)
@@ -68,21 +56,12 @@ public class ShopTests
 		Assert.True(GameManager.Instance.InventoryFull);
 	}
 
-	static string QuestionText()
-	{
-		GameObject question = GameObject.Find("Panel-Question(Clone)");
-		if (question == null)
-			return null;
-		PopupQuestion popup = question.GetComponent<PopupQuestion>();
-		return popup._titleLabel.text + " | " + popup._textLabel.text;
-	}
-
 	[Fact]
 	public void ShopListsItsGoodsAndBuyingSpendsThePrice()
 	{
 		ItemParty.Start();
 		SetGold(100);
-		OpenFromMasterMenu("enchanterBtn");
+		ItemParty.OpenFromMasterMenu("enchanterBtn");
 		Assert.Equal(PanelStates.Shop, ScreenHelper.Instance.CurrentPanelState);
 
 		// The first tab lists the equipment that the shop sells; ingredients are hidden from it.
@@ -93,7 +72,7 @@ public class ShopTests
 
 		ClickListItem("Sword");
 		Press();
-		Assert.Equal("Buy item title | Buy item", QuestionText());
+		Assert.Equal("Buy item title | Buy item", ItemParty.QuestionText());
 		ItemParty.Answer(true);
 
 		Assert.Equal(100 - 40, Gold);
@@ -106,11 +85,11 @@ public class ShopTests
 	{
 		ItemParty.Start();
 		SetGold(30);
-		OpenFromMasterMenu("enchanterBtn");
+		ItemParty.OpenFromMasterMenu("enchanterBtn");
 
 		ClickListItem("Sword");
 		Press();
-		Assert.Equal("Title | Out of gold", QuestionText());
+		Assert.Equal("Title | Out of gold", ItemParty.QuestionText());
 		ItemParty.Answer(false);
 		Assert.Equal(30, Gold);
 		Assert.Equal(0, ItemParty.Count("Sword"));
@@ -127,7 +106,7 @@ public class ShopTests
 		ClickListItem("Sword");
 		Press();
 		Assert.Equal("Full blocked title | Full blocked text", ItemParty.AlertText());
-		Assert.Null(QuestionText());
+		Assert.Null(ItemParty.QuestionText());
 		Assert.Equal(100, Gold);
 		Assert.Equal(0, ItemParty.Count("Sword"));
 	}
@@ -139,7 +118,7 @@ public class ShopTests
 		ItemParty.Give("Dagger");
 		int gold = Gold;
 		int sellPrice = ItemParty.Item("Dagger").SellPrice;
-		OpenFromMasterMenu("enchanterBtn");
+		ItemParty.OpenFromMasterMenu("enchanterBtn");
 
 		ClickInventorySlot("Dagger");
 		Assert.Equal("Buy button sell " + sellPrice, Shop.buyButtonLabel.text);
@@ -155,7 +134,7 @@ public class ShopTests
 	{
 		ItemParty.Start();
 		ItemParty.Give("Dagger");
-		OpenFromMasterMenu("stashBtn");
+		ItemParty.OpenFromMasterMenu("stashBtn");
 		Assert.Equal(PanelStates.Stash, ScreenHelper.Instance.CurrentPanelState);
 
 		ClickInventorySlot("Dagger");
@@ -182,7 +161,7 @@ public class ShopTests
 		Assert.Equal("Inventory full | The item was sent to the stash.", ItemParty.AlertText());
 		GameRun.Do("click Panel-Alert(Clone)/Button-Ok", "wait 0.5");
 
-		OpenFromMasterMenu("stashBtn");
+		ItemParty.OpenFromMasterMenu("stashBtn");
 		ClickListItem("Sword");
 		Press();
 		Assert.Equal("Full blocked title | Full blocked text", ItemParty.AlertText());
