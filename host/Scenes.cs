@@ -108,7 +108,8 @@ public static class Scenes
 		media.panelChatBalloonOption = Resources.Load<GameObject>("UI/Chat/ChatBalloonOption");
 		managers.AddComponent<JalririaInputManager>();
 		managers.AddComponent<ControllerSelector>();
-		Set(managers.AddComponent<MasterManager>(), "_5playerUnlockQuest", Resources.Load<GameObject>("Content/Quests/Quest03").GetComponent<Quest>());
+		var masterManager = managers.AddComponent<MasterManager>();
+		Set(masterManager, "_5playerUnlockQuest", Resources.Load<GameObject>("Content/Quests/Quest03").GetComponent<Quest>());
 		var battle = managers.AddComponent<BattleManager>();
 		managers.AddComponent<ChatManager>();
 		managers.AddComponent<DungeonEventsContainer>();
@@ -143,20 +144,20 @@ public static class Scenes
 		foreach (var button in masterButtons) {
 			Transform t = master.Find(button.Key);
 			if (t != null)
-				t.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), button.Value));
+				t.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(masterManager, button.Value));
 		}
 		// A tap on the dungeon master at the table opens or closes his menu: the MasterManager's
 		// master button, enabled by it only while the menu or the bare table shows.
 		GameObject dungeonMaster = root.transform.Find("Panel-Scene/Master").gameObject;
 		dungeonMaster.AddComponent<BoxCollider>();
 		var masterButton = dungeonMaster.AddComponent<JalririaSimpleButton>();
-		masterButton.onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), "ToggleMenu"));
-		Set(managers.GetComponent<MasterManager>(), "_masterButton", masterButton);
+		masterButton.onClick.Add(new EventDelegate(masterManager, "ToggleMenu"));
+		Set(masterManager, "_masterButton", masterButton);
 		// The settings' redeem button closes the settings (its prefab's Close), as their other
 		// Open buttons do, then opens the redeem screen through the MasterManager.
 		Transform redeem = root.transform.Find("Panel-System/Button-Redeem");
 		if (redeem != null)
-			redeem.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(managers.GetComponent<MasterManager>(), "RedeemCode"));
+			redeem.GetComponent<JalririaSimpleButton>().onClick.Add(new EventDelegate(masterManager, "RedeemCode"));
 		AddPanel(root, Resources.Load<GameObject>("Panels/Panel-Magazine"));
 
 		// The seven monster slots of the battlefield, left to right; a tap on a slot is

@@ -169,19 +169,12 @@ public class CraftRecipeStorage : MonoBehaviour
 
 	private static List<Item> ResultsOf(CraftRecipe recipe)
 	{
-		List<Item> results = craftRecipeResults != null ? craftRecipeResults.GetValue(recipe) as List<Item> : null;
-		if (results != null)
-			return results;
-		List<Item> single = new List<Item>();
-		if (!recipe.MultiResult)
-			single.Add(recipe.ResultingItem);
-		return single;
+		return (List<Item>)craftRecipeResults.GetValue(recipe);
 	}
 
 	/// <summary>
-	/// One item for each kind of the generic recipe, and no other item. The kinds are those of
-	/// GenericRecipe: a charm is a craft gem, a scroll a craft scroll, equipment any equipable item
-	/// that is not enchanted yet.
+	/// One item for each kind of the generic recipe (GenericRecipe.ItemMatchesGenericType), and no
+	/// other item.
 	/// </summary>
 	private static bool GenericIngredientsMatch(GenericRecipe recipe, List<Item> items)
 	{
@@ -191,26 +184,12 @@ public class CraftRecipeStorage : MonoBehaviour
 		List<Item> left = new List<Item>(items);
 		foreach (GenericIngType type in recipe.GenericIngredients)
 		{
-			Item found = left.Find(X => X != null && IsOfGenericType(X, type));
+			Item found = left.Find(X => X != null && GenericRecipe.ItemMatchesGenericType(X, type));
 			if (found == null)
 				return false;
 			left.Remove(found);
 		}
 		return left.Count == 0;
-	}
-
-	private static bool IsOfGenericType(Item item, GenericIngType type)
-	{
-		switch (type)
-		{
-			case GenericIngType.Charm:
-				return item.ItemType == ItemType.CraftGem;
-			case GenericIngType.Scroll:
-				return item.ItemType == ItemType.CraftScroll;
-			case GenericIngType.Equipment:
-				return item.IsEquipable && item.ItemType != ItemType.None && item.EnchantmentLevel == 0;
-		}
-		return false;
 	}
 	#endregion
 }

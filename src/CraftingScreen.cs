@@ -148,12 +148,7 @@ public partial class CraftingScreen : MonoBehaviour , IInputListener , IInputKey
 		_disablePrevRecipeHightlight = null;
 		recipeScrollHighlight.enabled = false;
 		ControllerSelector.Instance.Close( false );
-		while( recipeScrollViewNest.childCount > 0 )
-		{
-			var child = recipeScrollViewNest.GetChild( 0 );
-			child.parent = null;
-			Destroy( child.gameObject );
-		}
+		recipeScrollViewNest.DestroyAllChildren();
 
 		var ids = new List<string>();
 		if( SaveManager.Instance != null && SaveManager.Instance.CampaignSave != null && SaveManager.Instance.CampaignSave.UnlockedRecipes != null )

@@ -334,12 +334,7 @@ public partial class CraftingScreenWide : MonoBehaviour, IInputListener, IInputK
         _disablePrevRecipeHightlight = null;
         recipeScrollHighlight.enabled = false;
         ControllerSelector.Instance.Close(false);
-        while (recipeScrollViewNest.childCount > 0)
-        {
-            Transform child = recipeScrollViewNest.GetChild(0);
-            child.parent = null;
-            Destroy(child.gameObject);
-        }
+        recipeScrollViewNest.DestroyAllChildren();
 
         List<string> ids = new List<string>();
         if (SaveManager.Instance != null && SaveManager.Instance.CampaignSave != null && SaveManager.Instance.CampaignSave.UnlockedRecipes != null)

@@ -150,7 +150,7 @@ public class GenericRecipe : ICraftRecipe
 	#endregion
 	
 	#region Private Functions
-	private bool ItemMatchesGenericType(Item item, GenericIngType type)
+	internal static bool ItemMatchesGenericType(Item item, GenericIngType type)
 	{
 		switch (type)
 		{

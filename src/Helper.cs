@@ -424,7 +424,7 @@ public static class Helper
 	}
 	
 	// Recursively sees if we have parentand if it's the first part of recursive test
-	public static bool CheckParentRecursively(Transform surface, string parent)
+	public static bool CheckParentRecursively(this Transform surface, string parent)
 	{
 		// An object with no parent, such as the root, never matches, not even by its own name.
 		if (surface == null || surface.parent == null)

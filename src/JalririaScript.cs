@@ -3,9 +3,9 @@ using UnityEngine;
 namespace JalririaGames
 {
 	/// <summary>
-	/// Common base of the game's plain (non-component) script classes such as MonsterManager, which
-	/// is serialized as a field of GameManager. It gives them the engine's Instantiate and Destroy
-	/// by their short names, as a MonoBehaviour has them.
+	/// Base of MonsterManager, a plain (non-component) script class serialized as a field of
+	/// GameManager. It gives it the engine's Instantiate and Destroy by their short names, as a
+	/// MonoBehaviour has them.
 	/// </summary>
 	[System.Serializable]
 	public abstract class JalririaScript

@@ -266,7 +266,7 @@ public class MonsterManager : JalririaGames.JalririaScript
 
         if (place.monster != null)
         {
-            UnityEngine.Object.Destroy(place.monster.gameObject);
+            Destroy(place.monster.gameObject);
             place.SetMonster(null);
         }
         AddMonsterToSlot(monster, monsterIndex);
@@ -338,7 +338,7 @@ public class MonsterManager : JalririaGames.JalririaScript
         }
 
         // A fresh copy of the given monster is spawned; the passed object itself is never placed.
-        MonsterCharacter copy = ((GameObject)UnityEngine.Object.Instantiate(monster.gameObject)).GetComponent<MonsterCharacter>();
+        MonsterCharacter copy = ((GameObject)Instantiate(monster.gameObject)).GetComponent<MonsterCharacter>();
 
         copy.InitializeMonster();
         copy.name = monster.gameObject.name;
@@ -390,7 +390,7 @@ public class MonsterManager : JalririaGames.JalririaScript
         MonsterManager.Place place = placesLeftToRight[position];
         if (place.monster != null)
         {
-            UnityEngine.Object.Destroy(place.monster.gameObject);
+            Destroy(place.monster.gameObject);
             place.SetMonster(null);
         }
         if(updateFillOrder)

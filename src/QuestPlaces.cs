@@ -8,6 +8,5 @@ public enum QuestPlaces
 	Place_ThroneRoom,
 	Place_SpawnPointVillage,
 	Place_OrientingVillage,
-	Place_SteamFlats,
-	Place_EndScreen
+	Place_SteamFlats
 }

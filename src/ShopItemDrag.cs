@@ -92,7 +92,7 @@ public class ShopItemDrag : JalririaDraggableItem
 		// not checked.
 		if (newShop is NewShopScreenWide)
 		{
-			if (Helper.CheckParentRecursively(surface.transform, "RightWindow"))
+			if (surface.transform.CheckParentRecursively("RightWindow"))
 			{
 				newShop.BuyButtonPressed();
 			}

@@ -53,7 +53,6 @@ public enum PanelStates
 	ShopWide,
 	StashWide,
 	HudSettings,
-	Town,
 	Back,
 	ExitApp
 }

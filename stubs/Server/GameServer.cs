@@ -18,13 +18,13 @@ using System.Threading;
 /// </summary>
 public class GameServer : IDisposable {
 
-	public const int DefaultPort = 8090;
+	private const int DefaultPort = 8090;
 
 	/// <summary>
 	/// What the client appends to a password before hashing it for login
 	/// (ParadoxAccountManager.Login); register sends the password itself.
 	/// </summary>
-	public const string PasswordSalt = "PEPPER_PLACEHOLDER";
+	private const string PasswordSalt = "PEPPER_PLACEHOLDER";
 
 	private class Account {
 		public long id;
@@ -42,12 +42,12 @@ public class GameServer : IDisposable {
 	private int telemetryUploads, telemetryEvents, debugUploads, passwordResets;
 
 	/// <summary>Folder holding feed.json, ads.json and the images; default Content/ beside the program.</summary>
-	public string ContentFolder { get; set; }
+	private string ContentFolder { get; set; }
 
 	/// <summary>Where requests are logged; default the console.</summary>
 	public TextWriter Log { get; set; }
 
-	public int Port { get; private set; }
+	private int Port { get; set; }
 
 	/// <summary>Base URL without a trailing slash, e.g. http://127.0.0.1:8090 (the value for GAME_SERVER).</summary>
 	public string Url { get { return "http://127.0.0.1:" + Port; } }

@@ -44,11 +44,6 @@ namespace UnityEngine
 			registeredCallback = handler;
 		}
 
-		public static void RegisterLogCallbackThreaded(LogCallback handler)
-		{
-			registeredCallback = handler;
-		}
-
 		internal static void Emit(string message, LogType type)
 		{
 			bool wanted = registeredCallback != null || logMessageReceived != null;
@@ -84,13 +79,7 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static string version { get { return "1.0"; } }
-		public static string unityVersion { get { return "5.3.0"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 
 		/// <summary>The setting GAME_DATA_DIR, or a folder under the system temp folder; created if missing.</summary>
 		public static string persistentDataPath {
@@ -103,15 +92,9 @@ namespace UnityEngine
 			}
 		}
 
-		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
-
 		#region Levels
 
 		public static string loadedLevelName { get { return Engine.LoadedScene ?? ""; } }
-		public static int loadedLevel { get { return Engine.SceneIndex(Engine.LoadedScene); } }
-		public static int levelCount { get { return Engine.SceneCount; } }
-		public static bool isLoadingLevel { get { return Engine.PendingLoad != null; } }
 
 		/// <summary>Loads the scene at the end of the current frame (at once outside a frame).</summary>
 		public static void LoadLevel(string name)

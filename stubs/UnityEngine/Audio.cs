@@ -24,8 +24,6 @@ namespace UnityEngine
 
 		public bool loop { get; set; }
 
-		public bool mute { get; set; }
-
 		public bool playOnAwake { get; set; } = true;
 
 		static float Now { get { return Time.realtimeSinceStartup; } }
@@ -65,21 +63,6 @@ namespace UnityEngine
 			}
 			_playing = true;
 			_startedAt = Now;
-		}
-
-		public void PlayDelayed(float delay)
-		{
-			_paused = false;
-			_playing = true;
-			_startedAt = Now + delay;
-		}
-
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
 		}
 
 		public void Pause()

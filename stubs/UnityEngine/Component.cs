@@ -27,11 +27,6 @@ namespace UnityEngine
 			set { gameObjectRef.tag = value; }
 		}
 
-		public bool CompareTag(string tag)
-		{
-			return gameObjectRef.tag == tag;
-		}
-
 		/// <summary>Old shortcut to the object's Collider.</summary>
 		public Collider collider { get { return GetComponent<Collider>(); } }
 
@@ -66,10 +61,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) { gameObjectRef.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, value, options); }
-		public void SendMessageUpwards(string methodName) { gameObjectRef.SendMessageUpwards(methodName); }
-		public void SendMessageUpwards(string methodName, object value) { gameObjectRef.SendMessageUpwards(methodName, value); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { gameObjectRef.SendMessageUpwards(methodName, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { gameObjectRef.SendMessageUpwards(methodName, value, options); }
 		public void BroadcastMessage(string methodName) { gameObjectRef.BroadcastMessage(methodName); }
 		public void BroadcastMessage(string methodName, object parameter) { gameObjectRef.BroadcastMessage(methodName, parameter); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObjectRef.BroadcastMessage(methodName, options); }

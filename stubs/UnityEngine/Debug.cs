@@ -20,46 +20,14 @@ namespace UnityEngine
 
 		public static void Log(object message) { Application.Emit(Text(message), LogType.Log); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Application.Emit(Text(message), LogType.Warning); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 		public static void LogError(object message) { Application.Emit(Text(message), LogType.Error); }
 		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
 		public static void LogException(Exception exception)
 		{
 			Application.Emit(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace ?? "");
-		}
-
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
-		}
-
-		public static void Assert(bool condition)
-		{
-			if (!condition)
-				Application.Emit("Assertion failed", LogType.Assert);
-		}
-
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition)
-				Application.Emit(Text(message), LogType.Assert);
-		}
-
-		public static void Break()
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color)
-		{
 		}
 
 		static string Text(object message)

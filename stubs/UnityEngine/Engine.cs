@@ -15,7 +15,6 @@ namespace UnityEngine
 			public MonoBehaviour target;
 			public string method;
 			public double time;
-			public float repeat;
 		}
 
 		class DestroyEntry
@@ -411,19 +410,14 @@ namespace UnityEngine
 
 		#region Invoke
 
-		internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour target, string method, float time)
 		{
-			invokes.Add(new InvokeEntry { target = target, method = method, time = Time.timeNow + time, repeat = repeat });
+			invokes.Add(new InvokeEntry { target = target, method = method, time = Time.timeNow + time });
 		}
 
-		internal static void CancelInvokes(MonoBehaviour target, string method)
+		internal static void CancelInvokes(MonoBehaviour target)
 		{
-			invokes.RemoveAll(e => e.target == (object)target && (method == null || e.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return invokes.Exists(e => e.target == (object)target && (method == null || e.method == method));
+			invokes.RemoveAll(e => e.target == (object)target);
 		}
 
 		static void RunInvokes()
@@ -437,10 +431,7 @@ namespace UnityEngine
 				}
 				if (Time.timeNow + 1e-6 < e.time)
 					continue;
-				if (e.repeat >= 0f)
-					e.time += Math.Max(e.repeat, 1e-4f);
-				else
-					invokes.Remove(e);
+				invokes.Remove(e);
 				MethodInfo m = FindMessage(e.target.GetType(), e.method, null);
 				if (m == null || m.GetParameters().Length != 0) {
 					Debug.LogError("Trying to Invoke method: " + e.target.GetType().Name + "." + e.method + " couldn't be called.");
@@ -519,7 +510,7 @@ namespace UnityEngine
 					MonoBehaviour mb = c as MonoBehaviour;
 					if (mb != null) {
 						StopCoroutines(mb, co => true);
-						CancelInvokes(mb, null);
+						CancelInvokes(mb);
 					}
 					c.destroyed = true;
 				}
@@ -544,7 +535,7 @@ namespace UnityEngine
 				if (mb.awoken)
 					Call(mb, "OnDestroy");
 				StopCoroutines(mb, co => true);
-				CancelInvokes(mb, null);
+				CancelInvokes(mb);
 			}
 			if (c.gameObject != null)
 				c.gameObject.components.Remove(c);
@@ -553,8 +544,6 @@ namespace UnityEngine
 		#endregion
 
 		#region Scenes
-
-		internal static int SceneCount { get { return sceneOrder.Count; } }
 
 		internal static int SceneIndex(string name)
 		{

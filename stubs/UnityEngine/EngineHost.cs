@@ -16,9 +16,6 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested { get; set; }
 
-		/// <summary>Frames run so far.</summary>
-		public static int FrameCount { get { return Time.frameCount; } }
-
 		/// <summary>Registers a scene: build makes its GameObjects with new GameObject / AddComponent and
 		/// may set fields; Awake and OnEnable run when build returns, after the serializer's defaults.</summary>
 		public static void RegisterScene(string name, Action build)
@@ -68,38 +65,12 @@ namespace UnityEngine
 
 		#region Input for the next frame
 
-		public static void SetKey(KeyCode k, bool down)
-		{
-			releaseNextFrame.Remove(k);
-			Input.__SetKey(k, down);
-		}
-
 		/// <summary>The key is down for the next frame only.</summary>
 		public static void PressKey(KeyCode k)
 		{
 			Input.__SetKey(k, true);
 			if (!releaseNextFrame.Contains(k))
 				releaseNextFrame.Add(k);
-		}
-
-		public static void SetMouseButton(int b, bool down)
-		{
-			Input.__SetMouseButton(b, down);
-		}
-
-		public static void SetMousePosition(Vector3 p)
-		{
-			Input.__SetMousePosition(p);
-		}
-
-		public static void SetAxis(string name, float v)
-		{
-			Input.__SetAxis(name, v);
-		}
-
-		public static void SetInputString(string s)
-		{
-			Input.__SetInputString(s);
 		}
 
 		#endregion

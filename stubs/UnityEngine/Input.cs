@@ -1,5 +1,5 @@
-// Stand-in for the engine's Input (UnityEngine): the keys, mouse buttons, mouse position, axes and
-// typed text that the host sets for a frame. There is no touch screen: touches is always empty.
+// Stand-in for the engine's Input (UnityEngine): the keys that the host presses for a frame; the
+// mouse and the axes do not move. There is no touch screen: touches is always empty.
 using System;
 using System.Collections.Generic;
 
@@ -12,10 +12,6 @@ namespace UnityEngine
 		/// <summary>Keys held in this frame and in the frame before.</summary>
 		static HashSet<KeyCode> _held = new HashSet<KeyCode>();
 		static HashSet<KeyCode> _heldBefore = new HashSet<KeyCode>();
-		static readonly Dictionary<string, float> _axes = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
-		static string _pendingInputString = string.Empty;
-		static string _inputString = string.Empty;
-		static Vector3 _mousePosition;
 
 		#region Keys
 		public static bool GetKey(KeyCode key)
@@ -37,10 +33,6 @@ namespace UnityEngine
 
 		public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-
-		public static bool anyKey { get { return _held.Count > 0; } }
-
 		public static bool anyKeyDown {
 			get {
 				foreach (KeyCode k in _held)
@@ -49,9 +41,6 @@ namespace UnityEngine
 				return false;
 			}
 		}
-
-		/// <summary>The text typed in this frame.</summary>
-		public static string inputString { get { return _inputString; } }
 
 		/// <summary>
 		/// The key for an engine key name: "a", "1", "space", "escape", "return", "up", "left shift",
@@ -104,8 +93,8 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(MouseKey(button)); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(MouseKey(button)); }
 
-		/// <summary>The mouse position in pixels, (0, 0) at the bottom left of the screen.</summary>
-		public static Vector3 mousePosition { get { return _mousePosition; } }
+		/// <summary>The mouse position in pixels: the host moves no mouse, so it stays at (0, 0).</summary>
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
 
 		static KeyCode MouseKey(int button)
 		{
@@ -116,21 +105,14 @@ namespace UnityEngine
 		#endregion
 
 		#region Axes and touches
-		/// <summary>The axis value that the host set (0 for an axis never set); names ignore case.</summary>
+		/// <summary>The host moves no axis, so every axis reads 0.</summary>
 		public static float GetAxis(string axisName)
 		{
-			float v;
-			return _axes.TryGetValue(axisName, out v) ? v : 0f;
-		}
-
-		public static float GetAxisRaw(string axisName)
-		{
-			return GetAxis(axisName);
+			return 0f;
 		}
 
 		public static Touch[] touches { get { return new Touch[0]; } }
 
-		public static int touchCount { get { return 0; } }
 		#endregion
 
 		#region Hooks for the host (through EngineHost)
@@ -143,46 +125,19 @@ namespace UnityEngine
 				_pending.Remove(k);
 		}
 
-		internal static void __SetMouseButton(int b, bool down)
-		{
-			__SetKey(MouseKey(b), down);
-		}
-
-		internal static void __SetMousePosition(Vector3 p)
-		{
-			_mousePosition = p;
-		}
-
-		internal static void __SetAxis(string a, float v)
-		{
-			_axes[a] = v;
-		}
-
-		/// <summary>Text typed for the next frame only.</summary>
-		internal static void __SetInputString(string s)
-		{
-			_pendingInputString = s ?? string.Empty;
-		}
-
 		/// <summary>Called at the start of every frame: the keys set for it become the held ones.</summary>
 		internal static void __BeginFrame()
 		{
 			_heldBefore = _held;
 			_held = new HashSet<KeyCode>(_pending);
-			_inputString = _pendingInputString;
-			_pendingInputString = string.Empty;
 		}
 
-		/// <summary>Forgets every key, button, axis and text (the host's Reset).</summary>
+		/// <summary>Forgets every key (the host's Reset).</summary>
 		internal static void __Reset()
 		{
 			_pending.Clear();
 			_held = new HashSet<KeyCode>();
 			_heldBefore = new HashSet<KeyCode>();
-			_axes.Clear();
-			_pendingInputString = string.Empty;
-			_inputString = string.Empty;
-			_mousePosition = Vector3.zero;
 		}
 		#endregion
 	}

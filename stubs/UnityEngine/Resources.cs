@@ -181,10 +181,6 @@ namespace UnityEngine
 			return new AsyncOperation { isDone = true, progress = 1f };
 		}
 
-		public static void UnloadAsset(Object assetToUnload)
-		{
-		}
-
 		/// <summary>Forgets loaded assets and the file index (EngineHost.Reset).</summary>
 		internal static void ClearCache()
 		{

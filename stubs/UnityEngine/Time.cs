@@ -12,11 +12,8 @@ namespace UnityEngine
 		internal static int frames;
 
 		public static float time { get { return (float)timeNow; } }
-		public static float unscaledTime { get { return (float)unscaledTimeNow; } }
 		public static float deltaTime { get { return delta; } }
 		public static float unscaledDeltaTime { get { return unscaledDelta; } }
-		public static float smoothDeltaTime { get { return delta; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static float realtimeSinceStartup { get { return (float)unscaledTimeNow; } }
 		public static float timeSinceLevelLoad { get { return (float)(timeNow - levelLoadTime); } }

@@ -145,11 +145,6 @@ namespace UnityEngine
 			parentRef.children.Insert(index, this);
 		}
 
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
 		public void SetAsLastSibling()
 		{
 			if (parentRef != null)
@@ -213,11 +208,6 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
 		static float Div(float a, float b)
 		{
 			return b == 0f ? 0f : a / b;
@@ -269,18 +259,6 @@ namespace UnityEngine
 			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
 		}
 
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position);
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir.sqrMagnitude > 0f)
-				rotation = Quaternion.LookRotation(dir);
-		}
-
 		#endregion
 	}
 
@@ -290,10 +268,6 @@ namespace UnityEngine
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-		public Vector2 anchoredPosition {
-			get { return new Vector2(localPosition.x, localPosition.y); }
-			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		}
 
 		/// <summary>The rectangle in local space (its size is sizeDelta; anchors are not resolved).</summary>
 		public Rect rect {

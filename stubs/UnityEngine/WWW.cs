@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -122,38 +121,21 @@ namespace UnityEngine
 		#endregion
 	}
 
-	/// <summary>Form fields for a POST: URL-encoded, or multipart once binary data is added.</summary>
+	/// <summary>Form fields for a POST, URL-encoded.</summary>
 	public class WWWForm
 	{
 		readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
-		readonly List<BinaryField> _files = new List<BinaryField>();
-		readonly string _boundary = "----form-" + Guid.NewGuid().ToString("N");
-
-		class BinaryField
-		{
-			public string name;
-			public byte[] contents;
-			public string fileName;
-			public string mimeType;
-		}
 
 		public void AddField(string fieldName, string value)
 		{
 			_fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty));
 		}
 
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-		{
-			_files.Add(new BinaryField { name = fieldName, contents = contents ?? new byte[0], fileName = fileName, mimeType = mimeType });
-		}
-
 		/// <summary>The Content-Type of the body.</summary>
 		public Dictionary<string, string> headers {
 			get {
 				var h = new Dictionary<string, string>();
-				h["Content-Type"] = _files.Count == 0
-					? "application/x-www-form-urlencoded"
-					: "multipart/form-data; boundary=\"" + _boundary + "\"";
+				h["Content-Type"] = "application/x-www-form-urlencoded";
 				return h;
 			}
 		}
@@ -161,39 +143,14 @@ namespace UnityEngine
 		/// <summary>The body to send.</summary>
 		public byte[] data {
 			get {
-				if (_files.Count == 0) {
-					var sb = new StringBuilder();
-					foreach (KeyValuePair<string, string> f in _fields) {
-						if (sb.Length > 0)
-							sb.Append('&');
-						sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
-					}
-					return Encoding.UTF8.GetBytes(sb.ToString());
+				var sb = new StringBuilder();
+				foreach (KeyValuePair<string, string> f in _fields) {
+					if (sb.Length > 0)
+						sb.Append('&');
+					sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
 				}
-				using (var body = new MemoryStream()) {
-					foreach (KeyValuePair<string, string> f in _fields)
-						WritePart(body, "Content-Disposition: form-data; name=\"" + f.Key + "\"\r\nContent-Type: text/plain; charset=\"utf-8\"", Encoding.UTF8.GetBytes(f.Value));
-					foreach (BinaryField f in _files) {
-						string disposition = "Content-Disposition: form-data; name=\"" + f.name + "\"; filename=\"" + (f.fileName ?? f.name + ".dat") + "\"";
-						WritePart(body, disposition + "\r\nContent-Type: " + (f.mimeType ?? "application/octet-stream"), f.contents);
-					}
-					WriteText(body, "--" + _boundary + "--\r\n");
-					return body.ToArray();
-				}
+				return Encoding.UTF8.GetBytes(sb.ToString());
 			}
-		}
-
-		void WritePart(MemoryStream body, string partHeaders, byte[] contents)
-		{
-			WriteText(body, "--" + _boundary + "\r\n" + partHeaders + "\r\n\r\n");
-			body.Write(contents, 0, contents.Length);
-			WriteText(body, "\r\n");
-		}
-
-		static void WriteText(MemoryStream body, string s)
-		{
-			byte[] b = Encoding.UTF8.GetBytes(s);
-			body.Write(b, 0, b.Length);
 		}
 	}
 }

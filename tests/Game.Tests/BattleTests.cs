@@ -54,7 +54,7 @@ public class BattleTests
 
 	/// <summary>Runs the battle in steps of a quarter second until done or maxSeconds pass; on
 	/// each player's turn (the battle bar shown) the action is played.</summary>
-	static bool PlayUntil(Func<bool> done, Action onPlayerTurn, float maxSeconds = 120f)
+	internal static bool PlayUntil(Func<bool> done, Action onPlayerTurn, float maxSeconds = 120f)
 	{
 		for (float t = 0; t < maxSeconds; t += 0.25f) {
 			if (done())
@@ -68,7 +68,7 @@ public class BattleTests
 
 	/// <summary>The player's attack: the bar's attack button, then (with more than one monster)
 	/// a click on the first living monster's slot.</summary>
-	static void Attack()
+	internal static void Attack()
 	{
 		GameRun.Do("click Panel-PlayerBattle/Bar/AttackButton", "wait 0.1");
 		var target = Monsters.GetAllMonsters(false).FirstOrDefault(m => !m.isDead && Monsters.IsOpenToAttack(m.Position));

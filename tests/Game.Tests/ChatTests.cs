@@ -7,9 +7,9 @@ public class ChatTests
 	static GameObject Balloon { get { return GameObject.Find("Panel-ChatBalloon(Clone)"); } }
 
 	/// <summary>
-	/// The text of the balloon on screen, or null.
+	/// The text of the balloon on screen, or null. Shared with EndingTests and SecretEncounterTests.
 	/// </summary>
-	static string BalloonText()
+	internal static string BalloonText()
 	{
 		GameObject balloon = Balloon;
 		return balloon == null ? null : balloon.transform.Find("Background/Balloon/Text").GetComponent<UILabel>().text;

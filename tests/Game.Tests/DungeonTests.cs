@@ -49,6 +49,14 @@ public static class CryptParty
 		return Dungeon;
 	}
 
+	/// <summary>Start, NewParty and Enter with these probabilities.</summary>
+	public static Dungeon NewPartyIn(int traps, int battles, int events, int treasures)
+	{
+		Start();
+		NewParty();
+		return Enter(traps, battles, events, treasures);
+	}
+
 	public static Dungeon Dungeon { get { return GameManager.Instance.placeGO.GetComponent<Dungeon>(); } }
 
 	public static DungeonScreen Map { get { return ScreenHelper.Instance.GetScreen<DungeonScreen>("Panel-Dungeon"); } }
@@ -61,14 +69,18 @@ public static class CryptParty
 	}
 
 	/// <summary>
-	/// Runs frames, reading on through the master's chats (the balloon's next button) and leaving
-	/// a victory screen, until the room is cleared, a battle starts or the time is up.
+	/// Runs frames, reading on through the master's chats (the balloon's next button), picking the
+	/// given option when the option balloon shows (clicking its item) and leaving a victory screen,
+	/// until the room is cleared, a battle starts or the time is up.
 	/// </summary>
-	public static void Play(float seconds = 20)
+	public static void Play(float seconds = 20, int option = -1)
 	{
 		for (float t = 0; t < seconds; t += 0.25f) {
 			if (ChatManager.Instance.IsInChat)
 				ChatManager.Instance.GoToNextChat();
+			ChatBalloonOption balloon = UnityEngine.Object.FindObjectOfType<ChatBalloonOption>();
+			if (balloon != null && option >= 0 && balloon._selection == -1)
+				UICamera.Click(balloon.GetComponentsInChildren<OptionListItem>()[option].gameObject);
 			if (ScreenHelper.Instance.CurrentPanelState == PanelStates.Victory)
 				ScreenHelper.Instance.Trigger(PanelStates.Back);
 			EngineHost.RunSeconds(0.25f);
@@ -81,13 +93,13 @@ public static class CryptParty
 		}
 	}
 
-	/// <summary>Opens the map, clicks the room and plays it.</summary>
-	public static void Go(int room)
+	/// <summary>Opens the map, clicks the room and plays it (picking the option given, if any).</summary>
+	public static void Go(int room, int option = -1)
 	{
 		if (ScreenHelper.Instance.CurrentPanelState != PanelStates.Dungeon)
 			OpenMap();
 		Map.ChooseRoom(room);
-		Play();
+		Play(option: option);
 	}
 
 	/// <summary>The rooms on the way from the current room to the target, through neighbours.</summary>
@@ -128,9 +140,7 @@ public class DungeonTests
 	[Fact]
 	public void EnteringTheCryptBuildsItsFloorsAndTheMapMovesThePartyToANeighbour()
 	{
-		CryptParty.Start();
-		CryptParty.NewParty();
-		Dungeon crypt = CryptParty.Enter(0, 0, 0, 0);
+		Dungeon crypt = CryptParty.NewPartyIn(0, 0, 0, 0);
 
 		// Two floors of 1 big, 3 medium and 5 small rooms (bigRooms 1); floor 0 also has the
 		// ladder room and floor 1 its entrance.
@@ -164,9 +174,7 @@ public class DungeonTests
 	[Fact]
 	public void ARoomThatIsNotANeighbourCannotBeEntered()
 	{
-		CryptParty.Start();
-		CryptParty.NewParty();
-		Dungeon crypt = CryptParty.Enter(0, 0, 0, 0);
+		Dungeon crypt = CryptParty.NewPartyIn(0, 0, 0, 0);
 		CryptParty.OpenMap();
 		int far = crypt.currentFloor.rooms.First(r => r.roomId != 0 && !crypt.currentRoom.nearbyRooms.Contains(r)).roomId;
 
@@ -181,9 +189,7 @@ public class DungeonTests
 	[Fact]
 	public void TreasuresInOneRoomMergeIntoOneWithABonusAndTheChestPays()
 	{
-		CryptParty.Start();
-		CryptParty.NewParty();
-		Dungeon crypt = CryptParty.Enter(0, 0, 0, 100);
+		Dungeon crypt = CryptParty.NewPartyIn(0, 0, 0, 100);
 
 		// Every slot rolled a treasure: big rooms (4 slots) keep one with bonus 3, medium (2) one
 		// with bonus 1, small ones bonus 0. The entrance, ladder and end rooms hold none.
@@ -204,9 +210,7 @@ public class DungeonTests
 	[Fact]
 	public void ABattleRoomStartsAFightWithTheFloorsMonsters()
 	{
-		CryptParty.Start();
-		CryptParty.NewParty();
-		Dungeon crypt = CryptParty.Enter(0, 100, 0, 0);
+		Dungeon crypt = CryptParty.NewPartyIn(0, 100, 0, 0);
 
 		CryptParty.Go(CryptParty.RoomWith(DungeonEventType.Battle));
 
@@ -220,9 +224,7 @@ public class DungeonTests
 	[Fact]
 	public void TheLadderLeadsToTheNextFloorWhoseEndRoomHoldsTheBoss()
 	{
-		CryptParty.Start();
-		CryptParty.NewParty();
-		Dungeon crypt = CryptParty.Enter(0, 0, 0, 0);
+		Dungeon crypt = CryptParty.NewPartyIn(0, 0, 0, 0);
 
 		CryptParty.WalkTo(crypt.GetLadder(crypt.currentFloor));
 		EngineHost.RunSeconds(1);
@@ -283,9 +285,7 @@ public class DungeonTests
 	[Fact]
 	public void LeavingTheCryptTakesTheRoadOutAndForgetsTheDungeon()
 	{
-		CryptParty.Start();
-		CryptParty.NewParty();
-		CryptParty.Enter(0, 0, 0, 0);
+		CryptParty.NewPartyIn(0, 0, 0, 0);
 		CryptParty.OpenMap();
 
 		CryptParty.Map.Exit();

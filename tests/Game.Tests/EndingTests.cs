@@ -11,12 +11,6 @@ public class EndingTests
 {
 	static EndingScreen Ending { get { return ScreenHelper.Instance.GetScreen<EndingScreen>("Panel-Credits"); } }
 
-	static string BalloonText()
-	{
-		GameObject balloon = GameObject.Find("Panel-ChatBalloon(Clone)");
-		return balloon == null ? null : balloon.transform.Find("Background/Balloon/Text").GetComponent<UILabel>().text;
-	}
-
 	/// <summary>The campaign's end quest made current as the cheat "credits=show" makes it.</summary>
 	static Quest StartEndQuest()
 	{
@@ -69,7 +63,7 @@ public class EndingTests
 		// The chats advance by themselves; the next button stays off meanwhile.
 		var seen = new List<string>();
 		for (int f = 0; f < 30 * 120 && ScreenHelper.Instance.CurrentPanelState == PanelStates.Credits; f++) {
-			string text = BalloonText();
+			string text = ChatTests.BalloonText();
 			if (text != null && (seen.Count == 0 || seen[seen.Count - 1] != text))
 				seen.Add(text);
 			EngineHost.Step();

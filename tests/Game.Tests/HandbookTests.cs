@@ -5,21 +5,10 @@ public class HandbookTests
 {
 	static PlayersHandbook Handbook { get { return ScreenHelper.Instance.GetScreen<PlayersHandbook>("Panel-PlayersHandbook"); } }
 
-	/// <summary>
-	/// A new game with its intro skipped, back on the dungeon master's table.
-	/// </summary>
-	static void StartSkipped()
-	{
-		GameRun.Start();
-		GameRun.Do("click Panel-Menu/Button-NewGame", "wait 2",
-			"click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button-Load", "wait 8",
-			"click Panel-StatusBar/skipIntroBtn", "wait 2");
-	}
-
 	[Fact]
 	public void StatusBarButtonOpensTheHandbookOnItsIndexAndPagesThroughChapters()
 	{
-		StartSkipped();
+		NewGameTests.StartNewGame();
 		PanelStates before = ScreenHelper.Instance.CurrentPanelState;
 
 		GameRun.Do("click Panel-StatusBar/handBookButton", "wait 1");
@@ -56,7 +45,7 @@ public class HandbookTests
 	[Fact]
 	public void PagingStopsAtTheFirstAndLastChapter()
 	{
-		StartSkipped();
+		NewGameTests.StartNewGame();
 		GameRun.Do("click Panel-StatusBar/handBookButton", "wait 1");
 		Handbook.GotoChapter(8);
 		Assert.Equal("phb_arrow_right_disabled", Handbook.transform.Find("Button-Next").GetComponent<UISprite>().spriteName);
@@ -71,7 +60,7 @@ public class HandbookTests
 	[Fact]
 	public void OpenedFromTheMagazineItShowsTheMagazineChapter()
 	{
-		StartSkipped();
+		NewGameTests.StartNewGame();
 		ScreenHelper.Instance.Trigger(PanelStates.Magazine);
 		EngineHost.RunSeconds(1);
 		GameManager.Instance.TogglePlayersHandbook();

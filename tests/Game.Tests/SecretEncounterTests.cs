@@ -9,12 +9,6 @@ using Xunit;
 /// </summary>
 public class SecretEncounterTests
 {
-	static string BalloonText()
-	{
-		GameObject balloon = GameObject.Find("Panel-ChatBalloon(Clone)");
-		return balloon == null ? null : balloon.transform.Find("Background/Balloon/Text").GetComponent<UILabel>().text;
-	}
-
 	/// <summary>
 	/// A party of two at the village, one of them level 2 (the merchant wants a party above level
 	/// 1), every die a 20, on the road to the Steam Flats.
@@ -38,7 +32,7 @@ public class SecretEncounterTests
 	{
 		var seen = new List<string>();
 		for (int f = 0; f < 30 * seconds && ScreenHelper.Instance.CurrentPanelState != PanelStates.DungeonMasterMenu; f++) {
-			string text = BalloonText();
+			string text = ChatTests.BalloonText();
 			if (text != null && (seen.Count == 0 || seen[seen.Count - 1] != text))
 				seen.Add(text);
 			if (HostConsole.Find("Panel-GoToNextChat/Button") != null)

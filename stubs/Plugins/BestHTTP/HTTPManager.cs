@@ -108,11 +108,9 @@ namespace BestHTTP
 		private static HttpMethod ToHttpMethod(HTTPMethods method)
 		{
 			switch (method) {
-			case HTTPMethods.Head: return HttpMethod.Head;
 			case HTTPMethods.Post: return HttpMethod.Post;
 			case HTTPMethods.Put: return HttpMethod.Put;
 			case HTTPMethods.Delete: return HttpMethod.Delete;
-			case HTTPMethods.Patch: return HttpMethod.Patch;
 			default: return HttpMethod.Get;
 			}
 		}

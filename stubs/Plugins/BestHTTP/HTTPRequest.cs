@@ -11,14 +11,6 @@ namespace BestHTTP
 {
 	public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
 
-	public enum HTTPRequestStates
-	{
-		Initial,
-		Processing,
-		Finished,
-		Error
-	}
-
 	public class HTTPRequest : IEnumerator
 	{
 		private readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
@@ -26,6 +18,7 @@ namespace BestHTTP
 		// Written by the background task, read on the main thread once the request is queued.
 		private HTTPResponse pendingResponse;
 		private Exception pendingException;
+		private bool finished;
 
 		internal Uri Uri { get; private set; }
 
@@ -44,10 +37,6 @@ namespace BestHTTP
 		/// </summary>
 		public HTTPResponse Response { get; private set; }
 
-		public HTTPRequestStates State { get; private set; }
-
-		internal Exception Exception { get; private set; }
-
 		public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, null)
 		{
 		}
@@ -65,7 +54,6 @@ namespace BestHTTP
 			Uri = uri;
 			MethodType = method;
 			Callback = callback;
-			State = HTTPRequestStates.Initial;
 		}
 
 		/// <summary>
@@ -92,7 +80,6 @@ namespace BestHTTP
 
 		public HTTPRequest Send()
 		{
-			State = HTTPRequestStates.Processing;
 			HTTPManager.SendRequest(this);
 			return this;
 		}
@@ -115,10 +102,9 @@ namespace BestHTTP
 		internal void Finish()
 		{
 			Response = pendingResponse;
-			Exception = pendingException;
-			State = Response != null ? HTTPRequestStates.Finished : HTTPRequestStates.Error;
-			if (Exception != null) {
-				Debug.LogWarning("HTTP " + MethodType + " " + Uri + " failed: " + Exception.Message);
+			finished = true;
+			if (pendingException != null) {
+				Debug.LogWarning("HTTP " + MethodType + " " + Uri + " failed: " + pendingException.Message);
 			}
 			if (Callback != null) {
 				Callback(this, Response);
@@ -134,7 +120,7 @@ namespace BestHTTP
 		public bool MoveNext()
 		{
 			HTTPManager.DeliverFinished();
-			return State == HTTPRequestStates.Initial || State == HTTPRequestStates.Processing;
+			return !finished;
 		}
 
 		public void Reset()

@@ -10,14 +10,6 @@ namespace BestHTTP
 
 		public int StatusCode { get; private set; }
 
-		/// <summary>
-		/// True for a 2xx status.
-		/// </summary>
-		public bool IsSuccess
-		{
-			get { return StatusCode >= 200 && StatusCode < 300; }
-		}
-
 		public byte[] Data { get; private set; }
 
 		internal HTTPResponse(int statusCode, byte[] data)

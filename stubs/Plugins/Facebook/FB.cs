@@ -1,5 +1,5 @@
-// Stand-in for the Facebook SDK's FB class: initialisation completes at once, nobody is logged in,
-// and app activation records nothing (no Facebook here).
+// Stand-in for the Facebook SDK's FB class: initialisation completes at once and app activation
+// records nothing (no Facebook here).
 using System;
 
 public static class FB

@@ -10,24 +10,24 @@ namespace InControl
 		/// <summary>
 		/// The device that stands for "no controller attached".
 		/// </summary>
-		public static readonly InputDevice Null = new InputDevice("None", true);
+		public static readonly InputDevice Null = new InputDevice(true);
 
 		private readonly Dictionary<InputControlType, InputControl> controls = new Dictionary<InputControlType, InputControl>();
 		private readonly bool isNull;
-
-		public string Name { get; private set; }
 
 		public TwoAxisInputControl LeftStick { get; private set; }
 
 		public TwoAxisInputControl RightStick { get; private set; }
 
-		public InputDevice(string name) : this(name, false)
+		/// <summary>
+		/// A controller; the name is not kept (nothing reads it).
+		/// </summary>
+		public InputDevice(string name) : this(false)
 		{
 		}
 
-		private InputDevice(string name, bool isNull)
+		private InputDevice(bool isNull)
 		{
-			Name = name;
 			this.isNull = isNull;
 			LeftStick = new TwoAxisInputControl(isNull);
 			RightStick = new TwoAxisInputControl(isNull);

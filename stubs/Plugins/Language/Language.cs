@@ -14,7 +14,7 @@ public static class Language
 	/// <summary>
 	/// Marks a text that has no entry in the tables.
 	/// </summary>
-	public const string MissingMarker = "#!#";
+	private const string MissingMarker = "#!#";
 
 	private const LanguageCode DefaultLanguage = LanguageCode.EN;
 	private const string TableFolder = "Languages/";

@@ -32,42 +32,22 @@ public abstract class UIBasicSprite : UIWidget
 		Both,
 	}
 
-	Type mType = Type.Simple;
-	FillDirection mFillDirection = FillDirection.Radial360;
 	float mFillAmount = 1f;
-	bool mInvert = false;
-	Flip mFlip = Flip.Nothing;
 
 	/// <summary>How the image is drawn; the game's fixed-type sprites override the getter.</summary>
-	public virtual Type type
-	{
-		get { return mType; }
-		set { mType = value; MarkAsChanged(); }
-	}
+	public virtual Type type { get; set; } = Type.Simple;
 
-	public FillDirection fillDirection
-	{
-		get { return mFillDirection; }
-		set { mFillDirection = value; MarkAsChanged(); }
-	}
+	public FillDirection fillDirection { get; set; } = FillDirection.Radial360;
 
 	/// <summary>How much of a Filled image shows, 0 to 1.</summary>
 	public float fillAmount
 	{
 		get { return mFillAmount; }
-		set { mFillAmount = Mathf.Clamp01(value); MarkAsChanged(); }
+		set { mFillAmount = Mathf.Clamp01(value); }
 	}
 
 	/// <summary>Fills from the other side.</summary>
-	public bool invert
-	{
-		get { return mInvert; }
-		set { mInvert = value; MarkAsChanged(); }
-	}
+	public bool invert { get; set; }
 
-	public Flip flip
-	{
-		get { return mFlip; }
-		set { mFlip = value; MarkAsChanged(); }
-	}
+	public Flip flip { get; set; } = Flip.Nothing;
 }

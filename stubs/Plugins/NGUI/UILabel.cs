@@ -24,29 +24,21 @@ public class UILabel : UIWidget
 	}
 
 	string mText = "";
-	UIFont mFont;
 	int mFontSize = 16;
 	UIDrawCall mDrawCall = new UIDrawCall();
 
 	public string text
 	{
 		get { return mText; }
-		set {
-			mText = value ?? "";
-			MarkAsChanged();
-		}
+		set { mText = value ?? ""; }
 	}
 
-	public UIFont bitmapFont
-	{
-		get { return mFont; }
-		set { mFont = value; MarkAsChanged(); }
-	}
+	public UIFont bitmapFont { get; set; }
 
 	public int fontSize
 	{
 		get { return mFontSize; }
-		set { mFontSize = Mathf.Max(1, value); MarkAsChanged(); }
+		set { mFontSize = Mathf.Max(1, value); }
 	}
 
 	public Overflow overflowMethod = Overflow.ShrinkContent;

@@ -7,28 +7,14 @@ using UnityEngine;
 /// </summary>
 public class UISprite : UIBasicSprite
 {
-	UIAtlas mAtlas;
-	string mSpriteName;
+	public UIAtlas atlas { get; set; }
 
-	public UIAtlas atlas
-	{
-		get { return mAtlas; }
-		set { mAtlas = value; MarkAsChanged(); }
-	}
-
-	public string spriteName
-	{
-		get { return mSpriteName; }
-		set { mSpriteName = value; MarkAsChanged(); }
-	}
-
-	/// <summary>True when the atlas holds a sprite of that name.</summary>
-	public bool isValid { get { return GetAtlasSprite() != null; } }
+	public string spriteName { get; set; }
 
 	/// <summary>The atlas's data for the current sprite, or null.</summary>
 	public UISpriteData GetAtlasSprite()
 	{
-		return mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
+		return atlas != null ? atlas.GetSprite(spriteName) : null;
 	}
 
 	/// <summary>Simple and Filled sprites take the size of their sprite (plus padding).</summary>

@@ -34,13 +34,13 @@ public class UIWidget : UIRect
 	public Color color
 	{
 		get { return mColor; }
-		set { mColor = value; MarkAsChanged(); }
+		set { mColor = value; }
 	}
 
 	public override float alpha
 	{
 		get { return mColor.a; }
-		set { mColor.a = value; MarkAsChanged(); }
+		set { mColor.a = value; }
 	}
 
 	public Pivot pivot
@@ -80,7 +80,6 @@ public class UIWidget : UIRect
 	void OnSizeChanged()
 	{
 		if (autoResizeBoxCollider) ResizeCollider();
-		MarkAsChanged();
 	}
 
 	public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
@@ -150,8 +149,6 @@ public class UIWidget : UIRect
 	/// <summary>The vertices, uvs and colours the widget would draw; kept, not drawn.</summary>
 	public UIGeometry geometry { get { return mGeometry; } }
 
-	public virtual bool isVisible { get { return enabled && gameObject.activeInHierarchy && mColor.a > 0f; } }
-
 	/// <summary>The widget's rectangle in its own space.</summary>
 	public Bounds CalculateBounds()
 	{
@@ -170,9 +167,6 @@ public class UIWidget : UIRect
 		for (int i = 1; i < 4; ++i) b.Encapsulate(relativeParent.InverseTransformPoint(c[i]));
 		return b;
 	}
-
-	/// <summary>Asks for the widget to be drawn again; there is no drawing, so only the state counts.</summary>
-	public virtual void MarkAsChanged() { }
 
 	/// <summary>Sets the object's BoxCollider to the widget's rectangle.</summary>
 	public void ResizeCollider()

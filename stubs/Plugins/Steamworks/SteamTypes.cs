@@ -7,16 +7,11 @@ namespace Steamworks
 	/// </summary>
 	public struct AppId_t
 	{
-		public uint m_AppId;
-
-		public AppId_t(uint value)
-		{
-			m_AppId = value;
-		}
+		private uint m_AppId;
 
 		public static explicit operator AppId_t(uint value)
 		{
-			return new AppId_t(value);
+			return new AppId_t { m_AppId = value };
 		}
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for the Unibill in-app billing library's Unibiller: there is no store here, so billing
-// answers unpaid. Initialise reports ready with the catalog from Resources/unibillInventory.json
-// (or the items given), nothing is owned, and a purchase fails. Only a test makes purchases go
+// answers unpaid. Initialise reports ready with the catalog from Resources/unibillInventory.json,
+// nothing is owned, and a purchase fails. Only a test makes purchases go
 // through, with __TestSetPaid(true).
 using System;
 using System.Collections.Generic;
@@ -33,19 +33,15 @@ public static class Unibiller
 	}
 
 	/// <summary>
-	/// Starts billing with the given catalog, or with the one in Resources/unibillInventory.json
-	/// when catalog is null: {"items": [{"id": "...", "type": "Consumable" | "NonConsumable",
+	/// Starts billing with the catalog in Resources/unibillInventory.json (the scripts pass null
+	/// for catalog): {"items": [{"id": "...", "type": "Consumable" | "NonConsumable",
 	/// "price": 0.99, "currency": "EUR", "priceString": "0,99 €"}, ...]}. Nothing is owned.
 	/// </summary>
 	public static void Initialise(List<PurchasableItem> catalog)
 	{
 		items.Clear();
 		purchaseCounts.Clear();
-		if (catalog != null) {
-			items.AddRange(catalog);
-		} else {
-			items.AddRange(ReadInventory());
-		}
+		items.AddRange(ReadInventory());
 		state = BillerState.INITIALISED;
 	}
 

@@ -207,11 +207,7 @@ public class iTween : MonoBehaviour
 	/// </summary>
 	public static void CameraFadeFrom(float amount, float time)
 	{
-		if (cameraFade == null) {
-			Debug.LogError("iTween.CameraFadeFrom: call CameraFadeAdd first.");
-			return;
-		}
-		Launch(cameraFade, Hash("from", amount, "to", 0f, "time", time, "easetype", EaseType.linear), Kind.CameraFade);
+		CameraFade("CameraFadeFrom", amount, 0f, time);
 	}
 
 	/// <summary>
@@ -219,11 +215,16 @@ public class iTween : MonoBehaviour
 	/// </summary>
 	public static void CameraFadeTo(float amount, float time)
 	{
+		CameraFade("CameraFadeTo", cameraFadeAlpha, amount, time);
+	}
+
+	private static void CameraFade(string caller, float from, float to, float time)
+	{
 		if (cameraFade == null) {
-			Debug.LogError("iTween.CameraFadeTo: call CameraFadeAdd first.");
+			Debug.LogError("iTween." + caller + ": call CameraFadeAdd first.");
 			return;
 		}
-		Launch(cameraFade, Hash("from", cameraFadeAlpha, "to", amount, "time", time, "easetype", EaseType.linear), Kind.CameraFade);
+		Launch(cameraFade, Hash("from", from, "to", to, "time", time, "easetype", EaseType.linear), Kind.CameraFade);
 	}
 
 	/// <summary>
@@ -268,10 +269,10 @@ public class iTween : MonoBehaviour
 			delay = ToFloat(args["delay"]);
 		}
 		if (args.ContainsKey("easetype")) {
-			easeType = ToEaseType(args["easetype"]);
+			easeType = (EaseType)args["easetype"];
 		}
 		if (args.ContainsKey("looptype")) {
-			loopType = ToLoopType(args["looptype"]);
+			loopType = (LoopType)args["looptype"];
 		}
 		if (args.ContainsKey("islocal")) {
 			isLocal = (bool)args["islocal"];
@@ -539,28 +540,6 @@ public class iTween : MonoBehaviour
 		return Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
-	private static EaseType ToEaseType(object value)
-	{
-		if (value is EaseType) {
-			return (EaseType)value;
-		}
-		if (value is string) {
-			return (EaseType)Enum.Parse(typeof(EaseType), (string)value, true);
-		}
-		return (EaseType)Convert.ToInt32(value);
-	}
-
-	private static LoopType ToLoopType(object value)
-	{
-		if (value is LoopType) {
-			return (LoopType)value;
-		}
-		if (value is string) {
-			return (LoopType)Enum.Parse(typeof(LoopType), (string)value, true);
-		}
-		return (LoopType)Convert.ToInt32(value);
-	}
-
 	private static float DeltaAngle(float from, float to)
 	{
 		float delta = (to - from) % 360f;
@@ -588,7 +567,7 @@ public class iTween : MonoBehaviour
 	/// <summary>
 	/// Maps progress t in [0, 1] to eased progress (0 at t = 0, 1 at t = 1; may overshoot).
 	/// </summary>
-	public static float Ease(EaseType type, float t)
+	private static float Ease(EaseType type, float t)
 	{
 		switch (type) {
 		case EaseType.linear: return t;
