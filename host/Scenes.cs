@@ -109,6 +109,7 @@ public static class Scenes
 		managers.AddComponent<JalririaInputManager>();
 		managers.AddComponent<ControllerSelector>();
 		var masterManager = managers.AddComponent<MasterManager>();
+		managers.AddComponent<ImmersiveModeEnabler>();
 		Set(masterManager, "_5playerUnlockQuest", Resources.Load<GameObject>("Content/Quests/Quest03").GetComponent<Quest>());
 		var battle = managers.AddComponent<BattleManager>();
 		managers.AddComponent<ChatManager>();

@@ -1,5 +1,6 @@
-// Stand-in for the engine's Application (UnityEngine) on a desktop player: log callbacks, the data
-// folder (GAME_DATA_DIR), level loading through the scenes that the host registered, Quit and OpenURL.
+// Stand-in for the engine's Application (UnityEngine) on an Android device, the platform of this
+// build: log callbacks, the data folder (GAME_DATA_DIR), level loading through the scenes that the
+// host registered, Quit and OpenURL.
 using System;
 using System.Linq;
 using System.IO;
@@ -77,7 +78,7 @@ namespace UnityEngine
 			logMessageReceived = null;
 		}
 
-		public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
+		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 

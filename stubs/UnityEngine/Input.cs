@@ -1,5 +1,6 @@
 // Stand-in for the engine's Input (UnityEngine): the keys that the host presses for a frame; the
-// mouse and the axes do not move. There is no touch screen: touches is always empty.
+// mouse and the axes do not move. The host's clicks go through UICamera, so no finger touches the
+// screen: touches is always empty.
 using System;
 using System.Collections.Generic;
 
@@ -142,7 +143,7 @@ namespace UnityEngine
 		#endregion
 	}
 
-	/// <summary>One finger on a touch screen (never reported on this desktop player).</summary>
+	/// <summary>One finger on a touch screen (never reported: no finger touches the screen).</summary>
 	public struct Touch
 	{
 		public Vector2 deltaPosition { get; set; }

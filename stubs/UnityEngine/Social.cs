@@ -1,5 +1,5 @@
 // Stand-in for the engine's Social and its platform interfaces (UnityEngine,
-// UnityEngine.SocialPlatforms): the desktop's local platform, where nobody signs in; every request
+// UnityEngine.SocialPlatforms): the engine's local platform, where nobody signs in; every request
 // calls back with false. A plugin may put its own platform in Social.Active.
 using System;
 using UnityEngine.SocialPlatforms;

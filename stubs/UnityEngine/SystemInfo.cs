@@ -1,7 +1,6 @@
-// Stand-in for the engine's SystemInfo and DeviceType (UnityEngine): answers for the desktop that
-// runs the host.
+// Stand-in for the engine's SystemInfo and DeviceType (UnityEngine): answers for an Android phone
+// (the device of AndroidJNI's stand-in) that takes the name of the machine running the host.
 using System;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -19,7 +18,7 @@ namespace UnityEngine
 	{
 		static string _deviceUniqueIdentifier;
 
-		/// <summary>A stable id for this machine (a hash of its name), 40 hex digits.</summary>
+		/// <summary>A stable id for this device (a hash of the machine's name), 40 hex digits.</summary>
 		public static string deviceUniqueIdentifier {
 			get {
 				if (_deviceUniqueIdentifier == null) {
@@ -32,10 +31,10 @@ namespace UnityEngine
 
 		public static string deviceName { get { return Environment.MachineName; } }
 
-		public static string deviceModel { get { return "PC"; } }
+		public static string deviceModel { get { return "Generic Android phone"; } }
 
-		public static DeviceType deviceType { get { return DeviceType.Desktop; } }
+		public static DeviceType deviceType { get { return DeviceType.Handheld; } }
 
-		public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
+		public static string operatingSystem { get { return "Android OS 6.0 / API-" + AndroidJNI.SdkInt; } }
 	}
 }
