@@ -128,6 +128,23 @@ public class RedeemAndGoldTests
 	}
 
 	[Fact]
+	public void AnExpansionIsUnlockedOnlyWhenBillingIsPaid()
+	{
+		GameRun.Do("click Panel-StatusBar/shopButton", "wait 0.5", "click Panel-GetGold/Tabs/Tab-DLC", "wait 0.5",
+			"click Panel-GetGold/Buttons/expansion005", "wait 0.5");
+		Assert.False(GameManager.Instance.IsExpansion1Unlocked);
+		Assert.NotEqual("Purchased", GetGold.buttonNest.Find("expansion005").GetComponent<GetGoldButton>().productPrice.text);
+
+		Unibiller.__TestSetPaid(true);
+		GameRun.Do("click Panel-GetGold/Buttons/expansion005", "wait 0.5");
+		Unibiller.__TestSetPaid(false);
+
+		Assert.True(GameManager.Instance.IsExpansion1Unlocked);
+		GameRun.Do("click Panel-GetGold/Tabs/Tab-DLC", "wait 0.5");
+		Assert.Equal("Purchased", GetGold.buttonNest.Find("expansion005").GetComponent<GetGoldButton>().productPrice.text);
+	}
+
+	[Fact]
 	public void TheShopButtonClosesTheGoldScreenItOpened()
 	{
 		GameRun.Do("click Panel-StatusBar/shopButton", "wait 0.5");
