@@ -5,7 +5,7 @@ using UnityEngine;
 /// Settles a clash between local and cloud progress: shows both, marks which was played more
 /// recently, and lets the player download, upload or opt out.
 /// </summary>
-public class CloudSaveScreen : MonoBehaviour, IInputListener
+public class CloudSaveScreen : MonoBehaviour, IInputListener, IInputKeyListener, IMovementAxisListener, IFullInputListener
 {
     #region Public Fields
 
