@@ -80,7 +80,7 @@ public class CutsceneManager : MonoBehaviour
         Destroy(newPlayer.gameObject);
 
         HUD.UpdatePlayerHudVisibility();
-        // HUD colliders stay off for the whole intro and are turned back on only at its end.
+        // HUD colliders stay off for the whole intro and are turned back on at its end or by a skip.
         ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD").ActivateColliders(false);
 
         yield return new WaitForSeconds(1f);

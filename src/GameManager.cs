@@ -1784,6 +1784,8 @@ public class GameManager : MonoBehaviour {
             Destroy(player.gameObject);
         }
         players.Clear();
+		ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD").UpdateHUD();
+		ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD").ActivateColliders(true);
 		SaveManager.Instance.IntroShown = true;
 
 		EnableAvailableChairs ();
