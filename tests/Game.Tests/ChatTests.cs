@@ -19,7 +19,7 @@ public class ChatTests
 	{
 		GameRun.Start();
 		GameRun.Do("click Panel-Menu/Button-NewGame", "wait 2",
-			"click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button-Load");
+			"click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button");
 	}
 
 	[Fact]

@@ -11,7 +11,7 @@ public class NewGameTests
 	{
 		GameRun.Start();
 		GameRun.Do("click Panel-Menu/Button-NewGame", "wait 2",
-			"click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button-Load", "wait 8",
+			"click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button", "wait 8",
 			"click Panel-StatusBar/skipIntroBtn", "wait 2");
 	}
 

@@ -45,7 +45,7 @@ public class SaveTests
 	{
 		Transform nest = LoadScreen.transform.Find("Buttons");
 		return Enumerable.Range(0, nest.childCount)
-			.Select(i => nest.GetChild(i).Find("Button-Load/Place").GetComponent<UILabel>().text).ToArray();
+			.Select(i => nest.GetChild(i).Find("Button/Place").GetComponent<UILabel>().text).ToArray();
 	}
 
 	[Fact]
@@ -134,6 +134,19 @@ public class SaveTests
 	}
 
 	[Fact]
+	public void SaveAndQuitLeavesTheMenuLogos()
+	{
+		PlayNewGame();
+		// The wait lets the village's background change, still tiling the nest, run out.
+		GameRun.Do("click Panel-StatusBar/settingsBtn", "wait 1", "click Panel-System/exitButton", "wait 1",
+			"click Panel-Question(Clone)/Button-Yes", "wait 20");
+		Assert.Equal(PanelStates.MainMenu, ScreenHelper.Instance.CurrentPanelState);
+		string menu = HostConsole.Show();
+		Assert.Contains("sprite logo", menu);
+		Assert.Contains("sprite expansionlogo", menu);
+	}
+
+	[Fact]
 	public void DeletingASaveAsksFirstAndOnlyYesDeletesIt()
 	{
 		string dir = PlayNewGame();
@@ -141,14 +154,14 @@ public class SaveTests
 		GameRun.Do("wait 1", "click Panel-Menu/Button-LoadGame", "wait 1");
 
 		// No keeps the save.
-		GameRun.Do("click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button-Delete", "wait 1");
+		GameRun.Do("click Panel-LoadGame/Buttons/LoadGameButton(Clone)/DeleteButton", "wait 1");
 		Assert.Contains(Language.Get("GameManager_Override", "Interface"), HostConsole.Show());
 		GameRun.Do("click Panel-Question(Clone)/Button-No", "wait 1");
 		Assert.True(SaveManager.Instance.HasSaveWithIndex(0));
 		Assert.True(File.Exists(Path.Combine(dir, "slot-0.sav")));
 
 		// Yes deletes the file and the slot shows empty again.
-		GameRun.Do("click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button-Delete", "wait 1");
+		GameRun.Do("click Panel-LoadGame/Buttons/LoadGameButton(Clone)/DeleteButton", "wait 1");
 		GameRun.Do("click Panel-Question(Clone)/Button-Yes", "wait 1");
 		Assert.False(SaveManager.Instance.HasSaveWithIndex(0));
 		Assert.False(File.Exists(Path.Combine(dir, "slot-0.sav")));
