@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: one small HTTP server on 127.0.0.1 that answers the paths the
-// scripts call (accounts, the cloud save blob, telemetry, the magazine feed and ads, debug uploads).
+// scripts call (accounts, the cloud save blob, telemetry, the magazine feed, debug uploads).
 // The HTTP stand-ins (WWW, BestHTTP) send every request to the base URL in GAME_SERVER, keeping the
 // path and query, so only paths matter here. Everything is kept in memory.
 using System;
@@ -41,7 +41,7 @@ public class GameServer : IDisposable {
 	private Thread thread;
 	private int telemetryUploads, telemetryEvents, debugUploads, passwordResets;
 
-	/// <summary>Folder holding feed.json, ads.json and the images; default Content/ beside the program.</summary>
+	/// <summary>Folder holding feed.json and the images; default Content/ beside the program.</summary>
 	private string ContentFolder { get; set; }
 
 	/// <summary>Where requests are logged; default the console.</summary>
@@ -459,7 +459,7 @@ public class GameServer : IDisposable {
 
 	#endregion
 
-	#region Feed, ads and images
+	#region Feed and images
 
 	/// <summary>GET /head/feeds/GAME/content → Content/feed.json, a JSON list of TweetInfo entries.</summary>
 	private void Feed(HttpListenerContext context, string game) {
@@ -467,7 +467,7 @@ public class GameServer : IDisposable {
 		ContentFile(context, "/feed.json");
 	}
 
-	/// <summary>GET of any other path → the file at that path under ContentFolder (ads.json, images), or 404.</summary>
+	/// <summary>GET of any other path → the file at that path under ContentFolder (images), or 404.</summary>
 	private void ContentFile(HttpListenerContext context, string path) {
 		string root = Path.GetFullPath(ContentFolder);
 		string file = Path.GetFullPath(Path.Combine(root, Uri.UnescapeDataString(path).TrimStart('/')));
