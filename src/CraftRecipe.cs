@@ -12,7 +12,7 @@ public class CraftRecipe : ICraftRecipe
 	private bool startsUnlocked;
 
 	[SerializeField]
-	private List<Item> results;
+	public List<Item> results;
 	[SerializeField]
 	private List<Item> ingredients;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -111,7 +110,7 @@ public class CraftRecipeStorage : MonoBehaviour
 		List<string> unlocked = UnlockedRecipes;
 		foreach (CraftRecipe recipe in recipes)
 		{
-			if (recipe != null && unlocked.Contains(recipe.Id) && ResultsOf(recipe).Contains(item))
+			if (recipe != null && unlocked.Contains(recipe.Id) && recipe.results.Contains(item))
 				return true;
 		}
 		return false;
@@ -159,17 +158,6 @@ public class CraftRecipeStorage : MonoBehaviour
 				return new List<string>();
 			return SaveManager.Instance.CampaignSave.UnlockedRecipes;
 		}
-	}
-
-	/// <summary>
-	/// Every item a recipe can make. CraftRecipe shows only one random result (ResultingItem), so
-	/// its list is read from its serialized field.
-	/// </summary>
-	private static readonly FieldInfo craftRecipeResults = typeof(CraftRecipe).GetField("results", BindingFlags.Instance | BindingFlags.NonPublic);
-
-	private static List<Item> ResultsOf(CraftRecipe recipe)
-	{
-		return (List<Item>)craftRecipeResults.GetValue(recipe);
 	}
 
 	/// <summary>
