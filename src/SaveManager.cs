@@ -477,7 +477,7 @@ public class SaveManager : MonoBehaviour
 
 	/// <summary>
 	/// Saves current state of the dungeon
-	/// To do that the current dungeon must be in the GameManager.Instance.placeGO
+	/// To do that the current dungeon must be in the GameManger.Instance.placeGO
 	/// Used also when the dungeon is not an active quest dungeon
 	/// </summary>
 	public void SaveCurrentDungeon()
