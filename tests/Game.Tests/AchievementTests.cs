@@ -53,12 +53,12 @@ public class AchievementTests : IDisposable
 		StatsCenter.KilledMonster(null);
 		StatsCenter.KilledMonster(null);
 
+		// Kept on disk with the shared save: the game ended and started again on the same folder reads them.
+		EngineHost.Quit();
+		GameRun.Start(Application.persistentDataPath);
 		Assert.Equal(100, Progress(AchievementID.TheBigSpender));
 		Assert.Equal(1, Progress(AchievementID.FengShuiMaster));
 		Assert.Equal(2, Progress(AchievementID.MonstersKilled));
-		// It is kept on disk with the shared save.
-		SaveManager.Instance.SaveSharedToDisk();
-		Assert.Equal(100, Progress(AchievementID.TheBigSpender));
 	}
 
 	[Fact]

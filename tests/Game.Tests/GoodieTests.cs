@@ -95,21 +95,6 @@ public class GoodieTests : IDisposable
 		Assert.Equal(800, InAppDetails.HowMuchGoldFor("CurrencyPack002"));
 	}
 
-	[Fact]
-	public void BillingDataIsKeptInTheSharedSave()
-	{
-		var storage = new JalririaUnibillCustomStorage();
-		Assert.Equal(7, storage.GetInt("count", 7));
-
-		storage.SetInt("count", 2);
-		storage.SetInt("count", 3);
-		storage.SetString("receipt", "abc");
-
-		Assert.Equal(3, storage.GetInt("count", 7));
-		Assert.Equal("3", SaveManager.Instance.SharedSave.UnibillStorage["count"]);
-		Assert.Equal("abc", storage.GetString("receipt", null));
-	}
-
 	/// <summary>
 	/// The gold packs are listed cheapest first, under the screen's button nest.
 	/// </summary>

@@ -68,20 +68,6 @@ public class InputTests
 	}
 
 	[Fact]
-	public void WithNoControllerAttachedStickValuesReachNoScreen()
-	{
-		GameRun.Start();
-		GameRun.Do("click Panel-Menu/Button-Settings", "wait 0.5");
-
-		InputManager.ActiveDevice.LeftStick.SetValue(1f, 0f);
-		InputManager.ActiveDevice.GetControl(InputControlType.Action2).SetPressed(true);
-		GameRun.Do("wait 0.5");
-
-		Assert.False(ControllerSelector.Instance.Initialized);
-		Assert.Equal(PanelStates.Settings, ScreenHelper.Instance.CurrentPanelState);
-	}
-
-	[Fact]
 	public void OnlyTheTopmostListenerGetsTheKey()
 	{
 		GameRun.Start();

@@ -54,10 +54,12 @@ public class NewGameTests
 		PlayerCharacter elfMage = Seat("Player-Jock", "Mage", "Elf", 1);
 		PlayerCharacter humanWarrior = Seat("Player-Rocker", "Warrior", "Human", 3);
 
-		Assert.Equal("Mage", elfMage.characterClass.name);
-		Assert.Equal("Elf", elfMage.characterRace.name);
-		// Different race and class give different sheets.
-		Assert.NotEqual(elfMage.maxHP + "/" + elfMage.maxMP, humanWarrior.maxHP + "/" + humanWarrior.maxMP);
+		// Body and mind are 2 plus the class's plus the race's; at level 1 HP is 2 body - 1 + mind and
+		// MP 2 mind - 1 + body. Elf Mage: body 2, mind 2 + 3 + 1. Human Warrior: body 2 + 3 + 1, mind 2 + 1.
+		Assert.Equal(9, elfMage.maxHP);
+		Assert.Equal(13, elfMage.maxMP);
+		Assert.Equal(14, humanWarrior.maxHP);
+		Assert.Equal(11, humanWarrior.maxMP);
 	}
 
 	[Fact]

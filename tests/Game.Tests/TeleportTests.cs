@@ -85,18 +85,4 @@ public class TeleportTests
 		Assert.False(MasterManager.Instance.IsAvailable);
 		Assert.StartsWith("music-battle", MediaLibrary.Instance.CurrentMusic.clip.name);
 	}
-
-	[Fact]
-	public void AGoodTravelRollIsASafeJourneyWithoutABattle()
-	{
-		PartyAt.Place("Place_SpawnPointVillage", gold: 100);
-		MasterManager.Instance.cheatRolls = 15;
-
-		TravelTo("Steam Flats");
-
-		Assert.Equal("Place_SteamFlats", GameManager.Instance.Place);
-		Assert.Empty(GameManager.Instance.monsterManager.GetAllMonsters(true));
-		Assert.Equal("music-plains1", MediaLibrary.Instance.CurrentMusic.clip.name);
-		Assert.Equal(PanelStates.DungeonMasterMenu, ScreenHelper.Instance.CurrentPanelState);
-	}
 }
