@@ -72,12 +72,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void ResetCallbacks()
-		{
-			registeredCallback = null;
-			logMessageReceived = null;
-		}
-
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }

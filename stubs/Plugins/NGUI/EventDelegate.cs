@@ -184,14 +184,6 @@ public class EventDelegate
 		}
 	}
 
-	public static bool IsValid(List<EventDelegate> list)
-	{
-		if (list == null) return false;
-		foreach (EventDelegate del in list)
-			if (del != null && del.isValid) return true;
-		return false;
-	}
-
 	/// <summary>Replaces the list's content with the one callback.</summary>
 	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
 	{

@@ -8,15 +8,6 @@ using System.Text;
 /// </summary>
 public static class NGUIText
 {
-	public enum Alignment
-	{
-		Automatic,
-		Left,
-		Center,
-		Right,
-		Justified,
-	}
-
 	/// <summary>The text without its markup.</summary>
 	public static string StripSymbols(string text)
 	{

@@ -7,9 +7,6 @@ using UnityEngine;
 /// </summary>
 public static class NGUITools
 {
-	/// <summary>Volume of UI sounds (kept only: no sound is played).</summary>
-	public static float soundVolume = 1f;
-
 	/// <summary>No sound is played here; returns null.</summary>
 	public static AudioSource PlaySound(AudioClip clip) { return PlaySound(clip, 1f, 1f); }
 	public static AudioSource PlaySound(AudioClip clip, float volume) { return PlaySound(clip, volume, 1f); }
@@ -174,14 +171,6 @@ public static class NGUITools
 		foreach (Camera cam in Camera.allCameras)
 			if (cam != null && (cam.cullingMask & mask) != 0) return cam;
 		return main;
-	}
-
-	/// <summary>The root of go's hierarchy.</summary>
-	public static GameObject GetRoot(GameObject go)
-	{
-		Transform t = go.transform;
-		while (t.parent != null) t = t.parent;
-		return t.gameObject;
 	}
 
 	/// <summary>The corners of what the camera sees: bottom-left, top-left, top-right, bottom-right.</summary>

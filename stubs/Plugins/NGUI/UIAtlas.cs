@@ -23,16 +23,6 @@ public class UIAtlas : MonoBehaviour
 		return null;
 	}
 
-	/// <summary>The names of all sprites.</summary>
-	public BetterList<string> GetListOfSprites()
-	{
-		BetterList<string> names = new BetterList<string>();
-		if (spriteList != null)
-			foreach (UISpriteData sprite in spriteList)
-				if (sprite != null) names.Add(sprite.name);
-		return names;
-	}
-
 	/// <summary>Tells the sprites using this atlas to draw again; nothing is drawn, so nothing to do.</summary>
 	public void MarkAsChanged() { }
 }

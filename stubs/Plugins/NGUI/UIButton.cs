@@ -18,8 +18,6 @@ public class UIButton : UIButtonColor
 	public string pressedSprite;
 	public string disabledSprite;
 
-	public bool dragHighlight = false;
-
 	bool mEnabled = true;
 
 	/// <summary>Enabled when the component and its collider (if any) are enabled.</summary>

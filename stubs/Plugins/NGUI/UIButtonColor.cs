@@ -25,19 +25,6 @@ public class UIButtonColor : MonoBehaviour
 	protected bool mInitDone = false;
 	protected State mState = State.Normal;
 
-	/// <summary>The colour of the Normal state (the widget's colour when the button started).</summary>
-	public Color defaultColor
-	{
-		get {
-			if (!mInitDone) OnInit();
-			return mDefaultColor;
-		}
-		set {
-			if (!mInitDone) OnInit();
-			mDefaultColor = value;
-		}
-	}
-
 	public State state
 	{
 		get { return mState; }
@@ -78,12 +65,6 @@ public class UIButtonColor : MonoBehaviour
 			case State.Disabled: w.color = disabledColor; break;
 			default: w.color = mDefaultColor; break;
 		}
-	}
-
-	public void ResetDefaultColor()
-	{
-		mInitDone = false;
-		OnInit();
 	}
 
 	protected virtual void Start()

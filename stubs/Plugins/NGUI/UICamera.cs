@@ -21,7 +21,6 @@ public class UICamera : MonoBehaviour
 	public class MouseOrTouch
 	{
 		public Vector2 pos;
-		public Vector2 lastPos;
 		public Vector2 delta;
 		public Vector2 totalDelta;
 		public GameObject last;
@@ -30,7 +29,6 @@ public class UICamera : MonoBehaviour
 		public GameObject dragged;
 		public float pressTime = 0f;
 		public float clickTime = 0f;
-		public bool touchBegan = true;
 		public bool pressStarted = false;
 		public bool dragStarted = false;
 	}
@@ -55,9 +53,6 @@ public class UICamera : MonoBehaviour
 
 	/// <summary>Where the last event happened, in world space.</summary>
 	public static Vector3 lastWorldPosition = Vector3.zero;
-
-	/// <summary>Where the last event happened, on screen.</summary>
-	public static Vector2 lastEventPosition = Vector2.zero;
 
 	static ControlScheme mScheme = ControlScheme.Mouse;
 	static GameObject mHover;

@@ -10,11 +10,6 @@ public class UICenterOnChild : MonoBehaviour
 	public float springStrength = 8f;
 	public SpringPanel.OnFinished onFinished;
 
-	GameObject mCenteredObject;
-
-	/// <summary>The child centred last.</summary>
-	public GameObject centeredObject { get { return mCenteredObject; } }
-
 	/// <summary>Springs the scroll view so target is in the middle of the window.</summary>
 	public void CenterOn(Transform target)
 	{
@@ -31,7 +26,6 @@ public class UICenterOnChild : MonoBehaviour
 		if (!scrollView.canMoveVertically) offset.y = 0f;
 		offset.z = 0f;
 
-		mCenteredObject = target.gameObject;
 		SpringPanel sp = SpringPanel.Begin(panel.gameObject, panelTrans.localPosition - offset, springStrength);
 		sp.onFinished = onFinished;
 	}

@@ -11,9 +11,6 @@ public class UIDragDropItem : MonoBehaviour
 	/// <summary>Drag a copy, leaving the original in place.</summary>
 	public bool cloneOnDrag = false;
 
-	/// <summary>Whether a drag may start (kept only).</summary>
-	public bool interactable = true;
-
 	protected bool mPressed = false;
 	protected bool mDragging = false;
 

@@ -7,7 +7,4 @@ using UnityEngine;
 public class UIDragObject : MonoBehaviour
 {
 	public Transform target;
-
-	/// <summary>How much of the drag moves the target on each axis.</summary>
-	public Vector3 dragMovement = Vector3.one;
 }

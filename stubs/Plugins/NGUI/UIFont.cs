@@ -7,7 +7,4 @@ using UnityEngine;
 public class UIFont : MonoBehaviour
 {
 	public UIAtlas atlas;
-
-	/// <summary>The size the font was made at, in pixels.</summary>
-	public int defaultSize = 16;
 }

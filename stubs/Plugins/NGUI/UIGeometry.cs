@@ -10,8 +10,6 @@ public class UIGeometry
 	public BetterList<Vector2> uvs = new BetterList<Vector2>();
 	public BetterList<Color32> cols = new BetterList<Color32>();
 
-	public bool hasVertices { get { return verts.size > 0; } }
-
 	public void Clear()
 	{
 		verts.Clear();

@@ -46,12 +46,6 @@ public class UIInput : MonoBehaviour
 		}
 	}
 
-	/// <summary>Drops the focus.</summary>
-	public void RemoveFocus()
-	{
-		isSelected = false;
-	}
-
 	/// <summary>Runs onSubmit with current set to the field.</summary>
 	public void Submit()
 	{

@@ -15,14 +15,6 @@ public class UILabel : UIWidget
 		ResizeHeight,
 	}
 
-	public enum Effect
-	{
-		None,
-		Shadow,
-		Outline,
-		Outline8,
-	}
-
 	string mText = "";
 	int mFontSize = 16;
 	UIDrawCall mDrawCall = new UIDrawCall();
@@ -35,15 +27,7 @@ public class UILabel : UIWidget
 
 	public UIFont bitmapFont { get; set; }
 
-	public int fontSize
-	{
-		get { return mFontSize; }
-		set { mFontSize = Mathf.Max(1, value); }
-	}
-
 	public Overflow overflowMethod = Overflow.ShrinkContent;
-	public Effect effectStyle = Effect.None;
-	public NGUIText.Alignment alignment = NGUIText.Alignment.Automatic;
 	public bool supportEncoding = true;
 
 	/// <summary>What the label draws with (kept for scripts that change its material).</summary>

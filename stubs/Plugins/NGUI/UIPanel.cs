@@ -16,9 +16,6 @@ public class UIPanel : UIRect
 	UIDrawCall.Clipping mClipping = UIDrawCall.Clipping.None;
 	Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
 	Vector2 mClipOffset = Vector2.zero;
-	Vector2 mClipSoftness = new Vector2(4f, 4f);
-
-	public int sortingOrder = 0;
 
 	public override float alpha
 	{
@@ -50,12 +47,6 @@ public class UIPanel : UIRect
 	{
 		get { return mClipOffset; }
 		set { mClipOffset = value; }
-	}
-
-	public Vector2 clipSoftness
-	{
-		get { return mClipSoftness; }
-		set { mClipSoftness = value; }
 	}
 
 	/// <summary>The clip rectangle with its offset: center (x, y), size (z, w).</summary>

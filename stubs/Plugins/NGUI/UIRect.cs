@@ -45,8 +45,6 @@ public abstract class UIRect : MonoBehaviour
 
 	bool mAnchorsPending = true;
 
-	public GameObject cachedGameObject { get { return gameObject; } }
-
 	/// <summary>The UIRoot above the rectangle, or null.</summary>
 	public UIRoot root { get { return NGUITools.FindInParents<UIRoot>(gameObject); } }
 	public Transform cachedTransform { get { return transform; } }

@@ -22,7 +22,6 @@ public class UIRoot : MonoBehaviour
 	public int manualHeight = 720;
 	public int minimumHeight = 320;
 	public int maximumHeight = 1536;
-	public bool adjustByDPI = false;
 
 	/// <summary>The height the UI is laid out for.</summary>
 	public int activeHeight
@@ -33,15 +32,6 @@ public class UIRoot : MonoBehaviour
 				return Mathf.Clamp(h, minimumHeight, maximumHeight);
 			}
 			return manualHeight;
-		}
-	}
-
-	/// <summary>Pixels of the UI per pixel of the screen.</summary>
-	public float pixelSizeAdjustment
-	{
-		get {
-			int h = Screen.height > 0 ? Screen.height : activeHeight;
-			return (float)activeHeight / h;
 		}
 	}
 

@@ -21,8 +21,6 @@ public class UIScrollView : MonoBehaviour
 	/// <summary>Content that fits in the window cannot be dragged.</summary>
 	public bool disableDragIfFits = false;
 
-	public bool restrictWithinPanel = true;
-
 	public UIProgressBar horizontalScrollBar;
 	public UIProgressBar verticalScrollBar;
 
@@ -81,11 +79,6 @@ public class UIScrollView : MonoBehaviour
 			panel.clipOffset = co;
 		}
 		UpdateScrollbars();
-	}
-
-	public void MoveAbsolute(Vector3 absolute)
-	{
-		MoveRelative(transform.InverseTransformPoint(absolute) - transform.InverseTransformPoint(Vector3.zero));
 	}
 
 	/// <summary>

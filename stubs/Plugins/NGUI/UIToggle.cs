@@ -36,16 +36,6 @@ public class UIToggle : MonoBehaviour
 		}
 	}
 
-	/// <summary>The toggle of the group that is on, or null.</summary>
-	public static UIToggle GetActiveToggle(int group)
-	{
-		for (int i = 0; i < list.size; ++i) {
-			UIToggle toggle = list[i];
-			if (toggle != null && toggle.group == group && toggle.mIsActive) return toggle;
-		}
-		return null;
-	}
-
 	/// <summary>Turns the toggle on or off, turning the others of its group off, and runs onChange.</summary>
 	public void Set(bool state)
 	{

@@ -34,7 +34,6 @@ public abstract class UITweener : MonoBehaviour
 	public bool ignoreTimeScale = true;
 	public float delay = 0f;
 	public float duration = 1f;
-	public int tweenGroup = 0;
 
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
@@ -51,13 +50,6 @@ public abstract class UITweener : MonoBehaviour
 			if (Mathf.Abs(mAmountPerDelta) != amount) mAmountPerDelta = mAmountPerDelta < 0f ? -amount : amount;
 			return mAmountPerDelta;
 		}
-	}
-
-	/// <summary>How far the tween has gone, 0 (from) to 1 (to), before easing.</summary>
-	public float tweenFactor
-	{
-		get { return mFactor; }
-		set { mFactor = Mathf.Clamp01(value); }
 	}
 
 	protected virtual void Update()
@@ -153,8 +145,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void Play() { Play(true); }
-	public void PlayForward() { Play(true); }
-	public void PlayReverse() { Play(false); }
 
 	/// <summary>Plays the other way.</summary>
 	public void Toggle()
@@ -175,7 +165,6 @@ public abstract class UITweener : MonoBehaviour
 	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
 	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
 	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
-	public void RemoveOnFinished(EventDelegate del) { onFinished.Remove(del); }
 
 	/// <summary>
 	/// The object's tween of type T (added if missing), reset to play once from the start over

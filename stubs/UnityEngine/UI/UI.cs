@@ -53,20 +53,7 @@ namespace UnityEngine.UI
 		{
 		}
 
-		bool _isOn = true;
-
 		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-		/// <summary>Setting a new value calls the onValueChanged listeners.</summary>
-		public bool isOn {
-			get { return _isOn; }
-			set {
-				if (_isOn == value)
-					return;
-				_isOn = value;
-				onValueChanged.Invoke(value);
-			}
-		}
 	}
 
 	public class ScrollRect : UIBehaviour
