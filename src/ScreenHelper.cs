@@ -313,7 +313,10 @@ public class ScreenHelper : MonoBehaviour, IInputListener, IInputKeyListener {
 	}
 	IEnumerator ForceMainMenu() {
 		yield return null;
-		Trigger(PanelStates.MainMenu);
+		// A popup opened over the main menu in the same frame (Settings, after its sub-screens'
+		// Back) stays; leaving it here would keep its panel and lose the menu's history.
+		if (!stateObject.isPopUp)
+			Trigger(PanelStates.MainMenu);
 	}
 
     public States.PanelState CreateStateObject(PanelStates trigger)

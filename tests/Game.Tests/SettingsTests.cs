@@ -124,7 +124,7 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void HudSettingsOpenFromSettingsAndClose()
+	public void HudSettingsCloseBackToSettingsAndSettingsBackToTheMainMenu()
 	{
 		GameRun.Start();
 		OpenSettings();
@@ -134,10 +134,15 @@ public class SettingsTests
 		// Tooltips are off in this game (MasterManager keeps the delay negative).
 		Assert.Equal("settings_radiobox_on", hud.ratiooff.spriteName);
 
-		// Close goes Back and then to Settings; from the main menu, ScreenHelper's "special fix"
-		// triggers the main menu again a frame later.
+		// Close goes Back (to the main menu) and then to Settings in one frame.
 		GameRun.Do("click Panel-HudSettings/buttons/Close button", "wait 0.5");
 		Assert.False(hud.gameObject.activeSelf);
+		Assert.Equal(PanelStates.Settings, ScreenHelper.Instance.CurrentPanelState);
+
+		GameRun.Do("click Panel-System/Close button", "wait 0.5");
+		Assert.Equal(PanelStates.MainMenu, ScreenHelper.Instance.CurrentPanelState);
+		Assert.True(ScreenHelper.Instance.GetScreen("Panel-Menu").activeSelf);
+		Assert.False(ScreenHelper.Instance.GetScreen("Panel-System").activeSelf);
 	}
 
 	[Fact]
