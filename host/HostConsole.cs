@@ -33,7 +33,12 @@ public class HostConsole
 			if (target == null) {
 				output.WriteLine("no active object at " + argument);
 			} else {
-				UICamera.Click(target);
+				// A button of the engine's built-in UI gets its click from the event system.
+				UnityEngine.UI.Button uiButton = target.GetComponent<UnityEngine.UI.Button>();
+				if (uiButton != null)
+					uiButton.onClick.Invoke();
+				else
+					UICamera.Click(target);
 				EngineHost.Step();
 			}
 			break;
@@ -93,19 +98,21 @@ public class HostConsole
 	}
 
 	/// <summary>
-	/// The screen stand-in: the active panels with their visible labels, sprites and buttons.
+	/// The screen stand-in: the active panels (and canvases of the engine's built-in UI) with their
+	/// visible labels, sprites and buttons.
 	/// </summary>
 	public static string Show()
 	{
 		var text = new StringBuilder();
 		text.AppendLine("state: " + (ScreenHelper.Instance != null ? ScreenHelper.Instance.CurrentPanelState.ToString() : "-"));
-		var panels = UnityEngine.Object.FindObjectsOfType<UIPanel>()
+		var panels = UnityEngine.Object.FindObjectsOfType<UIPanel>().Cast<Component>()
+			.Concat(UnityEngine.Object.FindObjectsOfType<Canvas>())
 			.Where(p => p.gameObject.activeInHierarchy)
 			.OrderBy(p => PathOf(p.transform)).ToList();
-		foreach (UIPanel panel in panels) {
+		foreach (Component panel in panels) {
 			text.AppendLine("[" + PathOf(panel.transform) + "]");
 			foreach (Transform t in panel.GetComponentsInChildren<Transform>()) {
-				if (t.GetComponentInParent<UIPanel>() != panel)
+				if ((t.GetComponentInParent<UIPanel>() ?? (Component)t.GetComponentInParent<Canvas>()) != panel)
 					continue;
 				string item = Describe(t.gameObject);
 				if (item != null)
@@ -119,11 +126,15 @@ public class HostConsole
 	{
 		string path = PathOf(go.transform);
 		if (go.GetComponent<UIButton>() != null || go.GetComponent<JalririaSimpleButton>() != null
-			|| go.GetComponent<GUIButton>() != null || go.GetComponent<UIToggle>() != null)
+			|| go.GetComponent<GUIButton>() != null || go.GetComponent<UIToggle>() != null
+			|| go.GetComponent<UnityEngine.UI.Button>() != null)
 			return "button " + path + Caption(go);
 		UILabel label = go.GetComponent<UILabel>();
 		if (label != null && label.enabled && label.alpha > 0f && !string.IsNullOrEmpty(label.text))
 			return "label \"" + label.text + "\"";
+		UnityEngine.UI.Text uiText = go.GetComponent<UnityEngine.UI.Text>();
+		if (uiText != null && !string.IsNullOrEmpty(uiText.text))
+			return "label \"" + uiText.text + "\"";
 		UISprite sprite = go.GetComponent<UISprite>();
 		if (sprite != null && sprite.enabled && sprite.alpha > 0f && !string.IsNullOrEmpty(sprite.spriteName))
 			return "sprite " + sprite.spriteName;
@@ -133,6 +144,8 @@ public class HostConsole
 	private static string Caption(GameObject go)
 	{
 		UILabel label = go.GetComponentInChildren<UILabel>();
-		return label != null && !string.IsNullOrEmpty(label.text) ? " \"" + label.text + "\"" : string.Empty;
+		UnityEngine.UI.Text uiText = go.GetComponentInChildren<UnityEngine.UI.Text>();
+		string caption = label != null ? label.text : uiText != null ? uiText.text : null;
+		return !string.IsNullOrEmpty(caption) ? " \"" + caption + "\"" : string.Empty;
 	}
 }

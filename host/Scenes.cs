@@ -175,6 +175,10 @@ public static class Scenes
 			places.Add(new MonsterManager.Place { monsterSlot = slot.transform });
 		}
 		Set(game.monsterManager, "placesLeftToRight", places);
+
+		// The debug tools of the game's debug build: the debug canvas, made once and kept across
+		// scene loads; its DebugButton opens the log panel, whose Send button uploads the log.
+		KyyDebugCanvas.Init();
 	}
 
 	static void AddPanel(GameObject root, GameObject panel)

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -44,8 +43,8 @@ public class DebugToolsTests : ServerGameTests
 	[Fact]
 	public void TheLogPanelListsTheGameLogByTypeAndUploadsIt()
 	{
-		KyyDebugCanvas.Init();
-		GameRun.Do("wait 0.5");
+		// The Main scene made the debug canvas; its button opens the log panel.
+		GameRun.Do("click KyyDebugCanvas(Clone)/DebugButton", "wait 0.5");
 		Debug.LogWarning("a warning for the panel");
 		Debug.LogError("an error for the panel");
 		GameRun.Do("wait 0.5");
@@ -54,8 +53,7 @@ public class DebugToolsTests : ServerGameTests
 		Assert.Contains(warnings, l => l.logString == "a warning for the panel");
 		Assert.DoesNotContain(warnings, l => l.logString == "an error for the panel");
 
-		KyyDebugLogPanel panel = UnityEngine.Object.FindObjectsOfType<KyyDebugLogPanel>().First();
-		panel.SendLogs();
+		GameRun.Do("click LogPanel(Clone)/Button-Send");
 		MagazineTests.StepUntil(() => server.DebugUploads > 0);
 		Assert.Equal(1, server.DebugUploads);
 	}

@@ -40,6 +40,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable
 	{
+		[System.Serializable]
 		public class ButtonClickedEvent : UnityEvent
 		{
 		}
