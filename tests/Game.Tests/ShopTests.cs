@@ -72,7 +72,7 @@ public class ShopTests
 
 		ClickListItem("Sword");
 		Press();
-		Assert.Equal("Buy item title | Buy item", ItemParty.QuestionText());
+		Assert.Equal("Buy item title | Buy [22AA22]Sword[-] for [F0D209][icon_gold][000000]40[-]?", ItemParty.QuestionText());
 		ItemParty.Answer(true);
 
 		Assert.Equal(100 - 40, Gold);
