@@ -314,7 +314,7 @@ public class PlayerStats : MonoBehaviour
         // passive where that button is hidden.
         skillCostHolder.transform.SetLocalX(skillButtonActive ? skillCostXWithUpgrade : skillCostXWithoutUpgrade);
 				
-        var enabled = atLeastOneSkillPoint && skillNotAtMaximumLevel;
+        var enabled = skillCanBeUpgraded && skillButtonActive && atLeastOneSkillPoint && skillNotAtMaximumLevel;
         _upgradeSkillButton.IsEnabled = enabled;
         _upgradeSkillButton.GetComponent<UISpriteAnimation>().enabled = enabled;
 

@@ -269,10 +269,8 @@ public class InventoryTests
 		Assert.Equal(points + 1, warrior.availableSkillPoints);
 		Assert.True(warrior.maxHP > hp);
 
-		GameRun.Do("click Chair1/" + ItemParty.Warrior.name + "/ClassSprite", "wait 1");
-		PlayerStats stats = ScreenHelper.Instance.GetScreen("Panel-PlayerSheet").GetComponentInChildren<PlayerStats>();
 		// The third skill button is the first class skill.
-		stats.SelectSkill(2);
+		GameRun.Do("click Chair1/" + ItemParty.Warrior.name + "/ClassSprite", "wait 1", "click PlayerStats(Clone)/Skills/Skill2");
 		Skill skill = warrior.skills[0];
 		GameRun.Do("click PlayerStats(Clone)/Button-Upgrade", "wait 0.5");
 		ItemParty.Answer(true);
@@ -285,5 +283,21 @@ public class InventoryTests
 			warrior.UpgradeSkill(warrior.skills[1]);
 		Assert.False(warrior.UpgradeSkill(skill));
 		Assert.Equal(1, skill.level);
+	}
+
+	[Fact]
+	public void SpaceOnThePassiveUpgradesNothing()
+	{
+		ItemParty.Start();
+		int points = ItemParty.Warrior.availableSkillPoints;
+		string error = null;
+		Application.LogCallback log = (m, s, t) => { if (t == LogType.Exception) error = m; };
+		Application.logMessageReceived += log;
+		GameRun.Do("click Chair1/" + ItemParty.Warrior.name + "/ClassSprite", "wait 1", "click PlayerStats(Clone)/Skills/Skill0", "key Space", "wait 0.5");
+		Application.logMessageReceived -= log;
+
+		Assert.Null(error);
+		Assert.Null(ItemParty.QuestionText());
+		Assert.Equal(points, ItemParty.Warrior.availableSkillPoints);
 	}
 }
