@@ -24,8 +24,8 @@ public class BattleTests
 		GameManager.Instance.SkipIntro();
 		EngineHost.RunSeconds(1);
 		var lib = GameLibrary.Instance;
-		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Jock"), lib.GetClassByName("Warrior"), lib.GetRaceByName("Human"), 1);
-		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Bookworm"), lib.GetClassByName(secondClass), lib.GetRaceByName("Elf"), 3);
+		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Jock"), lib.GetClassByName("Warrior"), lib.GetRaceByName("Race-Human"), 1);
+		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Bookworm"), lib.GetClassByName(secondClass), lib.GetRaceByName("Race-Elf"), 3);
 		GameManager.Instance.ChangePlace(place);
 		EngineHost.RunSeconds(1);
 	}

@@ -21,8 +21,8 @@ public static class ItemParty
 		StatusBar.Instance.SkipIntro();
 		EngineHost.RunSeconds(1);
 		GameLibrary lib = GameLibrary.Instance;
-		GameManager.Instance.CreateNewPlayer(lib.playersTypes[0], lib.playersClass.First(c => c.name == "Warrior"), lib.playersRaces.First(r => r.name == "Human"), 1);
-		GameManager.Instance.CreateNewPlayer(lib.playersTypes[1], lib.playersClass.First(c => c.name == "Cleric"), lib.playersRaces.First(r => r.name == "Elf"), 3);
+		GameManager.Instance.CreateNewPlayer(lib.playersTypes[0], lib.playersClass.First(c => c.name == "Warrior"), lib.playersRaces.First(r => r.name == "Race-Human"), 1);
+		GameManager.Instance.CreateNewPlayer(lib.playersTypes[1], lib.playersClass.First(c => c.name == "Cleric"), lib.playersRaces.First(r => r.name == "Race-Elf"), 3);
 		GameManager.Instance.AddQuestCompleted(GameManager.Instance.currentCampaign.initialQuest.name);
 		EngineHost.RunSeconds(1);
 	}

@@ -51,11 +51,11 @@ public class NewGameTests
 	public void RaceAndClassGiveTheCharacterTheirStats()
 	{
 		StartNewGame();
-		PlayerCharacter elfMage = Seat("Player-Jock", "Mage", "Elf", 1);
-		PlayerCharacter humanWarrior = Seat("Player-Rocker", "Warrior", "Human", 3);
+		PlayerCharacter elfMage = Seat("Player-Jock", "Mage", "Race-Elf", 1);
+		PlayerCharacter humanWarrior = Seat("Player-Rocker", "Warrior", "Race-Human", 3);
 
 		Assert.Equal("Mage", elfMage.characterClass.name);
-		Assert.Equal("Elf", elfMage.characterRace.name);
+		Assert.Equal("Race-Elf", elfMage.characterRace.name);
 		// Different race and class give different sheets.
 		Assert.NotEqual(elfMage.maxHP + "/" + elfMage.maxMP, humanWarrior.maxHP + "/" + humanWarrior.maxMP);
 	}
@@ -70,9 +70,9 @@ public class NewGameTests
 		Assert.False(GameManager.Instance.Chairs[2].gameObject.activeSelf);
 
 		// One member of each class: with every class at the table the creator has nothing to offer.
-		Seat("Player-Jock", "Mage", "Elf", 0);
-		Seat("Player-Rocker", "Warrior", "Human", 1);
-		Seat("Player-Bookworm", "Cleric", "Human", 3);
+		Seat("Player-Jock", "Mage", "Race-Elf", 0);
+		Seat("Player-Rocker", "Warrior", "Race-Human", 1);
+		Seat("Player-Bookworm", "Cleric", "Race-Human", 3);
 		MasterManager.Instance.Chair(4);
 		GameRun.Do("wait 1");
 

@@ -14,8 +14,8 @@ public class TavernTests
 	public void DismissToTheTavernAndRecruitBack()
 	{
 		NewGameTests.StartNewGame();
-		Seat("Player-Jock", "Mage", "Elf", 1);
-		Seat("Player-Rocker", "Warrior", "Human", 3);
+		Seat("Player-Jock", "Mage", "Race-Elf", 1);
+		Seat("Player-Rocker", "Warrior", "Race-Human", 3);
 		Character bard = GameManager.Instance.players[3];
 		MasterManager.Instance.Tavern();
 		GameRun.Do("wait 1");
@@ -39,11 +39,11 @@ public class TavernTests
 		SaveManager.Instance.CampaignSave.NewGamePlus = 1;   // five seats
 		string[] types = { "Player-Jock", "Player-Rocker", "Player-Bookworm", "Player-Goth", "Player-Surfer" };
 		for (int i = 0; i < 5; i++)
-			Seat(types[i], "Warrior", "Human", i);
+			Seat(types[i], "Warrior", "Race-Human", i);
 		MasterManager.Instance.Tavern();
 		GameRun.Do("wait 1", "click RemoveButtons/Button-Remove0", "wait 1");
 		Character waiting = GameManager.Instance.tavernPlayers[0];
-		Seat("Player-Jock", "Mage", "Elf", 0);
+		Seat("Player-Jock", "Mage", "Race-Elf", 0);
 
 		GameManager.Instance.AddCharacterToGroup(-1, 0);
 		GameRun.Do("wait 1");
@@ -58,10 +58,10 @@ public class TavernTests
 	{
 		NewGameTests.StartNewGame();
 		SaveManager.Instance.CampaignSave.NewGamePlus = 1;
-		Seat("Player-Jock", "Mage", "Elf", 0);
-		Seat("Player-Rocker", "Warrior", "Human", 1);
-		Seat("Player-Bookworm", "Cleric", "Human", 2);
-		Seat("Player-Goth", "Warrior", "Elf", 3);
+		Seat("Player-Jock", "Mage", "Race-Elf", 0);
+		Seat("Player-Rocker", "Warrior", "Race-Human", 1);
+		Seat("Player-Bookworm", "Cleric", "Race-Human", 2);
+		Seat("Player-Goth", "Warrior", "Race-Elf", 3);
 		MasterManager.Instance.Tavern();
 		GameRun.Do("wait 1", "click RemoveButtons/Button-Remove2", "wait 1", "click RemoveButtons/Button-Remove3", "wait 1");
 		TavernScreen tavern = ScreenHelper.Instance.GetScreen<TavernScreen>("Panel-Tavern");
