@@ -51,8 +51,8 @@ public class NewGameTests
 	public void RaceAndClassGiveTheCharacterTheirStats()
 	{
 		StartNewGame();
-		PlayerCharacter elfMage = Seat("Player-Jock", "Mage", "Elf", 1);
-		PlayerCharacter humanWarrior = Seat("Player-Rocker", "Warrior", "Human", 3);
+		PlayerCharacter elfMage = Seat("Player-Jock", "Mage", "Race-Elf", 1);
+		PlayerCharacter humanWarrior = Seat("Player-Rocker", "Warrior", "Race-Human", 3);
 
 		// Body and mind are 2 plus the class's plus the race's; at level 1 HP is 2 body - 1 + mind and
 		// MP 2 mind - 1 + body. Elf Mage: body 2, mind 2 + 3 + 1. Human Warrior: body 2 + 3 + 1, mind 2 + 1.
@@ -72,9 +72,9 @@ public class NewGameTests
 		Assert.False(GameManager.Instance.Chairs[2].gameObject.activeSelf);
 
 		// One member of each class: with every class at the table the creator has nothing to offer.
-		Seat("Player-Jock", "Mage", "Elf", 0);
-		Seat("Player-Rocker", "Warrior", "Human", 1);
-		Seat("Player-Bookworm", "Cleric", "Human", 3);
+		Seat("Player-Jock", "Mage", "Race-Elf", 0);
+		Seat("Player-Rocker", "Warrior", "Race-Human", 1);
+		Seat("Player-Bookworm", "Cleric", "Race-Human", 3);
 		MasterManager.Instance.Chair(4);
 		GameRun.Do("wait 1");
 
