@@ -1,7 +1,8 @@
-// The host's typed commands, one a line: click <object path>, key <KeyCode>, type <text>,
-// wait <seconds>, show, quit. Tests drive the game through the same class.
+// The host's typed commands, one a line: click <object path>[#n], slide <object path>[#n] <0..1>,
+// key <KeyCode>, type <text>, wait <seconds>, show, quit. Tests drive the game through the same class.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -33,9 +34,25 @@ public class HostConsole
 			if (target == null) {
 				output.WriteLine("no active object at " + argument);
 			} else {
-				UICamera.Click(target);
-				EngineHost.Step();
+				// A uGUI button hears the click through its onClick, an NGUI one through UICamera.
+				UnityEngine.UI.Button button = target.GetComponent<UnityEngine.UI.Button>();
+				EngineHost.Step(() => {
+					if (button != null)
+						button.onClick.Invoke();
+					else
+						UICamera.Click(target);
+				});
 			}
+			break;
+		case "slide":
+			// A drag sets the slider's value, which runs its onChange.
+			int cut = argument.LastIndexOf(' ');
+			GameObject bar = cut < 0 ? null : Find(argument.Substring(0, cut));
+			float value;
+			if (bar == null || bar.GetComponent<UISlider>() == null || !float.TryParse(argument.Substring(cut + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+				output.WriteLine("slide takes the path of an active slider and a value from 0 to 1");
+			else
+				EngineHost.Step(() => bar.GetComponent<UISlider>().value = value);
 			break;
 		case "key":
 			KeyCode key;
@@ -48,12 +65,11 @@ public class HostConsole
 			}
 			break;
 		case "type":
-			UIInput.Type(argument);
-			EngineHost.Step();
+			EngineHost.Step(() => UIInput.Type(argument));
 			break;
 		case "wait":
 			float seconds;
-			if (!float.TryParse(argument, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+			if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
 				output.WriteLine("wait takes seconds");
 			else
 				EngineHost.RunSeconds(seconds);
@@ -64,7 +80,7 @@ public class HostConsole
 		case "quit":
 			return false;
 		default:
-			output.WriteLine("commands: click <object path>, key <KeyCode>, type <text>, wait <seconds>, show, quit");
+			output.WriteLine("commands: click <object path>[#n], slide <object path>[#n] <0..1>, key <KeyCode>, type <text>, wait <seconds>, show, quit");
 			break;
 		}
 		return !EngineHost.QuitRequested;
@@ -72,19 +88,29 @@ public class HostConsole
 
 	/// <summary>
 	/// An active object by its path from a scene root ("UI Root/Panel-Menu/Button"), or by the end
-	/// of such a path ("Panel-Menu/Button").
+	/// of such a path ("Panel-Menu/Button"); "#n" after the path names the n-th of the active
+	/// objects there (from 1, in the order of the hierarchy), as show prints repeated paths.
 	/// </summary>
 	public static GameObject Find(string path)
 	{
+		int n;
+		int hash = path.LastIndexOf('#');
+		if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out n))
+			n = 1;
+		else
+			path = path.Substring(0, hash);
 		path = path.Trim('/');
-		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>()) {
-			if (!t.gameObject.activeInHierarchy)
-				continue;
-			string full = PathOf(t);
-			if (full == path || full.EndsWith("/" + path))
-				return t.gameObject;
-		}
-		return null;
+		return Active().Where(t => PathOf(t) == path || PathOf(t).EndsWith("/" + path))
+			.Select(t => t.gameObject).ElementAtOrDefault(n - 1);
+	}
+
+	/// <summary>
+	/// Every active object, each root followed by its children in their order.
+	/// </summary>
+	static IEnumerable<Transform> Active()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+			.SelectMany(t => t.GetComponentsInChildren<Transform>());
 	}
 
 	public static string PathOf(Transform t)
@@ -98,6 +124,7 @@ public class HostConsole
 	public static string Show()
 	{
 		var text = new StringBuilder();
+		ILookup<string, Transform> paths = Active().ToLookup(t => PathOf(t));
 		text.AppendLine("state: " + (ScreenHelper.Instance != null ? ScreenHelper.Instance.CurrentPanelState.ToString() : "-"));
 		var panels = UnityEngine.Object.FindObjectsOfType<UIPanel>()
 			.Where(p => p.gameObject.activeInHierarchy)
@@ -107,7 +134,7 @@ public class HostConsole
 			foreach (Transform t in panel.GetComponentsInChildren<Transform>()) {
 				if (t.GetComponentInParent<UIPanel>() != panel)
 					continue;
-				string item = Describe(t.gameObject);
+				string item = Describe(t.gameObject, paths);
 				if (item != null)
 					text.AppendLine("  " + item);
 			}
@@ -115,12 +142,18 @@ public class HostConsole
 		return text.ToString();
 	}
 
-	private static string Describe(GameObject go)
+	private static string Describe(GameObject go, ILookup<string, Transform> paths)
 	{
 		string path = PathOf(go.transform);
+		List<Transform> same = paths[path].ToList();
+		if (same.Count > 1)
+			path += "#" + (same.IndexOf(go.transform) + 1);
 		if (go.GetComponent<UIButton>() != null || go.GetComponent<JalririaSimpleButton>() != null
 			|| go.GetComponent<GUIButton>() != null || go.GetComponent<UIToggle>() != null)
 			return "button " + path + Caption(go);
+		UISlider slider = go.GetComponent<UISlider>();
+		if (slider != null)
+			return "slider " + path + " " + slider.value.ToString("0.##", CultureInfo.InvariantCulture);
 		UILabel label = go.GetComponent<UILabel>();
 		if (label != null && label.enabled && label.alpha > 0f && !string.IsNullOrEmpty(label.text))
 			return "label \"" + label.text + "\"";

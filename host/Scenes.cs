@@ -116,7 +116,7 @@ public static class Scenes
 		managers.AddComponent<ParadoxAccountManager>();
 		managers.AddComponent<PrilalioTelemetry>();
 		var game = managers.AddComponent<GameManager>();
-		EngineHost.KeepNull(game, "placeGO", "currentCampaign", "currentSecretEncounter");
+		EngineHost.KeepNull(game, "placeGO", "currentCampaign", "currentSecretEncounter", "InventoryFullPopup");
 		var chairs = new List<Transform>();
 		foreach (Transform child in root.transform.Find("Panel-Scene"))
 			if (child.name.ToLower().Contains("chair"))

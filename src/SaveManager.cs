@@ -104,7 +104,9 @@ public class SaveManager : MonoBehaviour
 		// rest of this run.
 		if (!save.FirstBoot) return;
 
-		StatsCenter.FirstGameStart ();
+		// Raised a frame later: it is called from Awake, before the telemetry that listens for it
+		// (and reads this manager in its own Awake) is enabled.
+		this.DelayedAction (StatsCenter.FirstGameStart);
 		FirstBoot = true;
 		save.FirstBoot = false;
 	}

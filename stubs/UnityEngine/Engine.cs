@@ -640,13 +640,20 @@ namespace UnityEngine
 
 		#region Frame
 
-		/// <summary>One frame: Start, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines,
-		/// destroys, then level loads.</summary>
-		internal static void Step(float frameTime)
+		/// <summary>One frame: the host's input, Start, Update, Invoke, coroutines, LateUpdate,
+		/// end-of-frame coroutines, destroys, then level loads.</summary>
+		internal static void Step(float frameTime, Action input)
 		{
 			InFrame = true;
 			try {
 				Time.Advance(frameTime);
+				if (input != null) {
+					try {
+						input();
+					} catch (Exception e) {
+						Debug.LogException(e);
+					}
+				}
 				RunStarts();
 				RunUpdates("Update");
 				RunInvokes();

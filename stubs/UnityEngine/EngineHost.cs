@@ -45,14 +45,16 @@ namespace UnityEngine
 			Engine.LoadScene(name);
 		}
 
-		/// <summary>Runs one frame.</summary>
-		public static void Step()
+		/// <summary>Runs one frame. Input (a click, typed text) runs inside it before Update, as the
+		/// engine sends it: a coroutine that the input starts goes on in the next frame, after this
+		/// frame's destroys.</summary>
+		public static void Step(Action input = null)
 		{
 			Input.__BeginFrame();
 			foreach (KeyCode k in releaseNextFrame)
 				Input.__SetKey(k, false);
 			releaseNextFrame.Clear();
-			Engine.Step(FrameTime);
+			Engine.Step(FrameTime, input);
 		}
 
 		/// <summary>Runs frames until the seconds of game time have passed (or the game quits).</summary>

@@ -195,14 +195,27 @@ public class CloudTests : IDisposable
 		Assert.False(conflict.downloadButton.IsEnabled);
 	}
 
+	/// <summary>The telemetry events waiting to be sent.</summary>
+	static PrilalioTelemetry.JsonTemplate Queue()
+	{
+		return (PrilalioTelemetry.JsonTemplate)typeof(PrilalioTelemetry)
+			.GetField("queuedTelemetry", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+			.GetValue(GameObject.Find("Managers").GetComponent<PrilalioTelemetry>());
+	}
+
+	[Fact]
+	public void AFreshDataFolderQueuesFirstLaunch()
+	{
+		GameRun.Start();
+		Assert.Contains(Queue().data, e => (string)e["event"] == "first_launch");
+	}
+
 	[Fact]
 	public void TelemetryIsQueuedKeptInPlayerPrefsOnPauseAndUploadedInBatchesOfTwenty()
 	{
 		GameRun.Start();
 		GameObject managers = GameObject.Find("Managers");
-		PrilalioTelemetry telemetry = managers.GetComponent<PrilalioTelemetry>();
-		var queue = (PrilalioTelemetry.JsonTemplate)typeof(PrilalioTelemetry)
-			.GetField("queuedTelemetry", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(telemetry);
+		var queue = Queue();
 		// The start queued its session events; nothing is sent while 20 or fewer wait.
 		Assert.Contains(queue.data, e => (string)e["event"] == "start_game");
 		Assert.Equal(0, server.TelemetryUploads);

@@ -2,8 +2,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A UIProgressBar whose value the player sets; dragging is not simulated, scripts and tests set
-/// value.
+/// A UIProgressBar whose value the player sets; a drag sets value as scripts do (the host's slide
+/// command), which runs onChange.
 /// </summary>
 public class UISlider : UIProgressBar
 {
