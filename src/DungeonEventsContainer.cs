@@ -642,10 +642,7 @@ public class DungeonEventsContainer : MonoBehaviour {
 			
 			subEvent = Language.Get(keystring + "_Roll_Failed_" + j, sheetTitle);
 		}
-		// Stores a running end index, not a count: the failed branch's end is the success count
-		// plus the failed count. With 2 success and 3 failed sub-events, subEventCounts becomes
-		// [2, 5], so success entries sit at 0..1 and failed ones at 2..4 in dungeonEvents.
-		tempEvent.subEventCounts.Add(tempEvent.subEventCounts[tempEvent.subEventCounts.Count-1] + j - 1);
+		tempEvent.subEventCounts.Add(j - 1);
 	}
 	
 	void PopulateRandomRollEvent(DungeonEvent tempEvent, string keystring, string sheetTitle="Dungeons")

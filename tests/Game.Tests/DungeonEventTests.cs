@@ -141,6 +141,29 @@ public class DungeonEventTests
 	}
 
 	[Fact]
+	public void AFailedChallengeRollPlaysItsFailedOutcomeWhicheverSecondTheDiceRollIn()
+	{
+		DungeonRoom room = PutEvent(DungeonEventType.Roll);
+		DungeonEvent challenge = room.dungeonEvents[0];
+		MasterManager.Instance.cheatRolls = 1;
+		// The roll seeds the dice with the clock's whole seconds and the outcome is drawn after
+		// it: the same challenge is met again, a second later each time.
+		for (int i = 0; i < 3; i++) {
+			foreach (Character p in GameManager.Instance.players.Values)
+				p.hp = p.hpTarget = p.maxHP;
+			room.dungeonEvents.Clear();
+			room.dungeonEvents.Add(challenge.Clone());
+			room.roomType = 0;
+			EngineHost.RunSeconds(1);
+			CryptParty.Go(room.roomId);
+			Assert.All(GameManager.Instance.players.Values, p => Assert.Equal(p.maxHP - 3, p.hpTarget));
+			Assert.True(MasterManager.Instance.IsAvailable);
+			CryptParty.Go(0);
+		}
+		Assert.Empty(CryptParty.Problems);
+	}
+
+	[Fact]
 	public void AChallengeWithEnoughSuccessesPaysItsGold()
 	{
 		DungeonRoom room = PutEvent(DungeonEventType.Roll);
