@@ -277,6 +277,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         // currentItems and currentItemsBtns are filled in the same order. Real items come first
         // and empty slots after, so an index below currentItems.Count points to the same item in
         // both lists.
+        listPrefab.RecycleAll();
         currentItems.Clear();
         currentItemsBtns = new List<GameObject>();
         // Rebuilding drops the old buttons, so the list selection is cleared along with them.

@@ -81,6 +81,25 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void AfterATabChangeEachListedButtonBuysWhatItShows()
+	{
+		ItemParty.Start();
+		SetGold(1000);
+		ItemParty.OpenFromMasterMenu("enchanterBtn");
+		GameRun.Do("click Panel-NewShop/Tabs/TabConsumables", "wait 1");
+
+		string[] listed = Shop.nest.GetComponentsInChildren<ItemEnchanterList>().Where(b => b.price.enabled).Select(b => b.name).ToArray();
+		Assert.NotEmpty(listed);
+		foreach (string item in listed) {
+			int count = ItemParty.Count(item);
+			ClickListItem(item);
+			Press();
+			ItemParty.Answer(true);
+			Assert.Equal(count + 1, ItemParty.Count(item));
+		}
+	}
+
+	[Fact]
 	public void BuyingIsRefusedWhenGoldIsShortOrTheInventoryFull()
 	{
 		ItemParty.Start();
