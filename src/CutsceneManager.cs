@@ -693,7 +693,7 @@ public class CutsceneManager : MonoBehaviour
         balloonOptions.Add(GameManager.Instance.GetChatEntry("Campaign01_Tutorial_Option_1", sheet, Speaker.Player).Text);
         balloonOptions.Add(GameManager.Instance.GetChatEntry("Campaign01_Tutorial_Option_2", sheet, Speaker.Player).Text);
 
-        ChatBalloonOption chatballoon = ChatBalloonOption.Create(balloonOptions);
+        ChatBalloonOption chatballoon = ChatBalloonOption.Create(balloonOptions, true);
 
         // -1 means no choice yet. Option 0 plays the tutorial and any other option skips it.
         while (chatballoon._selection == -1)
@@ -1023,7 +1023,7 @@ public class CutsceneManager : MonoBehaviour
         balloonOptions.Add(Language.Get("C1SQ06_Sign_Option_1", sheet));
         balloonOptions.Add(Language.Get("C1SQ06_Sign_Option_2", sheet));
 
-        ChatBalloonOption chatballoon = ChatBalloonOption.Create(balloonOptions);
+        ChatBalloonOption chatballoon = ChatBalloonOption.Create(balloonOptions, true);
         yield return new WaitForSeconds(0.15f);
 
         while (chatballoon._selection == -1)
@@ -1063,7 +1063,7 @@ public class CutsceneManager : MonoBehaviour
         balloonOptions.Add(Language.Get("C1SQ06_Sign_Option_1_Option_1", sheet));
         balloonOptions.Add(Language.Get("C1SQ06_Sign_Option_1_Option_2", sheet));
 
-        chatballoon = ChatBalloonOption.Create(balloonOptions);
+        chatballoon = ChatBalloonOption.Create(balloonOptions, true);
         yield return new WaitForSeconds(0.15f);
 
         while (chatballoon._selection == -1)

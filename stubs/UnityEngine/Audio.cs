@@ -5,7 +5,8 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		/// <summary>Length in seconds (0 for a placeholder clip).</summary>
+		/// <summary>Length in seconds: 0 for a blank placeholder clip, or the length that the clip's
+		/// JSON file (Resources/Audio/<name>.json) gives, as a silent clip of that length.</summary>
 		public float length { get; set; }
 	}
 

@@ -1,7 +1,8 @@
 // Stand-in for the engine's Resources (UnityEngine): loads assets by path from the Resources folder
 // (beside the program, or the folder in the setting GAME_RESOURCES). A prefab is a JSON file read by
 // PrefabReader; text files give TextAssets; a path with no file gives a blank placeholder of the type
-// asked for. Paths are matched without regard to case, as the engine does.
+// asked for (a JSON file for another asset type, such as a sound, sets that placeholder's members,
+// a sound's length). Paths are matched without regard to case, as the engine does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,7 +72,11 @@ namespace UnityEngine
 				asset.name = LastPart(path);
 				return asset;
 			}
-			return Placeholder(path, type);
+			Object placeholder = Placeholder(path, type);
+			// Another asset type (a sound) named by a JSON file: the blank asset with the file's members.
+			if (json != null && placeholder != null)
+				PrefabReader.ReadAsset(json, placeholder, LastPart(path));
+			return placeholder;
 		}
 
 		/// <summary>The prefab at the path as an asset GameObject (read once); a blank one if no file.</summary>

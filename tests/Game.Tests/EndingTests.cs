@@ -50,13 +50,39 @@ public class EndingTests
 	}
 
 	[Fact]
-	public void OnTheEndQuestTheCreditsPlayTheEndingChatsAndCompleteTheCampaign()
+	public void TheBossFightsFollowUpPlaysTheOutroAndOpensTheCreditsOnTheEndQuest()
+	{
+		PartyAt.Place("Place_SpawnPointVillage");
+		// Started as the boss fight's quest starts its follow-up (QuestScreen).
+		Quest outro = GameLibrary.Instance.GetQuest("C6MQ01_Battle_FollowUp2");
+		GameManager.Instance.CurrentQuest = ((GameObject)Object.Instantiate(outro.gameObject)).GetComponent<Quest>();
+		GameManager.Instance.CurrentQuest.name = outro.name;
+		GameManager.Instance.CurrentQuest.Startup();
+
+		var seen = new List<string>();
+		for (int f = 0; f < 30 * 120 && ScreenHelper.Instance.CurrentPanelState != PanelStates.Credits; f++) {
+			string text = ChatTests.BalloonText();
+			if (text != null && (seen.Count == 0 || seen[seen.Count - 1] != text))
+				seen.Add(text);
+			if (HostConsole.Find("Panel-GoToNextChat/Button") != null)
+				GameRun.Do("click Panel-GoToNextChat/Button");
+			EngineHost.Step();
+		}
+
+		string sheet = GameManager.Instance.currentCampaign.name;
+		Assert.Contains(Language.Get("C6MQ01_Battle_FollowUp2_CutScene_1", sheet), seen);
+		Assert.Equal(Language.Get("C6MQ01_Battle_FollowUp2_CutScene_13", sheet), seen[seen.Count - 1]);
+		Assert.True(GameManager.Instance.IsQuestCompleted(outro.name));
+		Assert.Equal(PanelStates.Credits, ScreenHelper.Instance.CurrentPanelState);
+		Assert.Equal(GameManager.Instance.currentCampaign.endQuest.name, GameManager.Instance.CurrentQuest.name);
+		Assert.False(Ending.skipChat);
+	}
+
+	[Fact]
+	public void TheEndQuestOpensTheCreditsWhichPlayTheEndingChatsAndCompleteTheCampaign()
 	{
 		PartyAt.Place("Place_SpawnPointVillage");
 		StartEndQuest();
-		// The ending's song: a minute, which the ending shares out among its chats.
-		((AudioClip)Resources.Load("Audio/music-ending", typeof(AudioClip))).length = 60f;
-		GameRun.Do("click Panel-StatusBar/settingsBtn", "wait 1", "click Panel-System/creditsButton", "wait 1");
 		Assert.Equal(PanelStates.Credits, ScreenHelper.Instance.CurrentPanelState);
 		Assert.False(Ending.skipChat);
 
@@ -71,7 +97,7 @@ public class EndingTests
 
 		Assert.Equal(new[] { "And so the tale of the heroes ends.", "They go home, richer and wiser.", "Until the next adventure!" }, seen);
 		Assert.Equal(PanelStates.Background, ScreenHelper.Instance.CurrentPanelState);
-		Assert.True(GameManager.Instance.IsQuestCompleted("Quest03"));
+		Assert.True(GameManager.Instance.IsQuestCompleted(GameManager.Instance.currentCampaign.endQuest.name));
 		Assert.Null(GameManager.Instance.CurrentQuest);
 		Assert.True(SaveManager.Instance.CampaignSave.NewGamePlusAvailable);
 		Assert.Equal("Place_SpawnPointVillage", SaveManager.Instance.CampaignSave.Place);
@@ -99,9 +125,9 @@ public class EndingTests
 	public void TheCreditsButtonIsOffWhileAChatIsUnderWay()
 	{
 		PartyAt.Place("Place_SpawnPointVillage");
-		Quest end = GameManager.Instance.currentCampaign.endQuest;
-		Quest quest = ((GameObject)Object.Instantiate(end.gameObject)).GetComponent<Quest>();
-		quest.name = end.name;
+		Quest travel = GameLibrary.Instance.GetQuest("Quest03");
+		Quest quest = ((GameObject)Object.Instantiate(travel.gameObject)).GetComponent<Quest>();
+		quest.name = travel.name;
 		GameManager.Instance.CurrentQuest = quest;
 		quest.Startup();
 		EngineHost.RunSeconds(2);
@@ -139,7 +165,7 @@ public class EndingTests
 		// returns to the table (Background), which hides it again in the same frame.
 		Assert.Equal(1, shown.Count);
 		Assert.Equal(PanelStates.Background, ScreenHelper.Instance.CurrentPanelState);
-		Assert.True(GameManager.Instance.IsQuestCompleted("Quest03"));
+		Assert.True(GameManager.Instance.IsQuestCompleted(GameManager.Instance.currentCampaign.endQuest.name));
 		Assert.Null(GameManager.Instance.CurrentQuest);
 	}
 }

@@ -14,6 +14,8 @@ public class QuestProgressTests
 	static void NewGame(string place = "Place_SpawnPointVillage")
 	{
 		QuestParty.NewGame(place, gold: 100);
+		// Past the tutorial, the campaign's initial quest.
+		GameManager.Instance.AddQuestCompleted(GameManager.Instance.currentCampaign.initialQuest.name);
 		// A safe road: no ambush and no treasure on the way.
 		MasterManager.Instance.cheatRolls = 15;
 	}
@@ -158,7 +160,7 @@ public class QuestProgressTests
 	public void TheFirstQuestsBattleWonOnSteamFlatsIsDeliveredInTheVillage()
 	{
 		NewGame();
-		GameRun.Do("click Panel-Master/questBtn", "wait 1");
+		CreateQuest("Rats in the Fields");
 		Chats();
 		TravelTo("Steam Flats");
 		// The two rats of the quest attack on arrival.
@@ -174,7 +176,7 @@ public class QuestProgressTests
 		GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 2");
 
 		Assert.Null(Current);
-		Assert.True(GameManager.Instance.isInitialQuestCompleted());
+		Assert.True(GameManager.Instance.IsQuestCompleted("Quest01"));
 		Assert.Equal(2, Held("HealthPotion"));
 	}
 
@@ -182,7 +184,7 @@ public class QuestProgressTests
 	public void ALostQuestBattleFailsTheQuestAndThePanelOffersARestart()
 	{
 		NewGame();
-		GameRun.Do("click Panel-Master/questBtn", "wait 1");
+		CreateQuest("Rats in the Fields");
 		Chats();
 		PartyAt.Wound();
 		TravelTo("Steam Flats");
