@@ -50,29 +50,30 @@ public class EndingTests
 	}
 
 	[Fact]
-	public void TheBossFightsFollowUpPlaysTheOutroAndOpensTheCreditsOnTheEndQuest()
+	public void TheKnightsFightPlaysTheOutroAndOpensTheCreditsOnTheEndQuest()
 	{
-		PartyAt.Place("Place_SpawnPointVillage");
-		// Started as the boss fight's quest starts its follow-up (QuestScreen).
-		Quest outro = GameLibrary.Instance.GetQuest("C6MQ01_Battle_FollowUp2");
-		GameManager.Instance.CurrentQuest = ((GameObject)Object.Instantiate(outro.gameObject)).GetComponent<Quest>();
-		GameManager.Instance.CurrentQuest.name = outro.name;
-		GameManager.Instance.CurrentQuest.Startup();
+		PartyAt.Place("Place_SteamFlats");
+		foreach (string done in new[] { "C1MQ00_Slay", "Quest01", "Quest03" })
+			GameManager.Instance.AddQuestCompleted(done);
+		GameRun.Do("click Panel-Master/questBtn", "wait 1");
+		var knight = ScreenHelper.Instance.GetScreen("Panel-QuestCreate").GetComponentsInChildren<ListBoxButton>().First(b => b.label.text.StartsWith("The Paper Knight"));
+		UICamera.Click(knight.button.gameObject);
+		GameRun.Do("wait 0.3", "click Panel-QuestCreate/Button-Create", "wait 1");
 
+		// The fight, its follow-up (the outro) and the end quest, played on as a player would.
 		var seen = new List<string>();
-		for (int f = 0; f < 30 * 120 && ScreenHelper.Instance.CurrentPanelState != PanelStates.Credits; f++) {
+		QuestTests.PlayUntil(() => {
 			string text = ChatTests.BalloonText();
 			if (text != null && (seen.Count == 0 || seen[seen.Count - 1] != text))
 				seen.Add(text);
-			if (HostConsole.Find("Panel-GoToNextChat/Button") != null)
-				GameRun.Do("click Panel-GoToNextChat/Button");
-			EngineHost.Step();
-		}
+			return ScreenHelper.Instance.CurrentPanelState == PanelStates.Credits;
+		}, 300);
 
 		string sheet = GameManager.Instance.currentCampaign.name;
+		Assert.Single(seen, Language.Get("C3MQ07_Battle_Middle_1", sheet));
 		Assert.Contains(Language.Get("C6MQ01_Battle_FollowUp2_CutScene_1", sheet), seen);
 		Assert.Equal(Language.Get("C6MQ01_Battle_FollowUp2_CutScene_13", sheet), seen[seen.Count - 1]);
-		Assert.True(GameManager.Instance.IsQuestCompleted(outro.name));
+		Assert.True(GameManager.Instance.IsQuestCompleted("C6MQ01_Battle_FollowUp2"));
 		Assert.Equal(PanelStates.Credits, ScreenHelper.Instance.CurrentPanelState);
 		Assert.Equal(GameManager.Instance.currentCampaign.endQuest.name, GameManager.Instance.CurrentQuest.name);
 		Assert.False(Ending.skipChat);

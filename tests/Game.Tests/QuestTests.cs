@@ -30,7 +30,7 @@ public class QuestTests
 	/// <summary>Plays on as a player would, for up to the given seconds or until done: the
 	/// next-chat button, the first chat option, the attack button and a monster to hit, the
 	/// terrain description's close button, the victory's Continue.</summary>
-	static void PlayUntil(System.Func<bool> done, float seconds = 120)
+	internal static void PlayUntil(System.Func<bool> done, float seconds = 120)
 	{
 		string[] buttons = { "Panel-GoToNextChat/Button", "Panel-ChatBalloonOption(Clone)/OptionListItem(Clone)", "Panel-PlayerBattle/Bar/AttackButton",
 			"MonsterSlots/Slot1", "MonsterSlots/Slot2", "MonsterSlots/Slot3", "MonsterSlots/Slot4", "TerrainEffectHud/Description/ButtonsBG/Button-Close", "Panel-Victory/Continue" };
