@@ -1784,7 +1784,7 @@ public class GameManager : MonoBehaviour {
             Destroy(player.gameObject);
         }
         players.Clear();
-		ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD").UpdateHUD();
+		PartyChanged();
 		ScreenHelper.Instance.GetScreen<HUD>("Panel-HUD").ActivateColliders(true);
 		SaveManager.Instance.IntroShown = true;
 

@@ -125,27 +125,12 @@ public class DungeonEventTests
 	}
 
 	[Fact]
-	public void AFailedChallengeRollHurtsEveryCharacter()
-	{
-		DungeonRoom room = PutEvent(DungeonEventType.Roll);
-		MasterManager.Instance.cheatRolls = 1;
-		int gold = SaveManager.Instance.SharedSave.Gold;
-		var hp = GameManager.Instance.players.ToDictionary(p => p.Key, p => p.Value.hpTarget - 3);
-
-		CryptParty.Go(room.roomId);
-
-		Assert.Equal(5, room.roomType);
-		Assert.Equal(hp, GameManager.Instance.players.ToDictionary(p => p.Key, p => p.Value.hpTarget));
-		Assert.Equal(gold, SaveManager.Instance.SharedSave.Gold);
-		Assert.Empty(CryptParty.Problems);
-	}
-
-	[Fact]
 	public void AFailedChallengeRollPlaysItsFailedOutcomeWhicheverSecondTheDiceRollIn()
 	{
 		DungeonRoom room = PutEvent(DungeonEventType.Roll);
 		DungeonEvent challenge = room.dungeonEvents[0];
 		MasterManager.Instance.cheatRolls = 1;
+		int gold = SaveManager.Instance.SharedSave.Gold;
 		// The roll seeds the dice with the clock's whole seconds and the outcome is drawn after
 		// it: the same challenge is met again, a second later each time.
 		for (int i = 0; i < 3; i++) {
@@ -156,7 +141,9 @@ public class DungeonEventTests
 			room.roomType = 0;
 			EngineHost.RunSeconds(1);
 			CryptParty.Go(room.roomId);
+			Assert.Equal(5, room.roomType);
 			Assert.All(GameManager.Instance.players.Values, p => Assert.Equal(p.maxHP - 3, p.hpTarget));
+			Assert.Equal(gold, SaveManager.Instance.SharedSave.Gold);
 			Assert.True(MasterManager.Instance.IsAvailable);
 			CryptParty.Go(0);
 		}

@@ -61,6 +61,15 @@ public class QuestProgressTests
 		PartyAt.SettleBackground();
 	}
 
+	/// <summary>Takes a quest whose objective is met back to the village and collects its reward.</summary>
+	static void DeliverInTheVillage()
+	{
+		QuestButton();
+		TravelTo("Spawn Point Village");
+		QuestButton();
+		GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 2");
+	}
+
 	/// <summary>The quest button of the master menu (opened first by a tap on the dungeon master
 	/// if only the table shows), and the chats that it starts.</summary>
 	static void QuestButton()
@@ -170,10 +179,7 @@ public class QuestProgressTests
 		Assert.True(FightIt());
 		Assert.Equal(QuestState.Complete, Current.questState);
 
-		QuestButton();
-		TravelTo("Spawn Point Village");
-		QuestButton();
-		GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 2");
+		DeliverInTheVillage();
 
 		Assert.Null(Current);
 		Assert.True(GameManager.Instance.IsQuestCompleted("Quest01"));
@@ -229,10 +235,7 @@ public class QuestProgressTests
 		GameRun.Do("wait 1");
 		Assert.Equal(QuestState.Complete, Current.questState);
 
-		QuestButton();
-		TravelTo("Spawn Point Village");
-		QuestButton();
-		GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 2");
+		DeliverInTheVillage();
 		Assert.Null(Current);
 		Assert.True(GameManager.Instance.IsQuestCompleted("Quest02"));
 		Assert.Equal(1, Held("Sword"));
