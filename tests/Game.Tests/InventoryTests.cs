@@ -269,8 +269,17 @@ public class InventoryTests
 		Assert.Equal(points + 1, warrior.availableSkillPoints);
 		Assert.True(warrior.maxHP > hp);
 
+		// The six skill buttons select the two passives and the four class skills, in that order.
+		GameRun.Do("click Chair1/" + ItemParty.Warrior.name + "/ClassSprite", "wait 1");
+		PlayerStats sheet = Object.FindObjectOfType<PlayerStats>();
+		Skill[] shown = new[] { warrior.passiveSkill, warrior.passiveRaceSkill }.Concat(warrior.skills).ToArray();
+		Assert.Equal(6, shown.Length);
+		for (int i = 0; i < shown.Length; i++) {
+			GameRun.Do("click PlayerStats(Clone)/Skills/Skill" + i, "wait 0.5");
+			Assert.Equal(shown[i].Description, sheet.skillDescriptionLabel.text);
+		}
 		// The third skill button is the first class skill.
-		GameRun.Do("click Chair1/" + ItemParty.Warrior.name + "/ClassSprite", "wait 1", "click PlayerStats(Clone)/Skills/Skill2");
+		GameRun.Do("click PlayerStats(Clone)/Skills/Skill2");
 		Skill skill = warrior.skills[0];
 		GameRun.Do("click PlayerStats(Clone)/Button-Upgrade", "wait 0.5");
 		ItemParty.Answer(true);

@@ -57,7 +57,7 @@ public class QuestProgressTests
 	/// <summary>The quest panel's Travel button, then the map's place and its Travel button.</summary>
 	static void TravelTo(string placeLabel)
 	{
-		GameRun.Do("click Panel-Quest/ButtonsBG/Button-Accept", "wait 1", "click Nest/" + placeLabel + "/Button", "wait 1", "click Button-Travel", "wait 8");
+		GameRun.Do("click Panel-Quest/Background/ButtonsBG/Button-Accept", "wait 1", "click Nest/" + placeLabel + "/Button", "wait 1", "click Button-Travel", "wait 8");
 		PartyAt.SettleBackground();
 	}
 
@@ -107,7 +107,7 @@ public class QuestProgressTests
 	/// battle fought.</summary>
 	static bool BattleWith(string monster)
 	{
-		GameRun.Do("click Panel-Quest/ButtonsBG/Button-Accept", "wait 1");
+		GameRun.Do("click Panel-Quest/Background/ButtonsBG/Button-Accept", "wait 1");
 		int index() => (int)typeof(BattleScreen).GetField("_monsterIndex", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(CreateBattleScreen);
 		while (CreateBattleScreen.placeMonsters[index()].name != monster)
 			GameRun.Do("click Panel-Battle/NextMonster", "wait 0.3");
@@ -207,7 +207,7 @@ public class QuestProgressTests
 		}
 		QuestButton();
 		Assert.Contains(Language.Get("Quest_Description_Restart", "Interface"), QuestPanelText());
-		GameRun.Do("click Panel-Quest/ButtonsBG/Button-Accept", "wait 1");
+		GameRun.Do("click Panel-Quest/Background/ButtonsBG/Button-Accept", "wait 1");
 		Assert.Equal(QuestState.Active, Current.questState);
 		Assert.Equal("Place_SpawnPointVillage", GameManager.Instance.Place);
 	}

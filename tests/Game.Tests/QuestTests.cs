@@ -76,8 +76,8 @@ public class QuestTests
 		var rats = ScreenHelper.Instance.GetScreen("Panel-QuestCreate").GetComponentsInChildren<ListBoxButton>().First(b => b.label.text.StartsWith("Rats in the Fields"));
 		UICamera.Click(rats.button.gameObject);
 		GameRun.Do("wait 0.3", "click Panel-QuestCreate/Button-Create", "wait 2");
-		PlayUntil(() => HostConsole.Find("Panel-Quest/ButtonsBG/Button-Accept") != null, 10);
-		GameRun.Do("click Panel-Quest/ButtonsBG/Button-Accept", "wait 1", "click Nest/Steam Flats/Button", "wait 1", "click Button-Travel", "wait 8");
+		PlayUntil(() => HostConsole.Find("Panel-Quest/Background/ButtonsBG/Button-Accept") != null, 10);
+		GameRun.Do("click Panel-Quest/Background/ButtonsBG/Button-Accept", "wait 1", "click Nest/Steam Flats/Button", "wait 1", "click Button-Travel", "wait 8");
 
 		Assert.Equal("Place_SteamFlats", GameManager.Instance.Place);
 		Assert.Equal("Quest01", GameManager.Instance.CurrentQuest.name);
