@@ -108,6 +108,20 @@ public class DungeonEventTests
 	}
 
 	[Fact]
+	public void ARoomWithTheStatueBeforeItsBattleStillPlaysTheBattle()
+	{
+		Dungeon crypt = CryptParty.NewPartyIn(0, 100, 0, 0);
+		DungeonRoom room = crypt.currentFloor.rooms[CryptParty.RoomWith(DungeonEventType.Battle)];
+		// The statue's type sorts before a battle, as the floor's generation orders a room.
+		room.dungeonEvents.Insert(0, DungeonEventsContainer.Instance.events[0].Clone());
+
+		CryptParty.Go(room.roomId);
+
+		Assert.True(MasterManager.Instance.IsInBattleMode);
+		Assert.Empty(CryptParty.Problems);
+	}
+
+	[Fact]
 	public void TheStrangersFirstOptionPaysItsGoldTimesTheGoldRate()
 	{
 		DungeonRoom room = PutEvent(DungeonEventType.Option);
