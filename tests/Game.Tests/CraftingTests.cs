@@ -40,9 +40,9 @@ public class CraftingTests
 
 		PutIngredients("Herb", "Lettuce");
 		int cost = Screen.CraftCost;
-		Assert.Equal("Craft button label crafting " + cost, Screen.transform.Find("Tab0/CraftButton/Label").GetComponent<UILabel>().text);
+		Assert.Equal("Craft [F0D209][icon_gold][000000]" + cost, Screen.transform.Find("Tab0/CraftButton/Label").GetComponent<UILabel>().text);
 		PressCraft();
-		Assert.Equal("Pay for craft title | Pay for craft text " + cost, ItemParty.QuestionText());
+		Assert.Equal("Craft | Pay " + cost + " gold to craft?", ItemParty.QuestionText());
 		ItemParty.Answer(true);
 		EngineHost.RunSeconds(3);
 
@@ -68,7 +68,7 @@ public class CraftingTests
 		ItemParty.Answer(true);
 		EngineHost.RunSeconds(2);
 
-		Assert.Equal("Failed title | Failed text", ItemParty.AlertText());
+		Assert.Equal("Crafting failed | The ingredients were used up and made nothing.", ItemParty.AlertText());
 		Assert.Equal(gold - cost, Gold);
 		Assert.Equal(1, ItemParty.Count("Herb"));
 		Assert.Equal(1, ItemParty.Count("IronOre"));
@@ -106,7 +106,7 @@ public class CraftingTests
 
 		PutIngredients("Herb", "Lettuce");
 		PressCraft();
-		Assert.Equal("Title | Not enough gold", ItemParty.QuestionText());
+		Assert.Equal("Not enough gold | You need more gold to craft this. Get some now?", ItemParty.QuestionText());
 		ItemParty.Answer(false);
 		Assert.Equal(2, Gold);
 		Assert.Equal(2, ItemParty.Count("Herb"));
@@ -121,7 +121,7 @@ public class CraftingTests
 			GameManager.Instance.AddItemToInventory(filler);
 		}
 		PressCraft();
-		Assert.Equal("No room for item title | No room for item text " + Screen.CraftCost, ItemParty.AlertText());
+		Assert.Equal("No room | Make room in the inventory for the crafted item first. Crafting costs " + Screen.CraftCost + " gold.", ItemParty.AlertText());
 		Assert.Null(ItemParty.QuestionText());
 		Assert.Equal(102, Gold);
 		Assert.Equal(2, ItemParty.Count("Herb"));

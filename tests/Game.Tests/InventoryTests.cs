@@ -228,7 +228,7 @@ public class InventoryTests
 		// With every slot taken, unequipping is refused too.
 		Assert.False(warrior.Unequip(ItemParty.Item("Sword"), 0));
 		Assert.Same(ItemParty.Item("Sword"), warrior.Equipment.MainHand);
-		Assert.Equal("Full blocked title | Full blocked text", ItemParty.AlertText());
+		Assert.Equal("Inventory full | The inventory is full. Make room first.", ItemParty.AlertText());
 	}
 
 	[Fact]

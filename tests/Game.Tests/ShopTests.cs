@@ -72,7 +72,7 @@ public class ShopTests
 
 		ClickListItem("Sword");
 		Press();
-		Assert.Equal("Buy item title | Buy [22AA22]Sword[-] for [F0D209][icon_gold][000000]40[-]?", ItemParty.QuestionText());
+		Assert.Equal("Buy | Buy [22AA22]Sword[-] for [F0D209][icon_gold][000000]40[-]?", ItemParty.QuestionText());
 		ItemParty.Answer(true);
 
 		Assert.Equal(100 - 40, Gold);
@@ -108,7 +108,7 @@ public class ShopTests
 
 		ClickListItem("Sword");
 		Press();
-		Assert.Equal("Title | Out of gold", ItemParty.QuestionText());
+		Assert.Equal("Not enough gold | You need more gold to buy this. Get some now?", ItemParty.QuestionText());
 		ItemParty.Answer(false);
 		Assert.Equal(30, Gold);
 		Assert.Equal(0, ItemParty.Count("Sword"));
@@ -124,7 +124,7 @@ public class ShopTests
 		FillInventory();
 		ClickListItem("Sword");
 		Press();
-		Assert.Equal("Full blocked title | Full blocked text", ItemParty.AlertText());
+		Assert.Equal("Inventory full | The inventory is full. Make room first.", ItemParty.AlertText());
 		Assert.Null(ItemParty.QuestionText());
 		Assert.Equal(100, Gold);
 		Assert.Equal(0, ItemParty.Count("Sword"));
@@ -140,7 +140,7 @@ public class ShopTests
 		ItemParty.OpenFromMasterMenu("enchanterBtn");
 
 		ClickInventorySlot("Dagger");
-		Assert.Equal("Buy button sell " + sellPrice, Shop.buyButtonLabel.text);
+		Assert.Equal("Sell [F0D209][icon_gold][000000]" + sellPrice, Shop.buyButtonLabel.text);
 		Press();
 		ItemParty.Answer(true);
 
@@ -183,7 +183,7 @@ public class ShopTests
 		ItemParty.OpenFromMasterMenu("stashBtn");
 		ClickListItem("Sword");
 		Press();
-		Assert.Equal("Full blocked title | Full blocked text", ItemParty.AlertText());
+		Assert.Equal("Inventory full | The inventory is full. Make room first.", ItemParty.AlertText());
 		Assert.Equal(1, ItemParty.Stashed("Sword"));
 		Assert.Equal(0, ItemParty.Count("Sword"));
 	}
