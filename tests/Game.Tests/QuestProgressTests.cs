@@ -264,6 +264,30 @@ public class QuestProgressTests
 	}
 
 	[Fact]
+	public void DecliningTheGuildOfferPaysNothingAndTheQuestButtonOffersItAgain()
+	{
+		NewGame("Place_OrientingVillage");
+		GameManager.Instance.AddQuestCompleted("Quest01");
+		int gold = SaveManager.Instance.SharedSave.Gold;
+		int xp = GameManager.Instance.players.Values.First().experience;
+		CreateQuest("The Guild Ledger");
+		Chats(2);
+		GameRun.Do("click Panel-ChatBalloonOption(Clone)/OptionListItem(Clone)#2", "wait 1");
+		Chats(3);
+
+		Assert.Equal("C1SQ06_Sign", Current.name);
+		Assert.Equal(QuestState.Active, Current.questState);
+		Assert.False(GameManager.Instance.IsQuestCompleted("C1SQ06_Sign"));
+		Assert.Equal(gold, SaveManager.Instance.SharedSave.Gold);
+		Assert.Equal(xp, GameManager.Instance.players.Values.First().experience);
+		Assert.Equal(0, Held("HealthPotion"));
+		Assert.Empty(GameObject.FindObjectsOfType<ChatBalloonOption>());
+
+		QuestButton();
+		Assert.Contains("\"Not now\"", HostConsole.Show());
+	}
+
+	[Fact]
 	public void TheQuestCreatorListsThePlacesQuestsByLevelAndStartsThePickedOne()
 	{
 		NewGame();

@@ -122,6 +122,15 @@ public class RedeemAndGoldTests
 	[Fact]
 	public void AnExpansionIsUnlockedOnlyWhenBillingIsPaid()
 	{
+		// The magazine's article about the expansion shows the store's price and sells nothing for gold.
+		GameManager.Instance.GainGold(800);
+		GameRun.Do("click Panel-StatusBar/shopButton", "wait 0.5", "click Panel-GetGold/Tabs/Tab-DLC", "wait 0.5",
+			"click Panel-GetGold/Buttons/expansion005/moreinfo", "wait 1", "click ContentItem(Clone)/UnlockButton", "wait 1",
+			"click Panel-Question(Clone)/Button-Yes", "wait 0.5");
+		Assert.Contains("\"2,99 €\"", HostConsole.Show());
+		Assert.Equal(800, Gold);
+		Assert.False(GameManager.Instance.IsExpansion1Unlocked);
+
 		GameRun.Do("click Panel-StatusBar/shopButton", "wait 0.5", "click Panel-GetGold/Tabs/Tab-DLC", "wait 0.5",
 			"click Panel-GetGold/Buttons/expansion005", "wait 0.5");
 		Assert.False(GameManager.Instance.IsExpansion1Unlocked);
