@@ -191,7 +191,7 @@ public partial class BattleManager : MonoBehaviour
                 IsInBossBattle(quest, monsters) ? VictoryJingle.Boss : VictoryJingle.None));
             GameManager.Instance.DistributeExp(exp);
             GameManager.Instance.GainGold(gold + goldItemBonus);
-            itemsDropped.ForEach(X => GameManager.Instance.AddItemToStash(X));
+            itemsDropped.ForEach(X => GameManager.Instance.AddItemToInventory(X));
         }
         else if (!MasterManager.Instance.runFromBattle && GameManager.Instance.PlayersAlive() == 0)
         {

@@ -71,7 +71,7 @@ public class LoadGameScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
             buttonInstance.transform.parent = _buttonNest;
             buttonInstance.transform.localScale = Vector3.one;
 
-            button.Setup(campaignData, i, ChooseButton, DeleteSave, this);
+            button.Setup(campaignData, i, campaignData != null && campaignData.NewGamePlusAvailable ? GamePlus : ChooseButton, DeleteSave, this);
 
             // Slots stack downward; with start -10, padding 50 and a button height of 100, slot 2
             // sits at -10 - 200 - 100 = -310.
@@ -256,8 +256,8 @@ public class LoadGameScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
             return;
 
         int index = currentSelectedGame;
-        // Changes the loaded campaign save, not the one read from the chosen slot index.
-        SaveData.Campaign newSave = SaveManager.Instance.CampaignSave;
+        // Upgrades the chosen slot's save on disk, which ChooseButton then continues.
+        SaveData.Campaign newSave = SaveManager.Instance.GetCampaignSave(index);
         if (newSave.NewGamePlusAvailable)
         {
             newSave.NewGamePlusAvailable = false;
@@ -268,6 +268,7 @@ public class LoadGameScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
             // Progress resets to the first campaign's starting place; the new-game-plus count
             // keeps going up.
             newSave.Place = GameLibrary.Instance.campaigns[0].initialPlace;
+            newSave.SaveToDisk();
         }
 
         // Unlocked before ChooseButton, which returns immediately while ignoreInput is set.

@@ -126,6 +126,20 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AnItemDroppedInAWonBattleIsInThePartysInventory()
+	{
+		NewParty();
+		CreateBattle(0, 0, 0);
+		GameRun.Do("click Panel-Battle/StartBattle");
+		Assert.True(PlayUntil(() => ScreenHelper.Instance.CurrentPanelState == PanelStates.Victory, Attack));
+		GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 1");
+
+		Assert.NotEmpty(BattleManager.Instance.itemsDropped);
+		Assert.All(BattleManager.Instance.itemsDropped, i => Assert.True(GameManager.Instance.itemInventory.ContainsKey(i)));
+		Assert.Empty(GameManager.Instance.itemStash);
+	}
+
+	[Fact]
 	public void AMageCastsASpellOnAMonsterForItsEnergyCost()
 	{
 		NewParty();

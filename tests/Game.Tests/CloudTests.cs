@@ -204,19 +204,14 @@ public class CloudTests : IDisposable
 	}
 
 	[Fact]
-	public void AFreshDataFolderQueuesFirstLaunch()
-	{
-		GameRun.Start();
-		Assert.Contains(Queue().data, e => (string)e["event"] == "first_launch");
-	}
-
-	[Fact]
 	public void TelemetryIsQueuedKeptInPlayerPrefsOnPauseAndUploadedInBatchesOfTwenty()
 	{
 		GameRun.Start();
 		GameObject managers = GameObject.Find("Managers");
 		var queue = Queue();
-		// The start queued its session events; nothing is sent while 20 or fewer wait.
+		// The start on a fresh data folder queued its first launch and session events; nothing is
+		// sent while 20 or fewer wait.
+		Assert.Contains(queue.data, e => (string)e["event"] == "first_launch");
 		Assert.Contains(queue.data, e => (string)e["event"] == "start_game");
 		Assert.Equal(0, server.TelemetryUploads);
 

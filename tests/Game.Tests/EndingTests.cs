@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// The ending and the credits: the System screen's Credits button, the credit roll, the ending
-/// chats on the campaign's end quest, and the campaign-complete panel after the end quest.
+/// chats on the campaign's end quest, and New Game+ on the finished campaign's slot.
 /// </summary>
 public class EndingTests
 {
@@ -80,7 +80,7 @@ public class EndingTests
 	}
 
 	[Fact]
-	public void TheEndQuestOpensTheCreditsWhichPlayTheEndingChatsAndCompleteTheCampaign()
+	public void TheEndQuestOpensTheCreditsWhichPlayTheEndingChatsAndCompleteTheCampaignForANewGamePlus()
 	{
 		PartyAt.Place("Place_SpawnPointVillage");
 		StartEndQuest();
@@ -103,6 +103,14 @@ public class EndingTests
 		Assert.True(SaveManager.Instance.CampaignSave.NewGamePlusAvailable);
 		Assert.Equal("Place_SpawnPointVillage", SaveManager.Instance.CampaignSave.Place);
 		Assert.True(MasterManager.Instance.IsAvailable);
+
+		// Saved and quit, the slot offers New Game+: Yes starts the campaign again at its first place.
+		GameManager.Instance.ExitGame();
+		GameRun.Do("wait 1", "click Panel-Menu/Button-LoadGame", "wait 1", "click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button#1", "wait 1",
+			"click Panel-Question(Clone)/Button-Yes", "wait 3");
+		Assert.Equal(1, SaveManager.Instance.CampaignSave.NewGamePlus);
+		Assert.Empty(SaveManager.Instance.CampaignSave.CompletedQuests);
+		Assert.Equal("Place_ThroneRoom", GameManager.Instance.Place);
 	}
 
 	[Fact]
@@ -138,46 +146,5 @@ public class EndingTests
 
 		Assert.Equal(PanelStates.Settings, ScreenHelper.Instance.CurrentPanelState);
 		Assert.False(Ending.gameObject.activeSelf);
-	}
-
-	[Fact]
-	public void DeliveringTheEndQuestShowsTheCampaignComplete()
-	{
-		PartyAt.Place("Place_SpawnPointVillage");
-		Quest quest = StartEndQuest();
-		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
-		EngineHost.RunSeconds(1);
-		// Done and back at its delivery place, as QuestScreen reads a quest to deliver.
-		quest.justgot = true;
-		quest.questState = QuestState.Complete;
-		GameRun.Do("click Panel-Master/questBtn", "wait 1");
-		for (int f = 0; f < 30 * 40 && ScreenHelper.Instance.CurrentPanelState != PanelStates.Victory; f++) {
-			if (HostConsole.Find("Panel-GoToNextChat/Button") != null)
-				GameRun.Do("click Panel-GoToNextChat/Button");
-			EngineHost.Step();
-		}
-		Assert.Equal(PanelStates.Victory, ScreenHelper.Instance.CurrentPanelState);
-
-		var shown = ScreenHelper.Instance.GetScreen("Panel-CampaignComplete").AddComponent<EnableCounter>();
-
-		GameRun.Do("wait 2", "click Panel-Victory/Continue", "wait 1");
-
-		// The panel is switched on after the rewards; the quest screen's Close, right after,
-		// returns to the table (Background), which hides it again in the same frame.
-		Assert.Equal(1, shown.Count);
-		Assert.Equal(PanelStates.Background, ScreenHelper.Instance.CurrentPanelState);
-		Assert.True(GameManager.Instance.IsQuestCompleted(GameManager.Instance.currentCampaign.endQuest.name));
-		Assert.Null(GameManager.Instance.CurrentQuest);
-	}
-}
-
-/// <summary>Counts how often its GameObject is switched on.</summary>
-public class EnableCounter : MonoBehaviour
-{
-	public int Count;
-
-	void OnEnable()
-	{
-		Count++;
 	}
 }

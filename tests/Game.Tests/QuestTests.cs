@@ -49,7 +49,11 @@ public class QuestTests
 		GameRun.Do("click Panel-Scene/Chair1/Button", "wait 1", "click Buttons/Button-Add", "wait 1", "click Button-Yes", "wait 2",
 			"click Panel-Scene/Chair3/Button", "wait 1", "click Buttons/Button-Add", "wait 1", "click Button-Yes", "wait 2",
 			"click Panel-Scene/Master", "wait 1", "click Panel-Master/questBtn", "wait 1");
-		Assert.Equal("C1MQ00_Slay", GameManager.Instance.CurrentQuest.name);
+		Quest quest = GameManager.Instance.CurrentQuest;
+		Assert.Equal("C1MQ00_Slay", quest.name);
+		Assert.Equal(QuestState.Active, quest.questState);
+		Assert.Equal("Place_ThroneRoom", quest.where.name);
+		Assert.Equal("C1MQ00_Slay", SaveManager.Instance.CampaignSave.CurrentQuest.Name);
 
 		PlayUntil(() => GameManager.Instance.CurrentQuest == null && ScreenHelper.Instance.CurrentPanelState == PanelStates.Background);
 
@@ -82,22 +86,6 @@ public class QuestTests
 		Assert.Equal("Place_SteamFlats", GameManager.Instance.Place);
 		Assert.Equal("Quest01", GameManager.Instance.CurrentQuest.name);
 		Assert.Equal(gold - GameManager.Instance.PlaceTravelCost, SaveManager.Instance.SharedSave.Gold);
-	}
-
-	[Fact]
-	public void TheQuestButtonStartsTheCampaignsInitialQuest()
-	{
-		QuestParty.NewGame();
-		Assert.Contains("Panel-Master/questBtn", HostConsole.Show());
-
-		GameRun.Do("click Panel-Master/questBtn", "wait 1");
-
-		Quest quest = GameManager.Instance.CurrentQuest;
-		Assert.NotNull(quest);
-		Assert.Equal("C1MQ00_Slay", quest.name);
-		Assert.Equal(QuestState.Active, quest.questState);
-		Assert.Equal("Place_ThroneRoom", quest.where.name);
-		Assert.Equal("C1MQ00_Slay", SaveManager.Instance.CampaignSave.CurrentQuest.Name);
 	}
 
 	[Fact]
