@@ -34,13 +34,17 @@ public class HostConsole
 			if (target == null) {
 				output.WriteLine("no active object at " + argument);
 			} else {
-				// A uGUI button hears the click through its onClick, an NGUI one through UICamera.
+				// A uGUI button hears the click through its onClick, a uGUI toggle flips, an NGUI
+				// object hears it through UICamera, which refuses it while the game has input off.
 				UnityEngine.UI.Button button = target.GetComponent<UnityEngine.UI.Button>();
+				UnityEngine.UI.Toggle toggle = target.GetComponent<UnityEngine.UI.Toggle>();
 				EngineHost.Step(() => {
 					if (button != null)
 						button.onClick.Invoke();
-					else
-						UICamera.Click(target);
+					else if (toggle != null)
+						toggle.isOn = !toggle.isOn;
+					else if (!UICamera.Click(target))
+						output.WriteLine("input is off: the click on " + argument + " is refused");
 				});
 			}
 			break;
@@ -152,7 +156,7 @@ public class HostConsole
 			path += "#" + (same.IndexOf(go.transform) + 1);
 		if (go.GetComponent<UIButton>() != null || go.GetComponent<JalririaSimpleButton>() != null
 			|| go.GetComponent<GUIButton>() != null || go.GetComponent<UIToggle>() != null
-			|| go.GetComponent<UnityEngine.UI.Button>() != null)
+			|| go.GetComponent<UnityEngine.UI.Button>() != null || go.GetComponent<UnityEngine.UI.Toggle>() != null)
 			return "button " + path + Caption(go);
 		UISlider slider = go.GetComponent<UISlider>();
 		if (slider != null)

@@ -1,5 +1,6 @@
 // Stand-in for the engine's Debug and LogType (UnityEngine): writes log lines to the console (standard
-// error) and passes each message to Application's log callbacks.
+// error) and passes each message to Application's log callbacks; an exception thrown through a call by
+// reflection is logged as its cause.
 using System;
 
 namespace UnityEngine
@@ -25,8 +26,11 @@ namespace UnityEngine
 		public static void LogError(object message) { Application.Emit(Text(message), LogType.Error); }
 		public static void LogError(object message, Object context) { LogError(message); }
 
+		/// <summary>The cause, as the engine's console gives it: a call by reflection is looked through.</summary>
 		public static void LogException(Exception exception)
 		{
+			while (exception is System.Reflection.TargetInvocationException && exception.InnerException != null)
+				exception = exception.InnerException;
 			Application.Emit(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace ?? "");
 		}
 

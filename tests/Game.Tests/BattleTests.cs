@@ -28,6 +28,7 @@ public class BattleTests
 		GameManager.Instance.CreateNewPlayer(lib.GetPlayerByName("Player-Bookworm"), lib.GetClassByName(secondClass), lib.GetRaceByName("Race-Elf"), 3);
 		GameManager.Instance.ChangePlace(place);
 		EngineHost.RunSeconds(1);
+		PartyAt.SettleBackground();
 	}
 
 	static BattleScreen CreateBattleScreen { get { return ScreenHelper.Instance.GetScreen<BattleScreen>("Panel-Battle"); } }

@@ -77,6 +77,7 @@ public class ChatTests
 		GameRun.Do("wait 8");
 		Assert.NotNull(Balloon);
 
+		PartyAt.SettleBackground();
 		GameRun.Do("click Panel-StatusBar/skipIntroBtn", "wait 2");
 		Assert.Null(Balloon);
 		Assert.Null(HostConsole.Find("Panel-GoToNextChat/Button"));
@@ -89,7 +90,9 @@ public class ChatTests
 	public void AOneOffRemarkClosesAfterItsReadingTimeWithoutTheNextButton()
 	{
 		NewGame();
-		GameRun.Do("wait 8", "click Panel-StatusBar/skipIntroBtn", "wait 2");
+		GameRun.Do("wait 8");
+		PartyAt.SettleBackground();
+		GameRun.Do("click Panel-StatusBar/skipIntroBtn", "wait 2");
 		// A remark of under 30 letters stays the shortest time, 1.5 seconds.
 		var remark = new Chat { key = "Handbook_Title", sheet = "Handbook", speaker = Speaker.Master };
 		ChatManager.Instance.StartCoroutine(ChatManager.Instance.InstantiateBaloonPub(remark));

@@ -17,6 +17,7 @@ public class DailyChallengeTests
 		GameRun.Do("wait 1");
 		GameManager.Instance.SkipIntro();
 		GameRun.Do("wait 1");
+		PartyAt.SettleBackground();
 	}
 
 	static DailyChallengeScreen Screen

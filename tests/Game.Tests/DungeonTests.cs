@@ -46,6 +46,7 @@ public static class CryptParty
 		crypt.treasuresProbability = treasures;
 		GameManager.Instance.ChangePlace("Place_OldCrypt");
 		EngineHost.RunSeconds(2);
+		PartyAt.SettleBackground();
 		return Dungeon;
 	}
 

@@ -25,6 +25,7 @@ public static class ItemParty
 		GameManager.Instance.CreateNewPlayer(lib.playersTypes[1], lib.playersClass.First(c => c.name == "Cleric"), lib.playersRaces.First(r => r.name == "Race-Elf"), 3);
 		GameManager.Instance.AddQuestCompleted(GameManager.Instance.currentCampaign.initialQuest.name);
 		EngineHost.RunSeconds(1);
+		PartyAt.SettleBackground();
 	}
 
 	public static Character Warrior { get { return GameManager.Instance.players[1]; } }
@@ -37,6 +38,7 @@ public static class ItemParty
 	{
 		if (GameManager.Instance.placeGO.name != "Place_SpawnPointVillage")
 			GameManager.Instance.ChangePlace("Place_SpawnPointVillage");
+		PartyAt.SettleBackground();
 		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
 		GameRun.Do("wait 0.5", "click Panel-Master/" + button, "wait 1");
 	}

@@ -11,8 +11,9 @@ public class NewGameTests
 	{
 		GameRun.Start();
 		GameRun.Do("click Panel-Menu/Button-NewGame", "wait 2",
-			"click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button", "wait 8",
-			"click Panel-StatusBar/skipIntroBtn", "wait 2");
+			"click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button", "wait 8");
+		PartyAt.SettleBackground();
+		GameRun.Do("click Panel-StatusBar/skipIntroBtn", "wait 2");
 	}
 
 	static PlayerCharacter Seat(string type, string klass, string race, int chair)

@@ -22,6 +22,7 @@ public static class QuestParty
 			GameManager.Instance.GainGold(gold);
 		ScreenHelper.Instance.Trigger(PanelStates.DungeonMasterMenu);
 		EngineHost.RunSeconds(1);
+		PartyAt.SettleBackground();
 	}
 }
 
@@ -63,7 +64,7 @@ public class QuestTests
 
 		// Sold at the village shop, the prize pays the trip.
 		PartyAt.SettleBackground();
-		GameRun.Do("click Panel-Scene/Master", "wait 1", "click Panel-Master/enchanterBtn", "wait 1");
+		GameRun.Do("wait 2", "click Panel-Scene/Master", "wait 1", "click Panel-Master/enchanterBtn", "wait 1");
 		NewShopScreen shop = ScreenHelper.Instance.GetScreen<NewShopScreen>("Panel-NewShop");
 		UICamera.Click(shop.inventory.inventorySlots[shop.inventory.GetItemIndex(ItemParty.Item("Dagger"))].gameObject);
 		GameRun.Do("wait 0.2", "click Panel-NewShop/BuyButton", "wait 0.5");

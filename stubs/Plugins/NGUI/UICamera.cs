@@ -1,4 +1,5 @@
-// Stand-in for NGUI's UICamera: sends UI events (press, click, hover, drag, select) to objects.
+// Stand-in for NGUI's UICamera: sends UI events (press, click, hover, drag, select) to objects; a click
+// is refused while the camera takes neither mouse nor touch.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -177,16 +178,20 @@ public class UICamera : MonoBehaviour
 		EndEvent();
 	}
 
-	/// <summary>A click on the object: OnPress(true), OnPress(false), then OnClick.</summary>
-	public static void Click(GameObject go)
+	/// <summary>
+	/// A click on the object: OnPress(true), OnPress(false), then OnClick. False, and nothing sent,
+	/// while the first camera takes neither mouse nor touch (the game's input off), as the device does.
+	/// </summary>
+	public static bool Click(GameObject go)
 	{
-		if (go == null) return;
+		if (go == null || first != null && !first.useMouse && !first.useTouch) return false;
 		Press(go, true);
 		Press(go, false);
 		BeginEvent(go);
 		mMouse.clickTime = Time.realtimeSinceStartup;
 		Notify(go, "OnClick", null);
 		EndEvent();
+		return true;
 	}
 
 	/// <summary>Moves the pointer onto (true) or off (false) the object.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the engine's built-in UI (UnityEngine.UI): Text, Image, Button, Toggle, ScrollRect.
 // Nothing is drawn; each keeps its state, and Button / Toggle call their listeners when clicked or
-// changed (the host clicks a button by invoking button.onClick).
+// changed (the host clicks a button by invoking button.onClick, a toggle by flipping isOn). Their events
+// are [Serializable], so each copy of a button or toggle has its own, as the engine's serializer gives.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -50,11 +51,25 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable
 	{
+		[System.Serializable]
 		public class ToggleEvent : UnityEvent<bool>
 		{
 		}
 
 		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+		bool m_IsOn;
+
+		/// <summary>Whether it is on; a change runs onValueChanged.</summary>
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set {
+				if (m_IsOn == value) return;
+				m_IsOn = value;
+				onValueChanged.Invoke(value);
+			}
+		}
 	}
 
 	public class ScrollRect : UIBehaviour
