@@ -130,10 +130,15 @@ public class BattleTests
 	public void AnItemDroppedInAWonBattleIsInThePartysInventory()
 	{
 		NewParty();
-		CreateBattle(0, 0, 0);
-		GameRun.Do("click Panel-Battle/StartBattle");
-		Assert.True(PlayUntil(() => ScreenHelper.Instance.CurrentPanelState == PanelStates.Victory, Attack));
-		GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 1");
+		// A monster drops an item one time in five: fights, each with a rested party, go on until one has.
+		for (int fight = 0; fight < 5 && (fight == 0 || BattleManager.Instance.itemsDropped.Count == 0); fight++) {
+			foreach (Character player in GameManager.Instance.players.Values)
+				player.FullHeal();
+			CreateBattle(0, 0, 0);
+			GameRun.Do("click Panel-Battle/StartBattle");
+			Assert.True(PlayUntil(() => ScreenHelper.Instance.CurrentPanelState == PanelStates.Victory, Attack));
+			GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 1");
+		}
 
 		Assert.NotEmpty(BattleManager.Instance.itemsDropped);
 		Assert.All(BattleManager.Instance.itemsDropped, i => Assert.True(GameManager.Instance.itemInventory.ContainsKey(i)));

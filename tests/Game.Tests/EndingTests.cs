@@ -106,6 +106,7 @@ public class EndingTests
 
 		// Saved and quit, the slot offers New Game+: Yes starts the campaign again at its first place.
 		GameManager.Instance.ExitGame();
+		PartyAt.SettleBackground();
 		GameRun.Do("wait 1", "click Panel-Menu/Button-LoadGame", "wait 1", "click Panel-LoadGame/Buttons/LoadGameButton(Clone)/Button#1", "wait 1",
 			"click Panel-Question(Clone)/Button-Yes", "wait 3");
 		Assert.Equal(1, SaveManager.Instance.CampaignSave.NewGamePlus);
