@@ -137,7 +137,7 @@ namespace UnityEngine
 			try {
 				return m.Invoke(mb, null);
 			} catch (TargetInvocationException e) {
-				Debug.LogException(e.InnerException ?? e);
+				Debug.LogException(e);
 			}
 			return null;
 		}
@@ -440,7 +440,7 @@ namespace UnityEngine
 				try {
 					m.Invoke(e.target, null);
 				} catch (TargetInvocationException ex) {
-					Debug.LogException(ex.InnerException ?? ex);
+					Debug.LogException(ex);
 				}
 			}
 		}
@@ -610,7 +610,7 @@ namespace UnityEngine
 				try {
 					m.Invoke(mb, new object[] { index });
 				} catch (TargetInvocationException e) {
-					Debug.LogException(e.InnerException ?? e);
+					Debug.LogException(e);
 				}
 			}
 		}

@@ -340,7 +340,7 @@ namespace UnityEngine
 				try {
 					m.Invoke(mb, args);
 				} catch (TargetInvocationException e) {
-					Debug.LogException(e.InnerException ?? e);
+					Debug.LogException(e);
 				}
 			}
 			return received;
