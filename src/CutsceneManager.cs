@@ -1116,13 +1116,11 @@ public class CutsceneManager : MonoBehaviour
 
         yield return new WaitForSeconds(0.5f);
 
-        // Set while this chat is open, so the cut-scene quest holds its initial chat
-        // (AllowQuestProceed) until the quest button asks again.
-        GameManager.Instance.CurrentQuest.questState = QuestState.Accepted;
-        GameManager.Instance.CurrentQuest.UpdateQuestState();
-
         while (ChatManager.Instance.IsInChat)
             yield return 0;
+
+        GameManager.Instance.CurrentQuest.questState = QuestState.Accepted;
+        StartCoroutine(GameManager.Instance.CurrentQuest.UpdateQuestState());
     }
 
     private IEnumerator GiveReward(List<Chat> introchat, string sheet)

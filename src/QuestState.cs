@@ -13,7 +13,7 @@ public enum QuestState
 	Started = active,
 	Active = active,
 	InProgress = active,
-	Accepted = active,
+	Accepted = Restart,
 	Complete = active2,
 	Success = active2,
 	Completed = complete,

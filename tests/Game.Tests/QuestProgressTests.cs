@@ -264,7 +264,7 @@ public class QuestProgressTests
 	}
 
 	[Fact]
-	public void DecliningTheGuildOfferPaysNothingAndTheQuestButtonOffersItAgain()
+	public void DecliningTheGuildOfferPaysNothingAndTheQuestCanBeAbandonedAndIsOfferedAgain()
 	{
 		NewGame("Place_OrientingVillage");
 		GameManager.Instance.AddQuestCompleted("Quest01");
@@ -276,15 +276,21 @@ public class QuestProgressTests
 		Chats(3);
 
 		Assert.Equal("C1SQ06_Sign", Current.name);
-		Assert.Equal(QuestState.Active, Current.questState);
+		Assert.Equal(QuestState.Accepted, Current.questState);
 		Assert.False(GameManager.Instance.IsQuestCompleted("C1SQ06_Sign"));
 		Assert.Equal(gold, SaveManager.Instance.SharedSave.Gold);
 		Assert.Equal(xp, GameManager.Instance.players.Values.First().experience);
 		Assert.Equal(0, Held("HealthPotion"));
 		Assert.Empty(GameObject.FindObjectsOfType<ChatBalloonOption>());
 
+		// The quest panel offers Abandon; once left, the creator offers the guild quest again.
 		QuestButton();
-		Assert.Contains("\"Not now\"", HostConsole.Show());
+		Assert.Contains("Abandon", QuestPanelText());
+		GameRun.Do("click Panel-Quest/Background/ButtonsBG/Button-Abandon", "wait 1", "click Button-Yes", "wait 2");
+		Assert.Null(Current);
+		GameRun.Do("click Panel-Master/questBtn", "wait 1");
+		var labels = ScreenHelper.Instance.GetScreen<QuestCreateScreen>("Panel-QuestCreate").GetComponentsInChildren<ListBoxButton>().Select(b => b.label.text).ToArray();
+		Assert.Equal(new[] { "The Traveller's Errands (Lv. 0)", "The Guild Ledger (Lv. 1)" }, labels);
 	}
 
 	[Fact]
