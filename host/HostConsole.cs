@@ -35,7 +35,8 @@ public class HostConsole
 				output.WriteLine("no active object at " + argument);
 			} else {
 				// A uGUI button hears the click through its onClick, a uGUI toggle flips, an NGUI
-				// object hears it through UICamera, which refuses it while the game has input off.
+				// object hears it through UICamera, which refuses it while the game has input off or
+				// on an object whose collider is off.
 				UnityEngine.UI.Button button = target.GetComponent<UnityEngine.UI.Button>();
 				UnityEngine.UI.Toggle toggle = target.GetComponent<UnityEngine.UI.Toggle>();
 				EngineHost.Step(() => {
@@ -44,7 +45,7 @@ public class HostConsole
 					else if (toggle != null)
 						toggle.isOn = !toggle.isOn;
 					else if (!UICamera.Click(target))
-						output.WriteLine("input is off: the click on " + argument + " is refused");
+						output.WriteLine((target.GetComponent<Collider>() != null && !target.GetComponent<Collider>().enabled ? "its collider is off" : "input is off") + ": the click on " + argument + " is refused");
 				});
 			}
 			break;

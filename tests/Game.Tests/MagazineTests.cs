@@ -54,7 +54,7 @@ public class MagazineTests : ServerGameTests
 		string shown = HostConsole.Show();
 		Assert.Contains("The Guild Gazette", shown);
 		Assert.Contains("Fist of +1 Fury", shown);
-		Assert.Equal(new[] { "Mag1_Article1", "Mag1_Article2", "Mag1_Article3", "Mag1_Article4", "Mag2_Article1" },
+		Assert.Equal(new[] { "Mag1_Article1", "Mag1_Article2", "Mag1_Article3", "Mag1_Article4", "Mag2_Article1", "Mag3_Article1" },
 			Screen.GetMagazines().Select(a => a.id));
 
 		// The feed comes from the server's stand-in; the news view opens once it has arrived.
@@ -88,6 +88,22 @@ public class MagazineTests : ServerGameTests
 		Assert.True(GameManager.Instance.IsMagazineContentUnlocked("Mag1_Article3"));
 		Assert.True(witch.IsUnlocked);
 		Assert.Equal("Unlocked", button.GetComponentInChildren<UILabel>().text);
+	}
+
+	[Fact]
+	public void AnUnlockedArticlesButtonTakesNoSecondPurchase()
+	{
+		GameManager.Instance.GainGold(100);
+		GameRun.Do("click Panel-StatusBar/magazineBtn", "wait 0.5", "click Holder/Magazine(Clone)", "wait 0.5");
+		GameObject button = ArticleButton("Potion Bundle");
+		Click(button);
+		GameRun.Do("click Panel-Question(Clone)/Button-Yes", "wait 0.5");
+		int gold = SaveManager.Instance.SharedSave.Gold;
+
+		Click(button);
+
+		Assert.DoesNotContain("Buy article", HostConsole.Show());
+		Assert.Equal(gold, SaveManager.Instance.SharedSave.Gold);
 	}
 
 	[Fact]

@@ -143,6 +143,14 @@ public class RedeemAndGoldTests
 		Assert.True(GameManager.Instance.IsExpansion1Unlocked);
 		GameRun.Do("click Panel-GetGold/Tabs/Tab-DLC", "wait 0.5");
 		Assert.Equal("Purchased", GetGold.buttonNest.Find("expansion005").GetComponent<GetGoldButton>().productPrice.text);
+
+		// The second expansion likewise: unpaid it unlocks nothing, paid it unlocks Expansion 2.
+		GameRun.Do("click Panel-GetGold/Buttons/expansion006", "wait 0.5");
+		Assert.False(GameManager.Instance.IsExpansion2Unlocked);
+		Unibiller.__TestSetPaid(true);
+		GameRun.Do("click Panel-GetGold/Buttons/expansion006", "wait 0.5");
+		Unibiller.__TestSetPaid(false);
+		Assert.True(GameManager.Instance.IsExpansion2Unlocked);
 	}
 
 	[Fact]

@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UICamera: sends UI events (press, click, hover, drag, select) to objects; a click
-// is refused while the camera takes neither mouse nor touch.
+// is refused while the camera takes neither mouse nor touch, or on an object whose collider is off.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -180,11 +180,14 @@ public class UICamera : MonoBehaviour
 
 	/// <summary>
 	/// A click on the object: OnPress(true), OnPress(false), then OnClick. False, and nothing sent,
-	/// while the first camera takes neither mouse nor touch (the game's input off), as the device does.
+	/// while the first camera takes neither mouse nor touch (the game's input off) or on an object
+	/// whose collider is off, as the device does.
 	/// </summary>
 	public static bool Click(GameObject go)
 	{
 		if (go == null || first != null && !first.useMouse && !first.useTouch) return false;
+		Collider col = go.GetComponent<Collider>();
+		if (col != null && !col.enabled) return false;
 		Press(go, true);
 		Press(go, false);
 		BeginEvent(go);
