@@ -6,6 +6,14 @@ using UnityEngine;
 /// </summary>
 public class ImmersiveModeEnabler : MonoBehaviour
 {
+	private void Start()
+	{
+		if (SaveManager.Instance.SharedSave.UseImmersionMode)
+		{
+			EnableImmersion();
+		}
+	}
+
 	public void EnableImmersion()
 	{
 		if (Application.platform == RuntimePlatform.Android)

@@ -68,7 +68,7 @@ public class CraftingTests
 		ItemParty.Answer(true);
 		EngineHost.RunSeconds(2);
 
-		Assert.Equal("Crafting failed | The ingredients were used up and made nothing.", ItemParty.AlertText());
+		Assert.Equal("Crafting failed | Nothing was made: only the fee was taken, and the ingredients are kept.", ItemParty.AlertText());
 		Assert.Equal(gold - cost, Gold);
 		Assert.Equal(1, ItemParty.Count("Herb"));
 		Assert.Equal(1, ItemParty.Count("IronOre"));
