@@ -12,7 +12,7 @@ public class CraftRecipe : ICraftRecipe
 	private bool startsUnlocked;
 
 	[SerializeField]
-	public List<Item> results;
+	private List<Item> results;
 	[SerializeField]
 	private List<Item> ingredients;
 
@@ -84,6 +84,17 @@ public class CraftRecipe : ICraftRecipe
 		get
 		{
 			return new List<Item>(ingredients);
+		}
+	}
+
+	/// <summary>
+	/// Returns a copy, so callers can change it without touching the recipe.
+	/// </summary>
+	public List<Item> Results
+	{
+		get
+		{
+			return new List<Item>(results);
 		}
 	}
 

@@ -110,7 +110,7 @@ public class CraftRecipeStorage : MonoBehaviour
 		List<string> unlocked = UnlockedRecipes;
 		foreach (CraftRecipe recipe in recipes)
 		{
-			if (recipe != null && unlocked.Contains(recipe.Id) && recipe.results.Contains(item))
+			if (recipe != null && unlocked.Contains(recipe.Id) && recipe.Results.Contains(item))
 				return true;
 		}
 		return false;

@@ -268,7 +268,7 @@ public class LoadGameScreen : MonoBehaviour, IInputListener, IInputKeyListener, 
             // Progress resets to the first campaign's starting place; the new-game-plus count
             // keeps going up.
             newSave.Place = GameLibrary.Instance.campaigns[0].initialPlace;
-            newSave.SaveToDisk();
+            FileFunctions.SaveToDisk(newSave);
         }
 
         // Unlocked before ChooseButton, which returns immediately while ignoreInput is set.

@@ -107,7 +107,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void AttackingTheMonsterWinsExperienceGoldAndItsBestiaryEntry()
+	public void AttackingMonstersWinsExperienceGoldTheBestiaryEntryAndTheirDroppedItems()
 	{
 		NewParty();
 		int gold = SaveManager.Instance.SharedSave.Gold;
@@ -124,17 +124,13 @@ public class BattleTests
 		Assert.NotEqual(PanelStates.Victory, ScreenHelper.Instance.CurrentPanelState);
 		Assert.All(GameManager.Instance.players.Values, p => Assert.True(p.experience > 0));
 		Assert.True(SaveManager.Instance.SharedSave.Gold > gold);
-	}
 
-	[Fact]
-	public void AnItemDroppedInAWonBattleIsInThePartysInventory()
-	{
-		NewParty();
-		// A monster drops an item one time in five: fights, each with a rested party, go on until one has.
-		for (int fight = 0; fight < 5 && (fight == 0 || BattleManager.Instance.itemsDropped.Count == 0); fight++) {
+		// A monster drops an item one time in five: fights with two monsters, each with a rested party,
+		// go on until one has, ten at most.
+		for (int fight = 0; fight < 10 && BattleManager.Instance.itemsDropped.Count == 0; fight++) {
 			foreach (Character player in GameManager.Instance.players.Values)
 				player.FullHeal();
-			CreateBattle(0, 0, 0);
+			CreateBattle(0, 0);
 			GameRun.Do("click Panel-Battle/StartBattle");
 			Assert.True(PlayUntil(() => ScreenHelper.Instance.CurrentPanelState == PanelStates.Victory, Attack));
 			GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 1");

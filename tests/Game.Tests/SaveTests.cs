@@ -177,8 +177,8 @@ public class SaveTests
 	}
 
 	/// <summary>
-	/// The save is not taken. The alert's Ok stays out of reach, as on a device: GameManager.Start
-	/// leaves the alert's popup state and restores the input that it found off.
+	/// A shared save from a newer version (CompabilityVersion 17) brings up, at start, the alert
+	/// with the newer-save title and text.
 	/// </summary>
 	[Fact]
 	public void ASharedSaveFromANewerVersionIsRefusedUnderItsAlert()
