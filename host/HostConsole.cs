@@ -44,8 +44,10 @@ public class HostConsole
 						button.onClick.Invoke();
 					else if (toggle != null)
 						toggle.isOn = !toggle.isOn;
-					else if (!UICamera.Click(target))
-						output.WriteLine((target.GetComponent<Collider>() != null && !target.GetComponent<Collider>().enabled ? "its collider is off" : "input is off") + ": the click on " + argument + " is refused");
+					else if (!UICamera.Click(target)) {
+						Collider collider = target.GetComponent<Collider>();
+						output.WriteLine((collider != null && !collider.enabled ? "its collider is off" : "input is off") + ": the click on " + argument + " is refused");
+					}
 				});
 			}
 			break;
