@@ -5,7 +5,7 @@ public class ActiveOnlyIfPC : MonoBehaviour
 	public bool mobile;
 	void Awake()
 	{
-		// The object stays active exactly when mobile is ticked.
-		gameObject.SetActive(mobile);
+		// The object stays active exactly when mobile is not ticked.
+		gameObject.SetActive(!mobile);
 	}
 }
