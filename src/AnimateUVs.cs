@@ -13,6 +13,7 @@ public class AnimateUVs : MonoBehaviour
 	private UITexture myTexture;
 	private UISprite _sprite;
 	private Vector2 currentOffset;
+	private Vector2 frameOffset;
 	// Use this for initialization
 	void Awake () 
 	{
@@ -42,7 +43,8 @@ public class AnimateUVs : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		currentOffset += scrollSpeed * Time.deltaTime;
+		frameOffset = scrollSpeed * Time.deltaTime;
+		currentOffset += frameOffset;
 		
 		currentOffset.x = CapOrLoop(currentOffset.x);
 		currentOffset.y = CapOrLoop(currentOffset.y);
@@ -57,7 +59,7 @@ public class AnimateUVs : MonoBehaviour
 		}
 		if(_sprite != null)
 		{
-			// Shifts the sprite's current geometry UVs by the whole accumulated offset each frame.
+			// Shifts the sprite's current geometry UVs by this frame's offset.
 			_sprite.geometry.uvs = MoveUVs(_sprite);
 		}
 	}
@@ -70,8 +72,8 @@ public class AnimateUVs : MonoBehaviour
 		{
 			Vector2 point = uv[i];
 			
-			point.x = CapOrLoop(point.x + currentOffset.x);
-			point.y = CapOrLoop(point.y + currentOffset.y);
+			point.x = CapOrLoop(point.x + frameOffset.x);
+			point.y = CapOrLoop(point.y + frameOffset.y);
 			
 			uv[i] = point;
 		}
