@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 
 using UnityEngine;
 
@@ -9,6 +10,10 @@ public class ChainLightning_CustomAnimationEffect : MonoBehaviour, ICustomAnimat
     private Shader _luminousShader;
     [SerializeField]
     private GameObject _screenOverlay;
+
+    private readonly Dictionary<Character, UIAtlas> _defaultAtlases = new Dictionary<Character, UIAtlas>();
+    private readonly Dictionary<Character, int> _activeFlashes = new Dictionary<Character, int>();
+    private readonly List<UIAtlas> _luminousAtlases = new List<UIAtlas>();
     
     IEnumerator ICustomAnimationEffect.DoCustomStuff(Character target, Effect effect, Character caster)
     {
@@ -41,6 +46,17 @@ public class ChainLightning_CustomAnimationEffect : MonoBehaviour, ICustomAnimat
             Skill.SkillEnded -= SkillEnded;
             Character.DamageReceived -= HandleDamageReceived;
 
+            StopAllCoroutines();
+            foreach (var pair in _defaultAtlases)
+            {
+                pair.Key.Sprite.atlas = pair.Value;
+                pair.Key.BlinkWithDamage = true;
+            }
+            foreach (var luminousAtlas in _luminousAtlases)
+            {
+                Destroy(luminousAtlas.gameObject);
+            }
+
             GetComponent<UISprite>().enabled = false;
             Destroy(gameObject);
         }
@@ -51,8 +67,14 @@ public class ChainLightning_CustomAnimationEffect : MonoBehaviour, ICustomAnimat
         target.BlinkWithDamage = false;
 
         // The original atlas is stored so it can be restored after the flash.
-        var defaultAtlas = target.Sprite.atlas;
+        if (!_defaultAtlases.ContainsKey(target))
+        {
+            _defaultAtlases[target] = target.Sprite.atlas;
+            _activeFlashes[target] = 0;
+        }
+        _activeFlashes[target]++;
         var atlas = GetLuminousAtlas(target.Sprite);
+        _luminousAtlases.Add(atlas);
 
         var flashTime = 0.05f;
         // Alternates luminosity 1, 0, 1, 0 in 0.05-second steps, two flashes over 0.2 seconds.
@@ -71,10 +93,16 @@ public class ChainLightning_CustomAnimationEffect : MonoBehaviour, ICustomAnimat
 
         yield return new WaitForSeconds(flashTime);
 
+        _luminousAtlases.Remove(atlas);
         Destroy(atlas.gameObject);
-        target.Sprite.atlas = defaultAtlas;
+        if (--_activeFlashes[target] == 0)
+        {
+            target.Sprite.atlas = _defaultAtlases[target];
+            _defaultAtlases.Remove(target);
+            _activeFlashes.Remove(target);
 
-        target.BlinkWithDamage = true;
+            target.BlinkWithDamage = true;
+        }
     }
 
     private UIAtlas GetLuminousAtlas(UISprite sprite)
