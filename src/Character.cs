@@ -2158,7 +2158,7 @@ public abstract class Character : MonoBehaviour
 
         if (callback.TargetsSelf)
         {
-            target = this;
+            this.target = this;
         }
         yield return StartCoroutine(callback.UseSkill());
     }
