@@ -301,6 +301,8 @@ public class CharacterInventory {
 		if (itemToMove.SlotRequirement > 1 || (atSlot != null && atSlot.SlotRequirement > 1)){
 			copy.RemoveAll(X => X == null);
 			copy.Sort(SortItems);
+			while (copy.Count < workList.Count)
+				copy.Add(null);
 		}
 		
 		workList.Clear();
