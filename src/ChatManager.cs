@@ -212,6 +212,11 @@ public class ChatManager : MonoBehaviour
     public void ClearAll()
     {
         StopAllCoroutines();
+        if (_currentChatBalloon != null)
+        {
+            Destroy(_currentChatBalloon.gameObject);
+        }
+        _currentChatBalloon = null;
         ClearChats();
         IsInChat = false;
     }
@@ -324,7 +329,7 @@ public class ChatManager : MonoBehaviour
 
         Chat newChat = null;
 
-        List<Chat> possibilities = chatMap[category];
+        List<Chat> possibilities = new List<Chat>(chatMap[category]);
         // Used lines are matched by text, so any line whose translation equals an already spoken
         // one is excluded too.
         usedChatsInCurrentScene.ForEach((X) => { possibilities.RemoveAll((Y) => { return Y.Text == X; }); });
