@@ -258,6 +258,17 @@ public class CloudSaveScreen : MonoBehaviour, IInputListener, IInputKeyListener,
         yield return StartCoroutine(
             ParadoxAccountManager.Instance.UploadSavesToCloud(result));
 
+        if (result.data == null || result.data.result != "OK")
+        {
+            var options = new Popup.AlertOptions();
+            var popup = PopupAlert.Show(options.Title(Language.Get("Error_Popup_Title", "Interface"))
+                                               .Message(Language.Get("Account_Login_Screen_Error_Connection", "Interface")));
+
+            // Stay open after the alert so the player can try again or choose another option.
+            yield return StartCoroutine(popup.Result.Wait);
+            yield break;
+        }
+
         UpdateInfo();
 
         Close();
