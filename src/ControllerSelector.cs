@@ -81,6 +81,9 @@ public class ControllerSelector : MonoBehaviour
             return;
         }
         WaitingReset = false;
+        if (UseHighlight && _currentIndex > -1 && _currentIndex < _buttons.Count && _buttons[_currentIndex] != null)
+            _buttons[_currentIndex].ControllerHighlight(false);
+        _currentIndex = -1;
         _buttons = new List<JalririaSimpleButton>(buttons);
         _useSelector = useSelector;
         _hoverOnSelect = hoverOnSelect;
@@ -117,6 +120,12 @@ public class ControllerSelector : MonoBehaviour
         int toReturn = _currentIndex;
 
 
+
+        if (_buttons[_currentIndex] == null)
+        {
+            Close();
+            return;
+        }
 
         // UISlider Controller support
         if (_buttons[_currentIndex].GetComponent<UISlider>() != null)
