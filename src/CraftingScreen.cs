@@ -717,7 +717,10 @@ public partial class CraftingScreen : MonoBehaviour , IInputListener , IInputKey
 			// A running animation is stopped and the slot sprites are moved back before the tab is
 			// redrawn.
 			if( craftingAnimation != null )
+			{
 				StopCoroutine( craftingAnimation );
+				craftingAnimation = null;
+			}
 			RestoreSlotPositions();
 			UpdateCraftTab();
 			// With a recipe selected, the result is shown (-1); otherwise, the current inventory
@@ -1158,7 +1161,7 @@ public partial class CraftingScreen : MonoBehaviour , IInputListener , IInputKey
         var resultGraphic = hasItemOnCraftSlot || ownsResultingItem;
 
         // Generic recipes never show the charm.
-        bool resultsInMultipleItems = !( _selectedRecipe is GenericRecipe ) && resultingItem != null && _selectedRecipe.MultiResult;
+        bool resultsInMultipleItems = !( _selectedRecipe is GenericRecipe ) && resultingItem != null && _selectedRecipe != null && _selectedRecipe.MultiResult;
 
         resultSlot.gfx.background.enabled = selected;        
         // The order matters: the charm for multi-result recipes, then the real item in the slot at
