@@ -803,6 +803,7 @@ public partial class CraftingScreenWide : MonoBehaviour, IInputListener, IInputK
             if (craftingAnimation != null)
             {
                 StopCoroutine(craftingAnimation);
+                craftingAnimation = null;
             }
             RestoreSlotPositions();
             UpdateCraftTab();
@@ -1005,6 +1006,9 @@ public partial class CraftingScreenWide : MonoBehaviour, IInputListener, IInputK
                 (recipe as GenericRecipe).SetIngredients(ingredients);
                 if (recipe.ResultingItem == null)
                 {
+                    (recipe as GenericRecipe).SetIngredients(null);
+                    craftingAnimation = CraftingAnimation(null, null);
+                    StartCoroutine(craftingAnimation);
                     yield break;
                 }
             }
