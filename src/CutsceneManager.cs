@@ -171,6 +171,7 @@ public class CutsceneManager : MonoBehaviour
 
         bool playerSaid = false;
         bool tarraskyySaid = false;
+        IEnumerator highlightAttack = null;
         hud.UpdateHUD();
 
         // Runs each frame until the scripted intro battle started above leaves battle mode. The
@@ -195,7 +196,8 @@ public class CutsceneManager : MonoBehaviour
             while (ChatManager.Instance.IsInChat)
                 yield return 0;
             
-            StartCoroutine(GameManager.Instance.HighlightAttack());
+            highlightAttack = GameManager.Instance.HighlightAttack();
+            StartCoroutine(highlightAttack);
 
 		}
 
@@ -213,7 +215,8 @@ public class CutsceneManager : MonoBehaviour
             yield return 0;
         }
 
-        StopCoroutine(GameManager.Instance.HighlightAttack());
+        if (highlightAttack != null)
+            StopCoroutine(highlightAttack);
 
         // The rest of the intro runs only if a campaign is still loaded. Otherwise the coroutine
         // ends after the battle with the chairs and HUD colliders still disabled.
