@@ -298,7 +298,7 @@ public class DrawBackground : MonoBehaviour {
             // also completed.
             bool questCompleted = sm.CampaignSave.CompletedQuests.Contains(newPlace.questRequiredBackgroundEffect.questName)
                                   && (string.IsNullOrEmpty(newPlace.questRequiredBackgroundEffect.disableEffectQuest) || !sm.CampaignSave.CompletedQuests.Contains(newPlace.questRequiredBackgroundEffect.disableEffectQuest));
-            GameObject backgroundEffect = currBackground.transform.FindChild(gm.placeGO.questRequiredBackgroundEffect.bgEffectName).gameObject;
+            GameObject backgroundEffect = currBackground.transform.FindChild(newPlace.questRequiredBackgroundEffect.bgEffectName).gameObject;
             backgroundEffect.SetActive(questCompleted);
         }
 
