@@ -83,7 +83,7 @@ public class DropDownMenu : MonoBehaviour
 		UIEventListener listener = _inputBlocker.GetComponent<UIEventListener>();
 		if( listener != null )
 		{
-			Destroy(listener);
+			DestroyImmediate(listener);
 		}
 		for( int i = 0; i < helpers.Count; i++ )
 		{
@@ -138,23 +138,24 @@ public class DropDownMenu : MonoBehaviour
 		}
 		_currentHelpers = newHelpers;
 		
-		for( int i = 0; i < _buttons.Count; i++ )
+		for( int i = 0; i < _buttons.Count && i < _currentHelpers.Count; i++ )
 		{
-			// Assumes the new list has at least as many entries as there are buttons.
+			// Only buttons that still have a matching entry are updated here.
 			UpdateButton( i, _currentHelpers[ i ], _buttonDelegate, _buttonHighlightDelegate, _buttonRemoveHighlightDelegate, _buttonTarget );
 		}
 		
         // The +1 accounts for the blocker child. Surplus buttons are unparented first because
-        // Destroy is deferred and childCount would not drop otherwise. They stay in _buttons.
+        // Destroy is deferred and childCount would not drop otherwise. They are taken out of _buttons.
         while( transform.childCount > _currentHelpers.Count + 1  ) {
 			Transform lastChild = transform.GetChild(transform.childCount - 1);
 			lastChild.transform.parent = null;
+			_buttons.Remove(lastChild.GetComponent<JalririaSimpleButton>());
 			Destroy(lastChild.gameObject);
 		}
         
-		// childCount already includes the blocker, so this starts one index past the true button
+		// childCount already includes the blocker, so one is subtracted to start at the true button
 		// count.
-		for( int i = transform.childCount; i < _currentHelpers.Count; i++ )
+		for( int i = transform.childCount - 1; i < _currentHelpers.Count; i++ )
 		{
 			AddNewButton( i, _currentHelpers[ i ], _buttonDelegate, _buttonHighlightDelegate, _buttonRemoveHighlightDelegate, _buttonTarget );
 		}
