@@ -152,6 +152,8 @@ public class DungeonEvent
 		newEvent.DECID = DECID;
 		newEvent.source = source;
 		newEvent.stacked = stacked;
+		if (battleChats != null)
+			newEvent.battleChats = battleChats.ConvertAll(group => group.ConvertAll(chat => chat.Clone()));
 
 		return newEvent;
 	}
