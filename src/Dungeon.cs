@@ -937,10 +937,10 @@ public class Dungeon : Place
 
             foreach (AdditionalDialogue addDia in GameManager.Instance.CurrentQuest.additionalDialogues)
             {
-                if (addDia.UseAdditionalDialogue && addDia.localizationKey.Contains(questNameKey))
+                if (KeyEndEvent != null && addDia.UseAdditionalDialogue && addDia.localizationKey.Contains(questNameKey))
                 {
-                    // KeyEndEvent is read here before the null check below. A quest with a
-                    // matching extra dialogue but no end event would fail at this point.
+                    // Extra dialogue is only added when this floor has an end event to hold
+                    // it.
                     addDia.AddAdditionalDialogue(KeyEndEvent.eventChats);
                 }
             }
