@@ -300,9 +300,8 @@ public class DungeonEventsContainer : MonoBehaviour {
 	void PopulateList(string eventname, string sheetTitle, List<Chat> tempChats){
 		
 		int i =1;
-		// This loop stops only on "#!#" and not on an empty string, so each dialogue block must
-		// end with a "#!#" entry.
-		while(!Language.Get(eventname + "_" + i, sheetTitle).Contains("#!#"))
+		// This loop stops on a "#!#" entry or on an empty string, whichever comes first.
+		while(Language.Get(eventname + "_" + i, sheetTitle) != string.Empty && !Language.Get(eventname + "_" + i, sheetTitle).Contains("#!#"))
 		{
 			Chat battleChat = new Chat();
 			string nameIndex = Language.GetFromCache(LanguageCode.AA, eventname + "_" + i, sheetTitle, false);
