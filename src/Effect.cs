@@ -165,7 +165,7 @@ public class Effect : MonoBehaviour
 	/// </summary>
 	private void OnDestroy()
 	{
-		if (ScreenShakeActive)
+		if (ScreenShakeActive && shakeGo != null)
 		{
 			foreach (Transform screen in shakeScreens)
 			{
