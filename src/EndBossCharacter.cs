@@ -42,6 +42,8 @@ public class EndBossCharacter : MonsterCharacter {
          while(mm.MonstersAlive < mm.TrueMaxMonsterCount) {
             if(skills.Count > 0 && !HasCondition(Condition.ConditionType.Rage) && !cantusekill) {
                yield return StartCoroutine(UseSkill());
+            } else {
+               break;
             }
          }
       }
