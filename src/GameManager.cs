@@ -1672,12 +1672,13 @@ public class GameManager : MonoBehaviour {
 	}
 
     /// <summary>
-    /// The prefab is instantiated once from Resources, and that instance is cloned again under the
+    /// The prefab is loaded from Resources and cloned under the
     /// combat effects panel. Without a custom animation, the coroutine waits a third of the
     /// effect's lifetime.
     /// </summary>
     public IEnumerator ClashOfEditions() {
-        Effect tempTerrainFX = (Instantiate(Resources.Load("Effects/terrain-fx/clashofeditions")) as Effect);
+        GameObject terrainFXPrefab = Resources.Load("Effects/terrain-fx/clashofeditions") as GameObject;
+        Effect tempTerrainFX = terrainFXPrefab != null ? terrainFXPrefab.GetComponent<Effect>() : null;
         Effect fx = null;
         float lifetime = 0f;
         Transform effectParent = ScreenHelper.Instance.GetScreen("Panel-CombatEffects").transform;
