@@ -29,9 +29,9 @@ public class HeadIcon : MonoBehaviour {
 				return "dwarf";
 			case "Race-Elf":
 				str = "elf_";
-				// The elf variant depends on the character name, matched case-sensitively against
-				// lowercase values.
-				switch (character.CharacterName) {
+				// The elf variant depends on the character name, lowercased and without its
+				// "player-" prefix before matching.
+				switch (character.CharacterName.ToLower().Replace("player-", "")) {
 					case "labrat":
 						str = str + "black";
 						break;
