@@ -269,9 +269,9 @@ public class Item : MonoBehaviour
     public bool CanBeLoot(List<ItemType> allowedTypes, int maxLevel, bool allowUnique)
     {
         // A unique item is only loot when uniques are allowed and
-        // GameManager.Instance.PartyHasItem(this) returns true.
+        // GameManager.Instance.PartyHasItem(this) returns false.
         if (_canOnlyBeCrafted ||
-            _unique && (!allowUnique || !GameManager.Instance.PartyHasItem(this)) || 
+            _unique && (!allowUnique || GameManager.Instance.PartyHasItem(this)) || 
             itemLevel > maxLevel ||
             soldAt == SoldAtShop.Expansion1 && !GameManager.Instance.IsExpansion1Unlocked ||
             soldAt == SoldAtShop.Expansion2 && !GameManager.Instance.IsExpansion2Unlocked ||
@@ -639,9 +639,9 @@ public class Item : MonoBehaviour
 
     public static bool operator ==(Item i1, Item i2)
     {
-        // Exactly one null gives false; two nulls are caught by the reference check below.
-        if ((object)i1 == null  ^ (object)i2 == null) { return false; }
-        if (object.ReferenceEquals(i1, i2)) { return true; }
+        // Exactly one null or destroyed item gives false; two give true.
+        if ((UnityEngine.Object)i1 == null  ^ (UnityEngine.Object)i2 == null) { return false; }
+        if ((UnityEngine.Object)i1 == null || object.ReferenceEquals(i1, i2)) { return true; }
 
         return i1.name == i2.name && i1.charmItem == i2.charmItem && i1.enchantmentLevel == i2.enchantmentLevel && i1.itemLevel == i2.itemLevel;
     }
