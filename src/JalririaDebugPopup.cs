@@ -74,6 +74,7 @@ public class JalririaDebugPopup : JalririaDebugUIElement
 	/// </summary>
 	public virtual bool Close()
 	{
+		if (popupOptions != null)
 		foreach (var option in popupOptions)
 		{
 			var b = option.GetComponent<Button>();
