@@ -344,6 +344,8 @@ public static class JalririaExtensions
                     del.parameters[i].field = "floatParamValue";
                 if (t == typeof(string))
                    del.parameters[i].field = "stringParamValue";
+                if (t == typeof(bool))
+                    del.parameters[i].field = "boolParamValue";
             }
         }
 	}
