@@ -139,7 +139,7 @@ public static class JalririaNGUITools {
 		Bounds panelBounds = NGUIMath.CalculateRelativeWidgetBounds(panel.transform);
 		// Puts the content bounds in the same frame as the child rectangle, which is measured from
 		// the clip region's position.
-		panelBounds.center = -panelPos;
+		panelBounds.center -= panelPos;
 		Bounds childBounds = new Bounds(offsetPos, new Vector3(clipRect.z, clipRect.w));
 		
 		// ConstrainRect gives the shift that keeps the clip rectangle inside the content, so the
