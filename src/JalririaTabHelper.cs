@@ -29,10 +29,11 @@ public class JalririaTabHelper {
 		// prevents items from double-disappearing
 		if (parent == _itemHolder.transform)
 			return;
-		Transform[] children = _itemHolder.GetComponentsInChildren<Transform>();
+		Transform[] children = _itemHolder.GetComponentsInChildren<Transform>(true);
 		foreach(Transform child in children) {
-			// the item holder itself is returned from GetComponentsInChildren
-			if (child == _itemHolder.transform)
+			// the item holder itself and nested descendants are returned from GetComponentsInChildren;
+			// only direct children are moved
+			if (child.parent != _itemHolder.transform)
 				continue;
 			child.parent = parent;
 			NGUITools.SetActive(child.gameObject, true);
