@@ -510,8 +510,7 @@ public static class KoPP2Achievements
             ReportAchievement(AchievementID.MadScientist);
         }
 
-        // Enchantment levels other than 1 to 4 match no case, and no Crafting5 report happens
-        // here.
+        // Enchantment levels other than 1 to 5 match no case.
         switch (item.EnchantmentLevel)
         {
             case 1:
@@ -529,6 +528,10 @@ public static class KoPP2Achievements
             case 4:
                 IncrementAchievementProgress(AchievementID.Crafting4, 1);
                 ReportAchievement(AchievementID.Crafting4);
+                break;
+            case 5:
+                IncrementAchievementProgress(AchievementID.Crafting5, 1);
+                ReportAchievement(AchievementID.Crafting5);
                 break;
         }
     }
