@@ -198,8 +198,8 @@ public class KyyDebugLogHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// CSV with a platform/device line, a header and one row per log. Fields are quoted but
-    /// embedded quotes are not escaped.
+    /// CSV with a platform/device line, a header and one row per log. Fields are quoted and
+    /// embedded quotes are doubled.
     /// </summary>
     public static string ConvertLogsToString()
     {
@@ -212,9 +212,9 @@ public class KyyDebugLogHandler : MonoBehaviour
                                                                             log.dateTime.ToString("yyyy-MM-dd").Trim(),
                                                                             log.dateTime.ToString("HH:mm:ss").Trim(),
                                                                             log.logType.ToString().Trim(),
-                                                                            log.logString.Trim(),
-                                                                            log.stackTrace.Trim(),
-                                                                            log.scene.Trim()));
+                                                                            log.logString.Trim().Replace("\"", "\"\""),
+                                                                            log.stackTrace.Trim().Replace("\"", "\"\""),
+                                                                            log.scene.Trim().Replace("\"", "\"\"")));
         }
 
         return sb.ToString();
