@@ -39,7 +39,7 @@ public class MasterMainMenu : MonoBehaviour, IInputListener, IInputKeyListener, 
 			return;
 
 		// Hide the tip during the opening cutscene and skip the checks below until it ends.
-		if (GameManager.Instance.IsInStartCutScene && tapOnChairTip.activeSelf) {
+		if (GameManager.Instance.IsInStartCutScene) {
 			EnableTapOnChairsTip(false);
 			return;
 		}
