@@ -246,7 +246,7 @@ public class MediaLibrary : MonoBehaviour {
         // called.
         if (duration > 0)
         {
-            yield return JalririaExtensions.WaitForRealSeconds(duration);
+            yield return StartCoroutine(JalririaExtensions.WaitForRealSeconds(duration));
         }
         else
         {
