@@ -93,7 +93,7 @@ public class Messenger
 			return;
 		}
 		
-		foreach ( GameObject go in (ArrayList)listeners[ msg.listenerType ] )
+		foreach ( GameObject go in ((ArrayList)listeners[ msg.listenerType ]).ToArray() )
 		{
 			// Destroyed objects stay in the list until StopListen and compare equal to null here,
 			// so they are skipped rather than messaged.
