@@ -360,11 +360,17 @@ public class MonsterCharacter : Character
             return GameManager.Instance.GetAlivePlayers().GetRandomItem();
         }
 
+        // When every alive player is feared (so none counts as alive and RandomAggro finds none),
+        // any player not dead may be targeted.
+        if (GameManager.Instance.PlayersAlive() == 0)
+        {
+            return GameManager.Instance.players.Values.Where(x => !x.isDead).ToList().GetRandomItem();
+        }
+
         int roll = this.RandomAggro();
 
-
-        // Steps forward through players until one exists and is neither dead nor feared; this
-        // loops forever if no such player exists.
+        // Steps forward through players until one exists and is neither dead nor feared; the check
+        // above ensures such a player exists.
         while (!GameManager.Instance.players.ContainsKey(roll) ||  GameManager.Instance.players[roll].isDead || GameManager.Instance.players[roll].isFeared)
         {
             roll = Helper.GetNextPlayer(roll);
