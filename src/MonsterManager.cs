@@ -568,13 +568,15 @@ public class MonsterManager : JalririaGames.JalririaScript
                 return X.GetHashCode() - Y.GetHashCode();
             });
 
-            // All places are emptied first so monsters can be re-seated without being met twice.
-            places.ForEach(X => X.SetMonster(null)); // Temporarily remove monsters
+            // Places of living monsters are emptied first so they can be re-seated without being met twice.
+            places.ForEach(X => { if (X.monster != null && !X.monster.isDead) X.SetMonster(null); }); // Temporarily remove living monsters
             for (int i = 0; i < places.Count; i++)
             {
                 if (AliveMonsters.Count == 0)
                     break;
                 MonsterManager.Place curPlace = places[i];
+                if (curPlace.monster != null)
+                    continue;
                 // Front-row places take from the end of the sorted list and back-row places from
                 // the start, so the two ends of the order go to opposite rows.
                 int monsterIndex = curPlace.IsInFrontRow ? AliveMonsters.Count - 1 : 0;
