@@ -169,7 +169,7 @@ public class NPCscreen : MonoBehaviour {
                 spritename = "bandit";
             }
         } else {
-            if (monsterAtlas.spriteList.FindIndex(X => X.name == spritename) < 0) {
+            if (monsterAtlas.spriteList.FindIndex(X => X.name == spritename.ToLower()) < 0) {
                 Debug.Log("Npc atlas doesn't contain sprite: " + spritename);
                 Debug.Log("Using place holder sprite");
                 spritename = "npc_ms_bling";
