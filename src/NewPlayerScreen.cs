@@ -90,11 +90,6 @@ public class NewPlayerScreen : MonoBehaviour, IInputListener, IInputKeyListener,
         charIndex = 0;
         classIndex = 0;
         raceIndex = 0;
-        // The screen starts with no selection. The ResetPlayer branch and the random picks below
-        // must set all three indices before UpdateStats reads them.
-        charIndex = -1;
-        classIndex = -1;
-        raceIndex = -1;
 
         if (stats == null)
         {
