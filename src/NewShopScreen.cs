@@ -719,7 +719,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
 
         // With no selection (-1), the view aligns with the first slot.
         int itemIndex = Mathf.Clamp(purchaseItemIndex, 0, currentItemsBtns.Count - 1);
-        AlignScrollViewTopWithItem(currentItemsBtns[itemIndex]);
+        AlignScrollViewTopWithItem(currentItemsBtns.Count > 0 ? currentItemsBtns[itemIndex] : null);
         scrollView.RestrictWithinBounds(true);
         UIWidget scrollBarWidget = slider.foregroundWidget;
         // The thumb height flips between the two sizes on each toggle, mirroring the clip region
@@ -737,6 +737,11 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         cr.y = cr.y != scrollListYCenterLarge ? scrollListYCenterLarge : scrollListYCenterSmall;
         cr.w = cr.w != scrollListYSizeLarge ? scrollListYSizeLarge : scrollListYSizeSmall;
         scrollView.panel.baseClipRegion = cr;
+
+        if (mCenteredObject == null)
+        {
+            return;
+        }
 
         // Panel edges
         Vector3[] pos = scrollView.panel.worldCorners;
@@ -950,7 +955,7 @@ public class NewShopScreen : MonoBehaviour, IInputListener, IInputKeyListener, I
         buyButtonLabel.text = custom.ButtonLabel(item, selectedItemOrigin);
         buyButtonIconAnim.gameObject.SetActive(iconActive);
 
-        active &= custom.IsButtonActive(ShopCustomization.ItemOrigin.Stash, item);
+        active &= custom.IsButtonActive(selectedItemOrigin, item);
         SetBuyButtonState(active);
 
         buyButtonBg.width = custom.Sprites.mainButtonWidth;
