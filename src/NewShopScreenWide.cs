@@ -1266,6 +1266,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         if (player == null) {
             // With no selected character, the screen deactivates itself.
             gameObject.SetActive(false);
+            return;
         } else {
             character.spriteName = player.SpriteName;
             character.MakePixelPerfect();
@@ -1305,10 +1306,10 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
 
         if (isTwoHanded) {
             bool isMainTwoHanded = player.mainHand != null && player.mainHand.IsTwoHanded;
-            // If the main hand holds the two-handed item, the shield slot is enlarged and the
-            // weapon slot is blanked; otherwise the reverse happens.
-            SlotRefHelper mainSlot = isMainTwoHanded ? shield : weapon;
-            SlotRefHelper offSlot = isMainTwoHanded ? weapon : shield;
+            // If the main hand holds the two-handed item, the weapon slot is enlarged and the
+            // shield slot is blanked; otherwise the reverse happens.
+            SlotRefHelper mainSlot = isMainTwoHanded ? weapon : shield;
+            SlotRefHelper offSlot = isMainTwoHanded ? shield : weapon;
 
             // The enlarged slot's foreground depth is raised by one so it draws above the blanked
             // neighbour.
