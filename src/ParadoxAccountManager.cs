@@ -345,7 +345,7 @@ public class ParadoxAccountManager : MonoBehaviour {
             try {
                 string strData = response.DataAsText;
                 JsonSerializerSettings settings = JsonSettings();
-                result.data.status = JsonConvert.DeserializeObject<JsonResponse>(strData, settings);
+                result.data.status = JsonConvert.DeserializeObject<JsonResponse>(strData, settings) ?? result.data.status;
             } catch (Exception e2) {
                 result.data.status.errorCode = "save-is-corrupt";
             }
@@ -399,7 +399,7 @@ public class ParadoxAccountManager : MonoBehaviour {
         try {
             string strData = response.DataAsText;
             JsonSerializerSettings settings = JsonSettings();
-            result.data = JsonConvert.DeserializeObject<JsonResponse>(strData, settings);
+            result.data = JsonConvert.DeserializeObject<JsonResponse>(strData, settings) ?? result.data;
             result.done = true;
         } catch (Exception e) {
         }
