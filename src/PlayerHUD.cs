@@ -67,7 +67,7 @@ public class PlayerHUD : CharacterHUD {
 	// co-routine that updates energy bar
 	private IEnumerator UpdateMPCoroutine(Character player) {
 		// turn on highlight that shows we are gaining MP
-		if(player.mpTarget < player.mp) {
+		if(player.mpTarget > player.mp) {
 			_energyHighlightAnimation.ResetToBeginning();
 			SetActive(energyHighlight.gameObject, true);
 		}
@@ -95,9 +95,9 @@ public class PlayerHUD : CharacterHUD {
 		}
 
 		// update values one last time
-		energy.value = (float)player.mp / (float)player.maxMP;	
+		energy.value = maxMp > 0 ? (float)player.mp / (float)maxMp : 0f;	
 		energy.ForceUpdate();
-		energyHighlight.value = (float)player.mp / (float)maxMp;	
+		energyHighlight.value = maxMp > 0 ? (float)player.mp / (float)maxMp : 0f;	
 		energyHighlight.ForceUpdate();
 	}
 
