@@ -156,7 +156,7 @@ public class PlayerSheet : MonoBehaviour, IInputListener, IInputKeyListener, IMo
     titlebar.UpdateTitlebar(character);
 
     // update the inventory button
-    this.inventoryButton.SetActive(MasterManager.Instance.IsInBattleMode == false);
+    this.inventoryButton.SetActive(!GameManager.Instance.FormingInitialParty && MasterManager.Instance.IsInBattleMode == false);
     if (MasterManager.Instance.IsInBattleMode == false) {
       int numberOfUsableItems = GameManager.Instance.NumberOfUsableItemsOutsideBattle();
       _useItemButton.GetComponent<UIWidget>().color = numberOfUsableItems > 0 ? Color.white : Color.gray;
