@@ -676,7 +676,7 @@ public class PlayerSheetWide : MonoBehaviour , IInputListener , IInputKeyListene
 		}
 
 		// Populate equipment slots
-		for (int i = Mathf.Max(c.Equipment.TrinketSlotCount, playerTrinkets.Count), n = 0; n < i; n++)
+		for (int i = playerTrinkets.Count, n = 0; n < i; n++)
 		{
 			playerTrinkets[n].gameObject.SetActive(n < c.Equipment.TrinketSlotCount);
 			if (playerTrinkets[n].gameObject.activeSelf)
