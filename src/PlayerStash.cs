@@ -439,7 +439,10 @@ public class PlayerStash : MonoBehaviour, IInputListener, IInputKeyListener, ISt
 	{
 		Character thisChar = MasterManager.Instance.playerSelectedGO;
 		if(thisChar == null)
+		{
 			gameObject.SetActive(false);
+			return;
+		}
 		else
 		{
 			character.spriteName = thisChar.SpriteName;
