@@ -55,7 +55,11 @@ public class PlayerSummon : MonsterCharacter
 	
 	public IEnumerator AttackRandomTarget()
 	{
-		var target = GameManager.Instance.monsterManager.GetRandomAliveMonster();
+		List<Character> targets = GameManager.Instance.monsterManager.GetAllMonsters();
+		targets.Remove(this); // avoid targeting myself
+		var target = targets.GetRandomItem();
+		if (target == null)
+			yield break;
 
 		var startPosition = transform.localPosition;
 		float delay = DelayManager.Instance.MonsterAttackDelay;
@@ -70,7 +74,7 @@ public class PlayerSummon : MonsterCharacter
 		
 		// Shift target position higher for dragons
 		if (target.isDragon)
-			targetPosition += target.transform.TransformPoint(new Vector3(0, 100));
+			targetPosition = target.transform.TransformPoint(new Vector3(0, 100));
 		
 		// The final true makes this tween run in world space, because targetPosition comes from
 		// transform.position.
