@@ -712,6 +712,8 @@ public class Quest : MonoBehaviour {
 					questState = QuestState.active2;
 					questAlert = true;
 				}
+				else
+					QuestCompleteAndDelivered();
 				return true;
 			}
 			else
@@ -1371,9 +1373,9 @@ public class Quest : MonoBehaviour {
 	public string QuestNameId()
 	{
 		// Strips a trailing "(clone)" (7 characters) so an instantiated copy uses the same
-		// localization keys as its prefab, e.g. "Quest12(clone)" becomes "Quest12". The match is
-		// case-sensitive, so a name ending in "(Clone)" is returned unchanged.
-		return !gameObject.name.EndsWith("(clone)") ? gameObject.name : gameObject.name.Substring(0, gameObject.name.Length - 7);
+		// localization keys as its prefab, e.g. "Quest12(clone)" becomes "Quest12". The match
+		// ignores case, so a name ending in "(Clone)" is stripped too.
+		return !gameObject.name.EndsWith("(clone)", StringComparison.OrdinalIgnoreCase) ? gameObject.name : gameObject.name.Substring(0, gameObject.name.Length - 7);
 	}
 
 }
