@@ -105,7 +105,7 @@ public class QuestCreateScreen : MonoBehaviour, IInputListener, IInputKeyListene
 
 		if (quests.Count > 4)
 		{
-			quests.RemoveRange(3, quests.Count - 4);
+			quests.RemoveRange(4, quests.Count - 4);
 			Debug.Log("Removed some Quests");
 		}
 
@@ -148,7 +148,10 @@ public class QuestCreateScreen : MonoBehaviour, IInputListener, IInputKeyListene
 		switch (evt)
 		{
 			case "Accept / Confirm":
-				Create();
+				if (GameManager.Instance.CurrentQuest == null)
+				{
+					Create();
+				}
 				break;
 			case "Cancel / Close":
 				Close();
