@@ -81,7 +81,7 @@ public class RestScreen : MonoBehaviour
 				"looptype", iTween.LoopType.pingPong));
 
 		// Moon frame runs 1 to 4 then back. Update counts up until the timer passes 4.75, then
-		// counts down and never turns back up.
+		// counts down until it falls below 1, and repeats.
 		moonSpriteTimer = 1f;
 		moonDirection = 1f;
         moon.spriteName = "rest_moon-1";
@@ -114,6 +114,11 @@ public class RestScreen : MonoBehaviour
 		if (moonSpriteTimer > 4.75f)
 		{
 			moonDirection = -1f;
+		}
+		else if (moonSpriteTimer < 1f)
+		{
+			moonSpriteTimer = 1f;
+			moonDirection = 1f;
 		}
 
 		// Swaps only the last character of the sprite name, so frame numbers must stay single
