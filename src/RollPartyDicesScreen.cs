@@ -76,17 +76,20 @@ public class RollPartyDicesScreen : MonoBehaviour
 			
 			Character character = null;
 			
-			// An explicit targetNumber (>= 0) is used as is and leaves the die hidden, because
-			// playerActive is only set on the attribute path.
+			// An explicit targetNumber (>= 0) is used as is; otherwise the target comes from the
+			// member's attribute.
 			int target = targetNumber;
 			
 			bool playerActive = false;
-			if(GameManager.Instance.players.TryGetValue(i, out character) && targetNumber < 0 && !character.isDead)
+			if(GameManager.Instance.players.TryGetValue(i, out character) && !character.isDead)
 			{
-				target = _rollType == AttributeRollType.Body ? character.bodytotal : _rollType == AttributeRollType.Senses ? character.sensestotal : _rollType == AttributeRollType.Mind ? character.mindtotal : 0;
-				// Converts an attribute total into the roll needed: a total of 14 means a roll of
-				// 6 or higher, and a total of 0 means 20.
-				target = 20 - target;
+				if(targetNumber < 0)
+				{
+					target = _rollType == AttributeRollType.Body ? character.bodytotal : _rollType == AttributeRollType.Senses ? character.sensestotal : _rollType == AttributeRollType.Mind ? character.mindtotal : 0;
+					// Converts an attribute total into the roll needed: a total of 14 means a roll of
+					// 6 or higher, and a total of 0 means 20.
+					target = 20 - target;
+				}
 				playerActive = true;
 			}
 			
@@ -398,8 +401,8 @@ public class RollPartyDicesScreen : MonoBehaviour
         bool success = playerRoll >= target;
 
         // When a bonus will be applied, the first event is skipped; the event fires once after the
-        // bonus, which also covers a natural 1.
-        if(rollBonus <= 0 && DiceRolled != null)
+        // bonus. A natural 1 gets no bonus, so its event fires here.
+        if((rollBonus <= 0 || playerRoll == 1) && DiceRolled != null)
             DiceRolled(die, success);
 
         Color diceColor = Color.white;
