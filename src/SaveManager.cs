@@ -60,6 +60,11 @@ public class SaveManager : MonoBehaviour
 			}
 		}
 
+		if (save == null) {
+			save = new SaveData.General ();
+			save.fileName = "shared.sav";
+		}
+
 		// A save from a compatibility version above 16 stops startup. The player can only quit,
 		// and sharedSave stays unassigned.
 		if (save.CompabilityVersion > 16) {
@@ -577,10 +582,10 @@ public class SaveManager : MonoBehaviour
 		{
 			Item item = GameLibrary.Instance.GetItem(splt[0]);
 			int enchantment = 0;
-			int.TryParse(splt[3], out enchantment);
+			if (splt.Length > 3) int.TryParse(splt[3], out enchantment);
 			// A modified copy is made only when there is a charm or an enchantment. Plain items
 			// stay the shared library instance.
-			if (splt[2].Length > 0 || enchantment > 0)
+			if ((splt.Length > 2 && splt[2].Length > 0) || enchantment > 0)
 			{
 				item = item.GetCopyWithModifiers(splt[2], enchantment);
 			}
@@ -731,8 +736,8 @@ public class SaveManager : MonoBehaviour
 		}
 
 		// Load Items
-		ReplaceItemDictWithItemModelList (GameManager.Instance.itemInventory, tempCampaignSave.Inventory, 18, GameManager.Instance.itemStash);
 		ReplaceItemDictWithItemModelList (GameManager.Instance.itemStash, tempCampaignSave.Stash);
+		ReplaceItemDictWithItemModelList (GameManager.Instance.itemInventory, tempCampaignSave.Inventory, 18, GameManager.Instance.itemStash);
 
 		// Add default unlocked recipes
 		foreach (string recipe in CraftRecipeStorage.Instance.GetDefaultUnlocks ())
@@ -1188,9 +1193,9 @@ public class SaveManager : MonoBehaviour
 			save = SaveData.Campaign.Create (filename, index);
 			FileFunctions.SaveToDisk (save);
 			campaignSave = save;
-			// The new slot is added to the shared map but not written to disk here; Add throws if
-			// the index is already mapped.
-			sharedSave.SaveGameNames.Add (index, filename);
+			// The new slot is added to the shared map but not written to disk here; an existing
+			// mapping for the index is replaced.
+			sharedSave.SaveGameNames [index] = filename;
 			return true;
 		}
 		return false;
