@@ -55,7 +55,7 @@ public class TORVATRA_MagContentTweet : MonoBehaviour {
 	private void PictureDownloadFinished(HTTPRequest request, HTTPResponse response)
 	{ 
 		// Any status below 400 is treated as success.
-		if (response.StatusCode < 400) // success
+		if (response != null && response.StatusCode < 400) // success
 		{
 			try
 			{
