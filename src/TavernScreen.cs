@@ -456,6 +456,11 @@ public class TavernScreen : MonoBehaviour, IInputListener, IInputKeyListener, IM
     }
     
     
+    /// <summary>
+    /// Tavern index named in the reset confirmation popup, used once the user confirms.
+    /// </summary>
+    private int _resetSkillsIndex;
+
     /** Reset's the character's skills. */
     private void ResetSkills()
     {
@@ -478,13 +483,14 @@ public class TavernScreen : MonoBehaviour, IInputListener, IInputKeyListener, IM
         yield return StartCoroutine (popup.Result.Wait);
         if(popup.Result.Value.data.yes)
         {
+            _resetSkillsIndex = index;
             ConfirmResetSkills();
         }
     }
 
     private void ConfirmResetSkills()
     {
-        int index = _selectedPlayer;
+        int index = _resetSkillsIndex;
         // Gold is spent before the reset. When there is not enough, nothing changes.
         if(GameManager.Instance.SpendGold(50) == false)
         {
