@@ -34,24 +34,24 @@ public class TerrainEffect : MonoBehaviour
     #region computed
 
     /// <summary>
-    /// The localization key is the object name with any "Clone()" text removed, looked up in the
+    /// The localization key is the object name with any "(Clone)" text removed, looked up in the
     /// "Places" table. Renaming the object changes which entry is found.
     /// </summary>
     public string EffectName
     {
-        get { return Language.Get("TerrainEffect_Name_" + gameObject.name.Replace("Clone()", string.Empty), "Places"); }
+        get { return Language.Get("TerrainEffect_Name_" + gameObject.name.Replace("(Clone)", string.Empty), "Places"); }
     }
 
     public string EffectDescription
     {
-        get { return Language.Get("TerrainEffect_Description_" + gameObject.name.Replace("Clone()", string.Empty), "Places"); }
+        get { return Language.Get("TerrainEffect_Description_" + gameObject.name.Replace("(Clone)", string.Empty), "Places"); }
     }
 
     public string IconName
     {
         // Spaces are also stripped and the result is lowercased. For example, an object named "Hot
         // Sand" gives "battle_terrain_hotsand".
-        get { return "battle_terrain_" + gameObject.name.Replace("Clone()", string.Empty).Replace(" ", string.Empty).ToLower(); }
+        get { return "battle_terrain_" + gameObject.name.Replace("(Clone)", string.Empty).Replace(" ", string.Empty).ToLower(); }
     }
     
     #endregion
