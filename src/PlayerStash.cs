@@ -452,7 +452,7 @@ public class PlayerStash : MonoBehaviour, IInputListener, IInputKeyListener, ISt
 
 		// Trinket widgets beyond the character's TrinketSlotCount are hidden. Only active ones get
 		// a sprite.
-		for(int i = 0, max = Mathf.Max(thisChar.Equipment.TrinketSlotCount, playerTrinkets.Count); i < max; ++i)
+		for(int i = 0, max = playerTrinkets.Count; i < max; ++i)
 		{
 			playerTrinkets[i].gameObject.SetActive(i < thisChar.Equipment.TrinketSlotCount );
 			if (playerTrinkets[i].gameObject.activeSelf)
