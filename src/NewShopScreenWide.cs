@@ -1275,7 +1275,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         titlebar.UpdateTitlebar(player);
 
         // Trinket slots past the character's TrinketSlotCount are hidden and get no sprite.
-        int max = Mathf.Max(player.Equipment.TrinketSlotCount, playerTrinkets.Count);
+        int max = playerTrinkets.Count;
         for (int i = 0; i < max; i++) {
             playerTrinkets[i].gameObject.SetActive(i < player.Equipment.TrinketSlotCount);
             if (playerTrinkets[i].gameObject.activeSelf) {
