@@ -97,4 +97,20 @@ public class NewGameTests
 		foreach (Transform chair in GameManager.Instance.Chairs)
 			Assert.True(chair.gameObject.activeSelf, chair.name);
 	}
+
+	[Fact]
+	public void WhileThePartyFormsTheSheetKeepsTheInventoryButtonHiddenWhenBrowsing()
+	{
+		StartNewGame();
+		PlayerCharacter mage = Seat("Player-Jock", "Mage", "Race-Elf", 1);
+		Seat("Player-Rocker", "Warrior", "Race-Human", 3);
+		Assert.True(GameManager.Instance.FormingInitialParty);
+
+		GameRun.Do("click Chair1/" + mage.name + "/ClassSprite", "wait 1");
+		Assert.Equal(PanelStates.CharacterSheet, ScreenHelper.Instance.CurrentPanelState);
+		Assert.Null(HostConsole.Find("Panel-PlayerSheet/Buttons/Button-Inventory"));
+
+		GameRun.Do("click Panel-PlayerSheet/Buttons/Arrow-Right", "wait 0.5");
+		Assert.Null(HostConsole.Find("Panel-PlayerSheet/Buttons/Button-Inventory"));
+	}
 }
