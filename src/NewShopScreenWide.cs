@@ -925,7 +925,7 @@ public partial class NewShopScreenWide : MonoBehaviour, IInputListener, IInputKe
         buyButtonIconAnim.gameObject.SetActive(hasIconInfo);
         
         // The result is on only if the caller's flag and the customization both allow it.
-        active = active & custom.IsButtonActive(ShopCustomization.ItemOrigin.Stash, item);
+        active = active & custom.IsButtonActive(selectedItemOrigin, item);
         browseControllerLabel.gameObject.SetActive(
             custom is ShopSpecialization || 
             selectedItemOrigin == ShopCustomization.ItemOrigin.Stash
