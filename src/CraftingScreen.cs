@@ -874,9 +874,12 @@ public partial class CraftingScreen : MonoBehaviour , IInputListener , IInputKey
             if ( recipe is GenericRecipe)
             {
                 ( recipe as GenericRecipe ).SetIngredients( ingredients );
-                // A generic recipe that yields nothing ends here with no ingredients removed.
+                // A generic recipe that yields nothing fails like a combination with no recipe.
                 if( recipe.ResultingItem == null)
                 {
+                    ( recipe as GenericRecipe ).SetIngredients( null );
+                    craftingAnimation = CraftingAnimation( null, null );
+                    StartCoroutine( craftingAnimation );
                     yield break;
                 }
             }
