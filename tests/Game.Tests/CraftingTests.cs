@@ -54,6 +54,27 @@ public class CraftingTests
 	}
 
 	[Fact]
+	public void ATabChangeDuringTheCraftingAnimationLeavesDoubleTapPlacementWorking()
+	{
+		ItemParty.Start();
+		ItemParty.Give("Herb", 2);
+		ItemParty.Give("Lettuce", 2);
+		GameManager.Instance.GainGold(100);
+
+		PutIngredients("Herb", "Lettuce");
+		PressCraft();
+		GameRun.Do("click Panel-Question(Clone)/Button-Yes", "wait 0.2",
+			"click Panel-Crafting/Tabs/TabRecipes", "wait 0.2", "click Panel-Crafting/Tabs/TabCrafting", "wait 3");
+		Assert.Equal(1, ItemParty.Count("HealthPotion"));
+
+		PutIngredients("Herb", "Lettuce");
+		PressCraft();
+		ItemParty.Answer(true);
+		EngineHost.RunSeconds(3);
+		Assert.Equal(2, ItemParty.Count("HealthPotion"));
+	}
+
+	[Fact]
 	public void UnknownMixCostsTheGoldGivesTheFailedResultAndKeepsTheIngredients()
 	{
 		ItemParty.Start();
