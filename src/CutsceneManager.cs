@@ -823,9 +823,10 @@ public class CutsceneManager : MonoBehaviour
 
 
         battleHUD.PlayInitiative(BattleManager.Instance.Initiative.CharWithTurn.Position, BattleManager.Instance.Initiative.CharWithTurn.isPlayer);
-        StartCoroutine(GameManager.Instance.HighlightAttack());
+        IEnumerator tutorialHighlight = GameManager.Instance.HighlightAttack();
+        StartCoroutine(tutorialHighlight);
         yield return StartCoroutine(BattleManager.Instance.Initiative.CharWithTurn.TutorialTakeAction());
-        StopCoroutine(GameManager.Instance.HighlightAttack());
+        StopCoroutine(tutorialHighlight);
         GameManager.Instance.DestroyTutorialButtonHighlights();
         battleHUD.HideInitiative(BattleManager.Instance.Initiative.CharWithTurn.Position, BattleManager.Instance.Initiative.CharWithTurn.isPlayer);
 
