@@ -166,6 +166,25 @@ public class QuestProgressTests
 	}
 
 	[Fact]
+	public void ATravelQuestDeliveredAtItsDestinationWithAFollowUpCompletesOnArrival()
+	{
+		NewGame();
+		GameManager.Instance.AddQuestCompleted("Quest01");
+		Quest travel = GameLibrary.Instance.GetQuest("Quest03");
+		Quest quest = ((GameObject)Object.Instantiate(travel.gameObject)).GetComponent<Quest>();
+		quest.name = travel.name;
+		quest._deliveryPlaceName = quest._wherePlaceName;
+		quest.followUp = GameLibrary.Instance.GetQuest("Quest02");
+		GameManager.Instance.CurrentQuest = quest;
+		quest.Startup();
+		Chats();
+
+		TravelTo("Orienting Village");
+		Assert.Equal("Place_OrientingVillage", GameManager.Instance.Place);
+		Assert.Equal(QuestState.Completed, Current.questState);
+	}
+
+	[Fact]
 	public void TheFirstQuestsBattleWonOnSteamFlatsIsDeliveredInTheVillage()
 	{
 		NewGame();
