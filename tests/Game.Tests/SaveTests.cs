@@ -195,6 +195,26 @@ public class SaveTests
 	}
 
 	/// <summary>
+	/// Shared saves that neither the normal file nor the temp file can read start the game on a
+	/// fresh shared save, which is written back to shared.sav.
+	/// </summary>
+	[Fact]
+	public void UnreadableSharedSavesStartAFreshOneThatIsKept()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		File.WriteAllBytes(Path.Combine(dir, "shared.sav"), new byte[] { 1, 2, 3 });
+		File.WriteAllBytes(Path.Combine(dir, "temp.bin"), new byte[] { 1, 2, 3 });
+
+		GameRun.Start(dir);
+		SaveManager.Instance.SharedSave.Gold = 77;
+		SaveManager.Instance.SaveSharedToDisk(true);
+
+		GameRun.Start(dir);
+		Assert.Equal(77, SaveManager.Instance.SharedSave.Gold);
+	}
+
+	/// <summary>
 	/// Writes a save the way FileFunctions does (protobuf, AES with the zero key and vector that
 	/// SaveManager gives), but keeps its CompabilityVersion, which FileFunctions would stamp.
 	/// </summary>
