@@ -33,4 +33,21 @@ public class TravelTests
 		Assert.Equal(0, SaveManager.Instance.SharedSave.Gold);
 		Assert.Equal(PanelStates.Popup, ScreenHelper.Instance.CurrentPanelState);
 	}
+
+	[Fact]
+	public void DuringTravelTheMapViewStaysOnTheMap()
+	{
+		QuestParty.NewGame(gold: 100);
+		GameRun.Do("click Panel-Master/mapBtn", "wait 1", "click Nest/Steam Flats/Button", "wait 1");
+		UIPanel panel = ScreenHelper.Instance.GetScreen<MapScreen>("Panel-Map").scrollView.panel;
+		Bounds map = NGUIMath.CalculateRelativeWidgetBounds(panel.transform);
+		GameRun.Do("click Button-Travel", "wait 3");
+
+		Vector4 clip = panel.baseClipRegion;
+		Vector2 view = new Vector2(clip.x, clip.y) + panel.clipOffset;
+		Assert.InRange(view.x - clip.z / 2, map.min.x - 0.5f, map.max.x + 0.5f);
+		Assert.InRange(view.x + clip.z / 2, map.min.x - 0.5f, map.max.x + 0.5f);
+		Assert.InRange(view.y - clip.w / 2, map.min.y - 0.5f, map.max.y + 0.5f);
+		Assert.InRange(view.y + clip.w / 2, map.min.y - 0.5f, map.max.y + 0.5f);
+	}
 }
