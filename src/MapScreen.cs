@@ -326,9 +326,9 @@ public class MapScreen : JalririaGames.JalririaBehaviour, IInputListener, IInput
 			}
 			notice.gameObject.SetActive(showNotice);
 			notice.MakePixelPerfect();
-			bool flag = place2.ConnectedByTeleport.Count != 0;
-			bool flag2 = flag && CanUseTravelMethod(TravelMethod.ByTeleport, place2, place2);
-			componentInChildren.teleport.enabled = flag2;
+			bool hasTeleport = place2.ConnectedByTeleport.Count != 0;
+			bool canTeleport = hasTeleport && CanUseTravelMethod(TravelMethod.ByTeleport, place2, place2);
+			componentInChildren.teleport.enabled = canTeleport;
 			DrawPathMarkers(list, place2, TravelMethod.ByRoad, vector);
 			DrawPathMarkers(list, place2, TravelMethod.ByAir, vector);
 			if (place2.placeName == placeGO.placeName)
@@ -614,27 +614,27 @@ public class MapScreen : JalririaGames.JalririaBehaviour, IInputListener, IInput
 
 	private bool ShouldRoll(Quest quest, Place place)
 	{
-		bool num = place.monsters.Count > 0;
-		bool flag = place is Dungeon;
+		bool hasMonsters = place.monsters.Count > 0;
+		bool isDungeon = place is Dungeon;
 		if (quest == null)
 		{
-			return num && !flag;
+			return hasMonsters && !isDungeon;
 		}
 		bool doNotMakeTravelRolls = quest.doNotMakeTravelRolls;
-		bool flag2 = quest.questState == QuestState.Started;
-		bool flag3 = flag2 && quest.questType == QuestType.Escort;
-		bool flag4 = flag2 && quest.questType == QuestType.Deliver;
-		bool flag5 = flag2 && quest.questType == QuestType.Rescue && quest.wherePlaceName == place.name;
-		return num && !flag && !doNotMakeTravelRolls && !flag3 && !flag4 && !flag5;
+		bool questStarted = quest.questState == QuestState.Started;
+		bool isEscort = questStarted && quest.questType == QuestType.Escort;
+		bool isDeliver = questStarted && quest.questType == QuestType.Deliver;
+		bool isRescueHere = questStarted && quest.questType == QuestType.Rescue && quest.wherePlaceName == place.name;
+		return hasMonsters && !isDungeon && !doNotMakeTravelRolls && !isEscort && !isDeliver && !isRescueHere;
 	}
 
 	private bool ShowAmbush()
 	{
 		if (GameManager.Instance.CurrentQuest != null && GameManager.Instance.CurrentQuest.questState == QuestState.Started)
 		{
-			bool flag = GameManager.Instance.CurrentQuest.questType == QuestType.Escort;
-			bool flag2 = GameManager.Instance.CurrentQuest.questType == QuestType.Deliver;
-			if (flag || flag2)
+			bool isEscort = GameManager.Instance.CurrentQuest.questType == QuestType.Escort;
+			bool isDeliver = GameManager.Instance.CurrentQuest.questType == QuestType.Deliver;
+			if (isEscort || isDeliver)
 			{
 				return true;
 			}
