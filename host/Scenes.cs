@@ -184,7 +184,7 @@ public static class Scenes
 
 	static void AddPanel(GameObject root, GameObject panel)
 	{
-		GameObject instance = (GameObject)Object.Instantiate(panel);
+		GameObject instance = Object.Instantiate(panel);
 		instance.name = panel.name;
 		instance.transform.parent = root.transform;
 	}

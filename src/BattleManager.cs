@@ -609,7 +609,7 @@ public partial class BattleManager : MonoBehaviour
     private IEnumerator PlayTerrainVisual(Effect fx)
     {
         if (fx == null) yield break;
-        var effectGO = (GameObject)Instantiate(fx.gameObject);
+        var effectGO = Instantiate(fx.gameObject);
         effectGO.transform.parent        = ScreenHelper.Instance.GetScreen("Panel-CombatEffects").transform;
         effectGO.transform.localPosition = Vector3.zero;
         effectGO.transform.localScale    = Vector3.one;

@@ -103,7 +103,7 @@ public class CreditRollContainer : MonoBehaviour
 			return;
 		}
 
-		GameObject line = Instantiate(template) as GameObject;
+		GameObject line = Instantiate(template);
 		line.transform.parent = transform;
 		line.transform.localScale = template.transform.localScale;
 		line.transform.localPosition = new Vector3(template.transform.localPosition.x, -_height, 0f);

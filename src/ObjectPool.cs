@@ -41,7 +41,7 @@ public static class ObjectPool
 		if (!_pooled.TryGetValue(prefab, out list))
 		{
 			// No pool: a plain copy that is not tracked.
-			GameObject copy = Object.Instantiate(prefab) as GameObject;
+			GameObject copy = Object.Instantiate(prefab);
 			Place(copy, parent, position, rotation);
 			return copy;
 		}
@@ -53,7 +53,7 @@ public static class ObjectPool
 			list.RemoveAt(list.Count - 1);
 		}
 		if (obj == null)
-			obj = Object.Instantiate(prefab) as GameObject;
+			obj = Object.Instantiate(prefab);
 
 		Place(obj, parent, position, rotation);
 		obj.SetActive(true);
@@ -156,7 +156,7 @@ public static class ObjectPool
 	#region Helpers
 	private static GameObject MakeWaitingCopy(GameObject prefab)
 	{
-		GameObject obj = Object.Instantiate(prefab) as GameObject;
+		GameObject obj = Object.Instantiate(prefab);
 		obj.SetActive(false);
 		return obj;
 	}

@@ -33,7 +33,7 @@ public class SceneSubPanels : MonoBehaviour
 		}
 
 		// The copy is made active, so its Awake runs now and hides it until ShowPlaceName.
-		GameObject go = Instantiate(placeNamePrefab) as GameObject;
+		GameObject go = Instantiate(placeNamePrefab);
 		go.transform.parent = transform;
 		go.transform.localPosition = placeNamePrefab.transform.localPosition;
 		go.transform.localScale = Vector3.one;

@@ -23,7 +23,7 @@ public static class NGUITools
 	/// <summary>A copy of prefab as a child of parent, at its origin, on its layer.</summary>
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		GameObject go = (GameObject)Object.Instantiate(prefab);
+		GameObject go = Object.Instantiate(prefab);
 		if (prefab != null) go.name = prefab.name;
 		Attach(go, parent);
 		return go;
