@@ -167,7 +167,7 @@ public static class Scenes
 		var slots = Child(Child(root, "Battlefield"), "MonsterSlots");
 		Set(battle, "_monsterSlots", slots.AddComponent<UIPanel>());
 		var places = new List<MonsterManager.Place>();
-		for (int i = 0; i < 7; i++) {
+		for (int i = 0; i < Constants.MaxMonsters; i++) {
 			var slot = Child(slots, "Slot" + i);
 			slot.SetActive(false);
 			slot.AddComponent<BoxCollider>();

@@ -280,7 +280,7 @@ public class ShopSpecialization : ShopCustomization
     public override int GoldScreenMinimumSlotNumber
     {
         // Three full rows of six, the rows the list shows without scrolling.
-        get { return 3 * 6; }
+        get { return 3 * GoldScreenSlotsPerLine; }
     }
 
     public override Vector3 FirstSlotOffset
