@@ -15,7 +15,7 @@ public class EndingTests
 	static Quest StartEndQuest()
 	{
 		Quest end = GameManager.Instance.currentCampaign.endQuest;
-		Quest quest = ((GameObject)Object.Instantiate(end.gameObject)).GetComponent<Quest>();
+		Quest quest = Object.Instantiate(end.gameObject).GetComponent<Quest>();
 		quest.name = end.name;
 		GameManager.Instance.CurrentQuest = quest;
 		quest.Startup();
@@ -136,7 +136,7 @@ public class EndingTests
 	{
 		PartyAt.Place("Place_SpawnPointVillage");
 		Quest travel = GameLibrary.Instance.GetQuest("Quest03");
-		Quest quest = ((GameObject)Object.Instantiate(travel.gameObject)).GetComponent<Quest>();
+		Quest quest = Object.Instantiate(travel.gameObject).GetComponent<Quest>();
 		quest.name = travel.name;
 		GameManager.Instance.CurrentQuest = quest;
 		quest.Startup();

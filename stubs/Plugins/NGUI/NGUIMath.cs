@@ -57,8 +57,7 @@ public static class NGUIMath
 			}
 		}
 		if (!any) return new Bounds(Vector3.zero, Vector3.zero);
-		Bounds b = new Bounds((min + max) * 0.5f, max - min);
-		return b;
+		return new Bounds((min + max) * 0.5f, max - min);
 	}
 
 	/// <summary>
