@@ -401,7 +401,7 @@ public class GameManager : MonoBehaviour {
 	{
 		if (tavernPlayers.Count <= tavernIndex)
 			return;
-		if (players.Count >= 5)
+		if (players.Count >= Constants.MaxPlayerCharacters)
 		{
 			Popup.AlertOptions alertOptions = new Popup.AlertOptions();
 			PopupAlert.Show (alertOptions.Title (Language.Get ("Tavern_Max_Title", "Interface")).Message (Language.Get ("Tavern_Max", "Interface")));
@@ -949,11 +949,11 @@ public class GameManager : MonoBehaviour {
     /// 18 is the number of distinct item slots. FreeInventorySlots below uses the same limit.
     /// </summary>
     public bool InventoryFull {
-        get { return itemInventory.Count >= 18; }
+        get { return itemInventory.Count >= PartyInventory.numSlots; }
     }
 
     public int FreeInventorySlots {
-        get { return 18 - itemInventory.Count; }
+        get { return PartyInventory.numSlots - itemInventory.Count; }
     }
 
 	public void AddItemToStash(Item item, int count = 1) {

@@ -82,7 +82,7 @@ public class MonsterManager : JalririaGames.JalririaScript
         _currentSlotCount = count;
         // Only a count of 7 takes the linear order; counts 1, 3 and 5 use the switch, and any
         // other count leaves the slot statics as they were.
-        bool useLinear = false || count == 7;
+        bool useLinear = count == Constants.MaxMonsters;
         for (int i = 0; i < placesLeftToRight.Count; i++)
             placesLeftToRight[i].IsAvailable = i < count;
         if (!useLinear)

@@ -254,10 +254,10 @@ public class SaveManager : MonoBehaviour
 				GameObject questiongo = confirmation.gameObject;
 				questiongo.transform.FindChild ("Window").FindChild ("detail bg cloud").FindChild ("saved").GetComponent<UILabel> ().text = save1.LastPlayedTime.ToString();
 				// Slot counts are shown out of the three fixed slot files.
-				questiongo.transform.FindChild ("Window").FindChild ("detail bg cloud").FindChild ("campaigns").GetComponent<UILabel> ().text = Language.GetWithParams ("CloudSave_Conflict_SaveSlots", savecollection1.campaigns.Count, 3);
+				questiongo.transform.FindChild ("Window").FindChild ("detail bg cloud").FindChild ("campaigns").GetComponent<UILabel> ().text = Language.GetWithParams ("CloudSave_Conflict_SaveSlots", savecollection1.campaigns.Count, MAX_SAVE_SLOTS);
 				questiongo.transform.FindChild ("Window").FindChild ("detail bg cloud").FindChild ("gold").GetComponent<UILabel> ().text = Language.GetWithParams ("CloudSave_Conflict_Gold", save1.Gold);
 				questiongo.transform.FindChild ("Window").FindChild ("detail bg local").FindChild ("saved").GetComponent<UILabel> ().text = save2.LastPlayedTime.ToString();
-				questiongo.transform.FindChild ("Window").FindChild ("detail bg local").FindChild ("campaigns").GetComponent<UILabel> ().text = Language.GetWithParams ("CloudSave_Conflict_SaveSlots", savecollection2.campaigns.Count, 3);
+				questiongo.transform.FindChild ("Window").FindChild ("detail bg local").FindChild ("campaigns").GetComponent<UILabel> ().text = Language.GetWithParams ("CloudSave_Conflict_SaveSlots", savecollection2.campaigns.Count, MAX_SAVE_SLOTS);
 				questiongo.transform.FindChild ("Window").FindChild ("detail bg local").FindChild ("gold").GetComponent<UILabel> ().text = Language.GetWithParams ("CloudSave_Conflict_Gold", save2.Gold);
 
 				// Waits for the player's choice. "Current" (yes) keeps the saves from the
@@ -737,7 +737,7 @@ public class SaveManager : MonoBehaviour
 
 		// Load Items
 		ReplaceItemDictWithItemModelList (GameManager.Instance.itemStash, tempCampaignSave.Stash);
-		ReplaceItemDictWithItemModelList (GameManager.Instance.itemInventory, tempCampaignSave.Inventory, 18, GameManager.Instance.itemStash);
+		ReplaceItemDictWithItemModelList (GameManager.Instance.itemInventory, tempCampaignSave.Inventory, PartyInventory.numSlots, GameManager.Instance.itemStash);
 
 		// Add default unlocked recipes
 		foreach (string recipe in CraftRecipeStorage.Instance.GetDefaultUnlocks ())

@@ -136,7 +136,7 @@ public class CraftingTests
 		// Full, with neither ingredient used up, there is no slot for the potion: no payment is
 		// asked for.
 		GameManager.Instance.GainGold(100);
-		for (int i = GameManager.Instance.itemInventory.Count; i < 18; i++) {
+		for (int i = GameManager.Instance.itemInventory.Count; i < PartyInventory.numSlots; i++) {
 			Item filler = Object.Instantiate(ItemParty.Item("IronOre"));
 			filler.name = "Filler" + i;
 			GameManager.Instance.AddItemToInventory(filler);

@@ -212,7 +212,7 @@ public class InventoryTests
 		// Two greatswords and 17 other kinds fill all 18 slots; taking one greatsword out frees
 		// none, so sword and shield have nowhere to go.
 		ItemParty.Give("Greatsword", 2);
-		for (int i = GameManager.Instance.itemInventory.Count; i < 18; i++) {
+		for (int i = GameManager.Instance.itemInventory.Count; i < PartyInventory.numSlots; i++) {
 			Item filler = Object.Instantiate(ItemParty.Item("Herb"));
 			filler.name = "Filler" + i;
 			GameManager.Instance.AddItemToInventory(filler);

@@ -48,7 +48,7 @@ public class ShopTests
 	/// </summary>
 	static void FillInventory()
 	{
-		for (int i = GameManager.Instance.itemInventory.Count; i < 18; i++) {
+		for (int i = GameManager.Instance.itemInventory.Count; i < PartyInventory.numSlots; i++) {
 			Item filler = Object.Instantiate(ItemParty.Item("Herb"));
 			filler.name = "Filler" + i;
 			GameManager.Instance.AddItemToInventory(filler);
