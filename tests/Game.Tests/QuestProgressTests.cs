@@ -171,7 +171,7 @@ public class QuestProgressTests
 		NewGame();
 		GameManager.Instance.AddQuestCompleted("Quest01");
 		Quest travel = GameLibrary.Instance.GetQuest("Quest03");
-		Quest quest = ((GameObject)Object.Instantiate(travel.gameObject)).GetComponent<Quest>();
+		Quest quest = Object.Instantiate(travel.gameObject).GetComponent<Quest>();
 		quest.name = travel.name;
 		quest._deliveryPlaceName = quest._wherePlaceName;
 		quest.followUp = GameLibrary.Instance.GetQuest("Quest02");
