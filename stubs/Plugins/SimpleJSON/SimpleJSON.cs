@@ -1,5 +1,5 @@
 // Stand-in for the SimpleJSON parser (a community script). The scripts only import its namespace
-// (Dungeon.2.cs's `using SimpleJSON;`) and call nothing in it, so this empty type just gives the
+// (DungeonEvent.cs's `using SimpleJSON;`) and call nothing in it, so this empty type just gives the
 // namespace its content.
 namespace SimpleJSON
 {
