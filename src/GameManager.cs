@@ -1672,13 +1672,11 @@ public class GameManager : MonoBehaviour {
 	}
 
     /// <summary>
-    /// The prefab is loaded from Resources and cloned under the
-    /// combat effects panel. Without a custom animation, the coroutine waits a third of the
-    /// effect's lifetime.
+    /// The prefab's Effect is loaded from Resources and cloned under the combat effects panel.
+    /// Without a custom animation, the coroutine waits a third of the effect's lifetime.
     /// </summary>
     public IEnumerator ClashOfEditions() {
-        GameObject terrainFXPrefab = Resources.Load("Effects/terrain-fx/clashofeditions") as GameObject;
-        Effect tempTerrainFX = terrainFXPrefab != null ? terrainFXPrefab.GetComponent<Effect>() : null;
+        Effect tempTerrainFX = Resources.Load<Effect>("Effects/terrain-fx/clashofeditions");
         Effect fx = null;
         float lifetime = 0f;
         Transform effectParent = ScreenHelper.Instance.GetScreen("Panel-CombatEffects").transform;
