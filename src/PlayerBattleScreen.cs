@@ -770,10 +770,10 @@ public class PlayerBattleScreen : MonoBehaviour, IInputListener, IInputKeyListen
 		// Clearing the player's pending skill and re-enabling attacks undoes what UseSkill and
 		// EnableActivateButton set.
 		ActivePlayer.StartUseSkill(null);
-		_skillToConfirm = null;
 		ScreenHelper.Instance.GetScreen("Panel-PlayerChooseTarget").SetActive(false);
 
 		HideSkillConfirmWindow();
+		_skillToConfirm = null;
 
 		ActivePlayer.AllowAttacking(true);
 		_hud.HideEnergyCostIndicators();

@@ -176,6 +176,37 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AfterAnUntargetedSkillIsCancelledATapOnAMonsterStillClosesTheBattleBar()
+	{
+		NewParty();
+		CreateBattle(0, 0);
+		var knight = GameManager.Instance.players[1];
+		knight.Level = 2;
+		Assert.True(knight.UpgradeSkill(knight.skills.First(x => x.name == "Taunt")));
+		GameRun.Do("click Panel-Battle/StartBattle");
+
+		// The knight picks Taunt (his own side only), taps it again to cancel, then attacks a monster.
+		bool tapped = false;
+		Assert.True(PlayUntil(() => tapped, () => {
+			if (PlayerBattle.ActivePlayer != knight) {
+				GameRun.Do("click Panel-PlayerBattle/Bar/DefendButton", "wait 0.1");
+				return;
+			}
+			var taunt = PlayerBattle.GetComponentsInChildren<PlayerBattle_Button>().First(b => b.skill != null && b.skill.name == "Taunt");
+			UICamera.Click(taunt.gameObject);
+			GameRun.Do("wait 0.2");
+			UICamera.Click(taunt.gameObject);
+			GameRun.Do("wait 0.2", "click Panel-PlayerBattle/Bar/AttackButton", "wait 0.1");
+			GameRun.Do("click MonsterSlots/Slot" + Monsters.GetAllMonsters(false).First(m => !m.isDead).Position, "wait 0.1");
+			tapped = true;
+		}, 60f));
+
+		// The screen heard the tap: it closed at once, while the knight's blow is still under way.
+		Assert.Same(knight, BattleManager.Instance.ActiveCharacter);
+		Assert.False(PlayerBattle.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void DrinkingAPotionInBattleHealsAndEndsTheTurn()
 	{
 		NewParty();
