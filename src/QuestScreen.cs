@@ -334,15 +334,14 @@ public class QuestScreen : MonoBehaviour, IInputListener, IInputKeyListener
 		List<VictoryScreen.Bonus> listBonusXp = new List<VictoryScreen.Bonus>();
 		listBonusXp.Add(new VictoryScreen.Bonus("Victory_PartyGroupBonus", playerCharacterBonus));
 
-		// The quest is cleared and saved before the victory screen waits, so a quit during it
-		// cannot pay the rewards again.
+		// XP and gold are granted, and the quest cleared and saved, before the victory screen
+		// waits, so a quit during it neither loses the rewards nor pays them again.
+		GameManager.Instance.DistributeExp(xp);
+		GameManager.Instance.GainGold(gold + totalGoldItemBonusAmount, false);
 		GameManager.Instance.CurrentQuest = null;
 		SaveManager.Instance.SaveCurrentQuest();
 
 		yield return StartCoroutine(VictoryScreen.ShowAsync(xp, listBonusXp, gold, goldBonuses, dropItems, VictoryType.Quest, VictoryJingle.Quest));
-		// XP and gold are granted only after the victory screen has finished.
-		GameManager.Instance.DistributeExp(xp);
-		GameManager.Instance.GainGold(gold + totalGoldItemBonusAmount, false);
 		MediaLibrary.Instance.PlayMusicFromPlace(true);
 
 		if (currQuest.name == GameManager.Instance.currentCampaign.endQuest.name)

@@ -158,6 +158,9 @@ public class QuestProgressTests
 		Assert.Null(Current);
 		Assert.Equal(1, Held("LuckyCharm"));
 		Assert.True(GameManager.Instance.IsQuestCompleted("Quest03"));
+		// Paid and saved while the victory screen shows, so a quit now keeps them.
+		Assert.Equal(gold + rewardGold, SaveManager.Instance.SharedSave.Gold);
+		Assert.True(GameManager.Instance.players.Values.First().experience > xp);
 
 		GameRun.Do("wait 1.5", "click Panel-Victory/Continue", "wait 2");
 		Assert.Equal(gold + rewardGold, SaveManager.Instance.SharedSave.Gold);
