@@ -77,13 +77,14 @@ namespace UnityEngine
 
 		#endregion
 
-		/// <summary>Destroys every object, forgets scenes, loaded assets, input and the clock (tests).
+		/// <summary>Destroys every object, forgets scenes, loaded assets, input, the screen and the clock (tests).
 		/// Application's log callbacks stay.</summary>
 		public static void Reset()
 		{
 			Engine.Reset();
 			releaseNextFrame.Clear();
 			Input.__Reset();
+			Screen.__Reset();
 			QuitRequested = false;
 		}
 	}
