@@ -27,6 +27,7 @@ public class ResolutionSettingsScreen : MonoBehaviour, IInputListener, IInputKey
     public UIScrollView scrollView;
 	
 	private int lastResolution = 0;
+	private int lastScaledResolution = 0;
 
     [SerializeField]
     private JalririaSimpleButton _closeButton;
@@ -50,6 +51,8 @@ public class ResolutionSettingsScreen : MonoBehaviour, IInputListener, IInputKey
         // Seeds the selection from the monitor's current mode, so the matching radio button starts
         // checked.
         resolution = Screen.currentResolution;
+        // The revert target starts at the mode on screen now; a window of no listed size keeps 0.
+        lastResolution = Mathf.Max(0, System.Array.FindIndex(Screen.resolutions, r => r.width == Screen.width && r.height == Screen.height));
         // Scaled modes are whole multiples of 608x342, from x1 (608x342) up to x6 (3648x2052).
         // Only those that fit inside the last entry of Screen.resolutions are kept.
         for (int i = 1; i < 7; ++i)
@@ -269,12 +272,14 @@ public class ResolutionSettingsScreen : MonoBehaviour, IInputListener, IInputKey
     {
         if (!showOneToOneRatio)
         {
-            // Here i indexes Screen.resolutions; in the scaled branch it indexes reso. Mixing them
-            // up after a mode switch picks the wrong size.
+            // Here i indexes Screen.resolutions; in the scaled branch it indexes reso, so each list
+            // keeps its own revert target.
             UIRoot.list[0].UpdateScale(true);
 
             resolutions.ForEach(X => X._button.GetComponent<UISprite>().spriteName = "settings_radiobox_off");
-            resolutions[i]._button.GetComponent<UISprite>().spriteName = "settings_radiobox_on";
+            // Leaving 1:1, the buttons are still the shorter scaled list until the refresh below.
+            if (i < resolutions.Count)
+                resolutions[i]._button.GetComponent<UISprite>().spriteName = "settings_radiobox_on";
 
             resolution.width = Screen.resolutions[i].width;
             resolution.height = Screen.resolutions[i].height;
@@ -345,14 +350,17 @@ public class ResolutionSettingsScreen : MonoBehaviour, IInputListener, IInputKey
         if (p.Result.Value.data.yes)
         {
             // lastResolution moves only on a kept resolution change; it is the revert target for
-            // later refusals and for leaving 1:1 mode.
-            if (type == QuestionType.ResolutionChange)
+            // later refusals and for leaving 1:1 mode. A kept scaled size is the revert target
+            // within 1:1 mode.
+            if (type == QuestionType.ResolutionChange && showOneToOneRatio)
+                lastScaledResolution = i;
+            else if (type == QuestionType.ResolutionChange)
                 lastResolution = i;
         }
         else
         {
             if (type == QuestionType.ResolutionChange)
-                SetResolutionReal(lastResolution, false);
+                SetResolutionReal(showOneToOneRatio ? lastScaledResolution : lastResolution, false);
             else if (type == QuestionType.Fullscreen)
                 FullscreenToggle(false);
             else if (type == QuestionType.PixelPerfect)
@@ -407,6 +415,7 @@ public class ResolutionSettingsScreen : MonoBehaviour, IInputListener, IInputKey
             resolution.refreshRate = 0;
 
             // Entering 1:1 always starts at the x1 size, reso[0].
+            lastScaledResolution = 0;
             resolutions[0]._button.GetComponent<UISprite>().spriteName = "settings_radiobox_on";
 
             Screen.SetResolution(resolution.width, resolution.height, false);

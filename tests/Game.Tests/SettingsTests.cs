@@ -177,8 +177,38 @@ public class SettingsTests
 		GameRun.Do("wait 0.5");
 		Assert.Equal(1600, UnityEngine.Screen.width);
 
-		// Nobody answers: after five seconds the popup says no and the last kept one (the first) is set.
+		// Nobody answers: after five seconds the popup says no and the window's size before it is set.
 		GameRun.Do("wait 6");
-		Assert.Equal(UnityEngine.Screen.resolutions[0].width, UnityEngine.Screen.width);
+		Assert.Equal(1280, UnityEngine.Screen.width);
+		Assert.Equal(720, UnityEngine.Screen.height);
+	}
+
+	[Fact]
+	public void TheScaledSizesOfOneToOneAndTheMonitorsModesEachGoBackToTheirOwnLastKeptSize()
+	{
+		GameRun.Start();
+		OpenSettings();
+		GameRun.Do("click Panel-System/Button-Screen", "wait 0.5");
+		void Pick(string label, bool keep)
+		{
+			var rows = ScreenHelper.Instance.GetScreen("Panel-ScreenSettings").GetComponentsInChildren<Discover.Elements.ResolutionButton>();
+			UICamera.Click(rows.First(r => r._resolution.text == label)._button.gameObject);
+			GameRun.Do("wait 0.5", keep ? "click Button-Yes" : "click Button-No", "wait 0.5");
+		}
+		Pick("1920x1080", true);
+		GameRun.Do("click Panel-ScreenSettings/oneto1", "wait 0.5", "click Button-Yes", "wait 0.5");
+		Assert.Equal(608, UnityEngine.Screen.width);
+
+		// A refused scaled size goes back to the scaled size before it, x1.
+		Pick("x2", false);
+		Assert.Equal(608, UnityEngine.Screen.width);
+
+		// Leaving 1:1 after keeping x3 gives the monitor's mode kept before, not the third one.
+		Pick("x3", true);
+		Assert.Equal(1824, UnityEngine.Screen.width);
+		GameRun.Do("click Panel-ScreenSettings/oneto1", "wait 0.5", "click Button-Yes", "wait 0.5");
+		Assert.Equal(1920, UnityEngine.Screen.width);
+		Assert.Equal(1080, UnityEngine.Screen.height);
+		Assert.Equal(UnityEngine.Screen.resolutions.Length, ScreenHelper.Instance.GetScreen("Panel-ScreenSettings").GetComponentsInChildren<Discover.Elements.ResolutionButton>().Length);
 	}
 }
