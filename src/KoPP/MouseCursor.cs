@@ -36,14 +36,13 @@ namespace KoPP {
         }
 
         /// <summary>
-        /// A second cursor destroys its GameObject, but _instance is still reassigned to it below,
-        /// so the newest component becomes the instance.
+        /// A second cursor destroys its GameObject; the first stays the instance.
         /// </summary>
         private void Awake() {
             if(_instance != null)
                 Destroy(this.gameObject);
-
-            _instance = this;
+            else
+                _instance = this;
         }
 
         public static MouseCursor Instance {
@@ -76,8 +75,9 @@ namespace KoPP {
             }
 
             // The hardware cursor is hidden here and only shown again by EnableFakeCursor(false).
+            // The cursor is kept across scene loads, where a second one destroys itself.
             Screen.showCursor = false;
-            Destroy(this.gameObject);
+            DontDestroyOnLoad(this.gameObject);
         }
 
         private void EnableFakeCursor(bool enabled) {
