@@ -37,7 +37,7 @@ public static class DailyChallengeExt
 		daily.rewardType = (DailyChallenge.RewardType)values.GetValue(random);
 
 		// We do not show recipe scrolls as reward unless the player has still some campaign left to play  
-		if (daily.rewardType == DailyChallenge.RewardType.RECIPE)
+		if (daily.rewardType == DailyChallenge.RewardType.Recipe)
 		{
 			ICraftRecipe recipe = null;
 			if (GameManager.Instance.IsCampaignLoaded)
@@ -54,7 +54,7 @@ public static class DailyChallengeExt
 			
 		}
 		// Checked after the reroll, so an ITEM reached by rerolling also gets its item stored.
-		if (daily.rewardType == DailyChallenge.RewardType.ITEM)
+		if (daily.rewardType == DailyChallenge.RewardType.Item)
 		{
 			RandomizeRewardItem(daily);
 		}
@@ -94,7 +94,7 @@ public static class DailyChallengeExt
 	/// </summary>
 	private static Item RandomizeRewardItem(this DailyChallenge daily)
 	{
-		if (daily.rewardType != DailyChallenge.RewardType.ITEM)
+		if (daily.rewardType != DailyChallenge.RewardType.Item)
 			return null;
 		int value = 4 * daily.rewardBonus;
 		Item reward = GameManager.Instance.GetRandomRewardItem(DropType.All, value, false);
@@ -131,11 +131,11 @@ public static class DailyChallengeExt
 	{
 		switch (daily.rewardType)
 		{
-			case DailyChallenge.RewardType.GOLD:
+			case DailyChallenge.RewardType.Gold:
 				return "search_icon_gold";
-			case DailyChallenge.RewardType.RECIPE:
+			case DailyChallenge.RewardType.Recipe:
 				return "search_icon_recipe";
-			case DailyChallenge.RewardType.ITEM:
+			case DailyChallenge.RewardType.Item:
 			   return null;
 			default:
 				return null;
@@ -146,11 +146,11 @@ public static class DailyChallengeExt
 	{
 		switch (daily.rewardType)
 		{
-			case DailyChallenge.RewardType.GOLD:
+			case DailyChallenge.RewardType.Gold:
 				return Language.Get("Item_Name_Gold", "Items");
-			case DailyChallenge.RewardType.RECIPE:
+			case DailyChallenge.RewardType.Recipe:
 				return Language.Get("Item_Name_Recipe", "Items");
-			case DailyChallenge.RewardType.ITEM:
+			case DailyChallenge.RewardType.Item:
 				return null;
 			default:
 				return null;
@@ -161,11 +161,11 @@ public static class DailyChallengeExt
 	{
 		switch (daily.rewardType)
 		{
-			case DailyChallenge.RewardType.GOLD:
+			case DailyChallenge.RewardType.Gold:
 				return Language.Get("Item_Description_Gold", "Items");
-			case DailyChallenge.RewardType.RECIPE:
+			case DailyChallenge.RewardType.Recipe:
 				return Language.Get("Item_Description_Recipe", "Items"); 
-			case DailyChallenge.RewardType.ITEM:
+			case DailyChallenge.RewardType.Item:
 				return null;
 			default:
 				return null;

@@ -34,17 +34,13 @@ namespace SaveData
 		}
 
 		/// <summary>
-		/// The kind of reward; the upper-case names are the same values.
+		/// The kind of reward.
 		/// </summary>
 		public enum RewardType
 		{
 			Gold,
 			Item,
-			Recipe,
-
-			GOLD = Gold,
-			ITEM = Item,
-			RECIPE = Recipe
+			Recipe
 		}
 
 		/// <summary>

@@ -89,6 +89,16 @@ public class DailyChallengeTests
 	}
 
 	[Fact]
+	public void WithNoRecipeLeftToUnlockARecipeRewardIsRolledAgainIntoGoldOrAnItem()
+	{
+		foreach (CraftRecipe recipe in CraftRecipeStorage.Instance.recipes)
+			SaveManager.Instance.CampaignSave.UnlockedRecipes.Add(recipe.Id);
+
+		for (int id = 1; id <= 100; id++)
+			Assert.NotEqual(Challenge.RewardType.Recipe, DailyChallengeExt.CreateRandom(id, new System.Collections.Generic.List<Challenge.ChallengeType>()).rewardType);
+	}
+
+	[Fact]
 	public void EachNewDayAddsAChallengeUpToFour()
 	{
 		GameManager.Instance.ToggleDailyQuests();
