@@ -18,6 +18,11 @@ public class ChatManager : MonoBehaviour
     ChatBalloon _currentChatBalloon;
     Queue<Chat> _chatQueue;
     GameObject _callbackObj;
+    /// <summary>
+    /// Conversations added while an earlier one still had lines to show, with their callback
+    /// objects and line counts; each takes over when the one before it reaches zero.
+    /// </summary>
+    Queue<KeyValuePair<GameObject, int>> _nextCallbacks = new Queue<KeyValuePair<GameObject, int>>();
     bool _goToNextChat;
     bool _inChat;
     public event Action<int> ChatUpdated = (a) => { };
@@ -218,6 +223,8 @@ public class ChatManager : MonoBehaviour
         }
         _currentChatBalloon = null;
         ClearChats();
+        _callbackTime = 0;
+        _nextCallbacks.Clear();
         IsInChat = false;
     }
 
@@ -238,8 +245,16 @@ public class ChatManager : MonoBehaviour
             _chatQueue.Enqueue(obj);
             obj.callbackType = true;
         });
-        _callbackObj = callbackObj;
-        _callbackTime = chats.Count;
+        // An earlier conversation still under way keeps its callback; this one waits its turn.
+        if (_callbackTime > 0 || _nextCallbacks.Count > 0)
+        {
+            _nextCallbacks.Enqueue(new KeyValuePair<GameObject, int>(callbackObj, chats.Count));
+        }
+        else
+        {
+            _callbackObj = callbackObj;
+            _callbackTime = chats.Count;
+        }
         StartCoroutine(ShowChat(_chatQueue));
     }
 
@@ -620,9 +635,18 @@ public class ChatManager : MonoBehaviour
                     StartCoroutine(_callbackObj.GetComponent<Dungeon>().ChatEnded());
                 }
             }
-            // Restarts the count for lines still queued, so a follow-up batch reaches its own
-            // zero.
-            _callbackTime = _chatQueue.Count;
+            // The next waiting conversation takes over with its own callback and count; else the
+            // count restarts for lines still queued, so a follow-up batch reaches its own zero.
+            if (_nextCallbacks.Count > 0)
+            {
+                KeyValuePair<GameObject, int> next = _nextCallbacks.Dequeue();
+                _callbackObj = next.Key;
+                _callbackTime = next.Value;
+            }
+            else
+            {
+                _callbackTime = _chatQueue.Count;
+            }
         }
 
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -101,5 +102,28 @@ public class ChatTests
 		Assert.Null(HostConsole.Find("Panel-GoToNextChat/Button"));
 		GameRun.Do("wait 1");
 		Assert.Null(Balloon);
+	}
+
+	[Fact]
+	public void AConversationAddedWhileAnotherIsShowingWaitsItsTurnAndTheFirstKeepsItsCallback()
+	{
+		NewGame();
+		GameRun.Do("wait 8");
+		PartyAt.SettleBackground();
+		GameRun.Do("click Panel-StatusBar/skipIntroBtn", "wait 2");
+		string sheet = GameManager.Instance.currentCampaign.name;
+		List<Chat> Lines(params int[] numbers) => numbers.Select(n => new Chat { key = "Campaign01_Cinematic01_" + n, sheet = sheet, speaker = Speaker.Master }).ToList();
+		// The count that the first conversation's listener is told before each of its lines ends.
+		var counts = new List<int>();
+		ChatManager.Instance.ChatUpdated += counts.Add;
+
+		ChatManager.Instance.AddChat(Lines(1, 2), new GameObject("Listener"));
+		GameRun.Do("wait 0.5");
+		ChatManager.Instance.AddChat(Lines(3), null);
+		for (int i = 0; i < 3; i++)
+			GameRun.Do("click Panel-GoToNextChat/Button", "wait 0.5");
+
+		Assert.Equal(new[] { 2, 1 }, counts);
+		Assert.False(ChatManager.Instance.IsInChat);
 	}
 }
