@@ -176,7 +176,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void AfterAnUntargetedSkillIsCancelledATapOnAMonsterStillClosesTheBattleBar()
+	public void AfterAnUntargetedSkillIsCancelledATapOnAMonsterStillClosesTheBattleScreen()
 	{
 		NewParty();
 		CreateBattle(0, 0);
